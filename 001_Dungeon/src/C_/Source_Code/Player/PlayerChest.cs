@@ -1,0 +1,198 @@
+using System;
+using XN;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Audio;
+
+namespace Dungeon
+{
+    public class PlayerChest : XN4DirectionSprite
+    {
+        #region Construction
+        public PlayerChest(ContentManager content)
+        {
+            LoadContent(content);
+
+            Scale = new Vector2(1.5f);
+            SortLevel = 5;
+            DepthSort = true;
+
+            amount = 0;
+        }
+
+        private void LoadContent(ContentManager content)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                String bleh = i.ToString();
+                AddAnimation(SpriteView.Forward, new XNAnimation(content.Load<Texture2D>("Player/chestside" + bleh), new Vector2(25, 35), "f", 0.05f, XNAnimationFrameDirection.Forwards, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/chestfront" + bleh), new Vector2(30, 30), "r", 0.05f, XNAnimationFrameDirection.Forwards, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/chestside" + bleh), new Vector2(25, 35), "b", 0.05f, XNAnimationFrameDirection.Forwards, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/chestfront" + bleh), new Vector2(30, 30), "l", 0.05f, XNAnimationFrameDirection.Forwards, true));
+                GetAnimation(SpriteView.Left, i).SpriteEffect = SpriteEffects.FlipHorizontally;
+            }
+
+            for (int i = 0; i < 4; i++)
+            {
+                String bleh = i.ToString();
+                AddAnimation(SpriteView.Forward, new XNAnimation(content.Load<Texture2D>("Player/chestsidespikes" + bleh), new Vector2(43, 44), "f", 0.125f, XNAnimationFrameDirection.Forwards, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/chestfrontspikes" + bleh), new Vector2(46, 40), "r", 0.125f, XNAnimationFrameDirection.Forwards, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/chestsidespikes" + bleh), new Vector2(43, 44), "b", 0.125f, XNAnimationFrameDirection.Forwards, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/chestfrontspikes" + bleh), new Vector2(46, 40), "l", 0.125f, XNAnimationFrameDirection.Forwards, true));
+                GetAnimation(SpriteView.Left, i + 4).SpriteEffect = SpriteEffects.FlipHorizontally;
+            }
+
+            SetAnimation((int)UpgradeLevel);
+            SetView(SpriteView.Forward);
+
+            upgradeChest = new XNSprite(content.Load<Texture2D>("Player/chestupgrade"));
+            upgradeChest.Scale = new Vector2(1.5f);
+            upgradeChest.SortLevel = 0;
+
+            chargeGlow = new XNSprite(content.Load<Texture2D>("Player/chestcharge"));
+            chargeGlow.Origin = new Vector2(chargeGlow.Origin.X, chargeGlow.Height);
+            chargeGlow.SortLevel = 4;
+
+            dustParticles = new ParticleDust(content.Load<Texture2D>("Particles/trail"), 3);
+            dustParticles.SortLevel = 6;
+
+            trailParticles = new ParticleTrail(content.Load<Texture2D>("Particles/trail"), 50);
+            trailParticles.SortLevel = 6;
+
+            chargeParticles = new ParticleBoost(content.Load<Texture2D>("Particles/brokentrail3"), 50);
+            chargeParticles.SortLevel = 6;
+
+            shadow = new XNSprite(content.Load<Texture2D>("Area/shadow"));
+            shadow.Scale = new Vector2(2);
+            shadow.SortLevel = 6;
+
+            upgradeSound = content.Load<SoundEffect>("Player/Sounds/chestupgrade");
+        }
+        #endregion
+
+        #region Methods
+        public void Reset()
+        {
+            UpgradeLevel = Upgrade.None;
+            SetAnimation((int)UpgradeLevel);
+            aboutToUpgrade = false;
+            upgrade = false;
+            upgradePulseTime = TimeSpan.Zero;
+            shownUpgradeSplash = false;
+            scoreUntilNextUpgrade = 1000;
+            score = 0;
+            amount = 0;
+            Charging = false;
+            ClearParticles();
+        }
+
+        public void ClearParticles()
+        {
+            dustParticles.Clear();
+            trailParticles.Clear();
+            chargeParticles.Clear();
+        }
+
+        public override void Draw(TimeSpan elapsed, SpriteBatch batch)
+        {
+            dustParticles.Draw(batch);
+            trailParticles.Draw(batch);
+            chargeParticles.Draw(batch);
+
+            shadow.Position = new Vector2(Position.X, Position.Y + 23);
+            shadow.Draw(batch);
+
+            base.Draw(elapsed, batch);
+
+            if (Charging)
+            {
+                chargeGlow.Position = Position;
+                chargeGlow.Draw(batch);
+            }
+
+            if (aboutToUpgrade)
+            {
+                upgradeChest.Draw(batch);
+            }
+        }
+        #endregion
+
+        #region Properties
+        public bool SpikesActive
+        {
+            get { return spikesActive; }
+            set
+            {
+                spikesActive = value;
+                if (spikesActive)
+                {
+                    SetAnimation((int)UpgradeLevel + 4);
+                }
+                else
+                {
+                    SetAnimation((int)UpgradeLevel);
+                }
+            }
+        }
+
+        public int Score
+        {
+            get { return score; }
+            set
+            {
+                if (!GameplayScreen.Instance.Mayhem && UpgradeLevel != Upgrade.Mini)
+                {
+                    scoreUntilNextUpgrade -= (value - score);
+
+                    if (scoreUntilNextUpgrade <= 200)
+                    {
+                        aboutToUpgrade = true;
+                    }
+
+                    if (scoreUntilNextUpgrade <= 0)
+                    {
+                        scoreUntilNextUpgrade += 1000;
+                        sinAngle = 0;
+                        aboutToUpgrade = false;
+                        upgrade = true;
+                    }
+                }
+                score = value;
+            }
+        }
+        #endregion
+
+        #region Fields
+        private XNParticleSystem dustParticles;
+        private XNParticleSystem trailParticles;
+        private XNParticleSystem chargeParticles;
+        private XNSprite upgradeChest;
+        private XNSprite chargeGlow;
+        private XNSprite shadow;
+
+        private int scaleDirection;
+
+        public bool Charging;
+        private bool spikesActive;
+
+        public enum Upgrade { None, Stomp, Shoot, Mini };
+        public Upgrade UpgradeLevel = Upgrade.None;
+
+        private bool aboutToUpgrade = false;
+        private bool upgrade = false;
+        private TimeSpan upgradePulseTime = TimeSpan.Zero;
+
+        private bool shownUpgradeSplash = false;
+
+        private int scoreUntilNextUpgrade = 1000;
+        private int score = 0;
+
+        private float sinAngle;
+        private float amount;
+
+        private SoundEffect upgradeSound;
+        #endregion
+    }
+}

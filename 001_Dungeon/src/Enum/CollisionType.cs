@@ -1,0 +1,13 @@
+using Microsoft.Xna.Framework;
+
+namespace Dungeon
+{
+    public enum CollisionType
+    {
+        Wall,
+        Container,
+        Chest,
+        Enemy,
+        Player,
+    }
+}

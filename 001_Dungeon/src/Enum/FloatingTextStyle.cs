@@ -1,0 +1,12 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Dungeon
+{
+    public enum FloatingTextStyle
+    {
+        None,
+        Expand,
+        Bounce,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dungeon
+{
+    public enum GibType
+    {
+        Red,
+        Green,
+        Purple,
+        White,
+    }
+}

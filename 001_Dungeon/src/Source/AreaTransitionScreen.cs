@@ -1,0 +1,246 @@
+#region File Description
+
+//-----------------------------------------------------------------------------
+// AreaTransitionScreen.cs
+//-----------------------------------------------------------------------------
+
+#endregion
+
+#region Using Statements
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using XN;
+#endregion
+
+namespace Dungeon
+{
+    /// <summary>
+    /// The transition screen shows the player an empty chest and moving away from the screen.
+    /// After a while, the game progresses and the player is shown as having arrived
+    /// at a new area in the game. The description and the time taken are shown. The arrows
+    /// are then shown to signify the route choice.
+    /// </summary>
+    class AreaTransitionScreen : XNScreen
+    {
+        #region Fields
+        ContentManager content;
+        Texture2D bgTexture;
+        Texture2D[] chestTextures;
+        XNAnimatedSprite player;
+        XNSprite chest;
+        XNParticleSystem particles;
+        bool approach;
+        int direction;
+        XNSprite upArrow, downArrow;
+        XNTextE upText, downText;
+        int arrowDirection1, arrowDirection2;
+        public Area.AreaEnvironment SelectedEnvironment;
+        public int Level;
+        SoundEffectInstance footstepsSoundInstance;
+        TimeSpan time;
+        bool allowSelection = false;
+        #endregion
+
+        #region Initialization
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public AreaTransitionScreen(ContentManager content)
+        {
+            TransitionOnTime = TimeSpan.FromSeconds(1.0);
+            TransitionOffTime = TimeSpan.Zero;
+
+            player = new XNAnimatedSprite();
+            chest = new XNSprite();
+            upArrow = new XNSprite();
+            downArrow = new XNSprite();
+            upText = new XNTextE();
+            downText = new XNTextE();
+
+            this.content = content;
+            SelectedEnvironment = Area.AreaEnvironment.Dungeon;
+        }
+
+        public override void LoadContent()
+        {
+            // Get the background
+            bgTexture = content.Load<Texture2D>("Menu/routebg");
+
+            // Init the player
+            player.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49),
+                "walk", 0.05f, XNAnimationFrameDirection.Right, true);
+            player.Scale = new Vector2(5);
+            player.Position = new Vector2(-player.Width, 360);
+
+            // Init the chest
+            chestTextures = new Texture2D[4];
+            for (int i = 0; i < 4; i++)
+                chestTextures[i] = content.Load<Texture2D>("Player/chestfront" + i.ToString());
+
+            // Dust particles
+            particles = new ParticleDust(content.Load<Texture2D>("Particles/trail"), 3);
+
+            // Arrows
+            upArrow.Initialise(content.Load<Texture2D>("Player/arrow"));
+            upArrow.Origin = new Vector2(upArrow.Origin.X, upArrow.Height);
+            upArrow.Rotation = -MathHelper.Pi;
+            upArrow.Scale = new Vector2(3.0f);
+            arrowDirection1 = 1;
+            downArrow.Initialise(content.Load<Texture2D>("Player/arrow"));
+            downArrow.Origin = new Vector2(downArrow.Origin.X, downArrow.Height);
+            downArrow.Scale = new Vector2(3.0f);
+            arrowDirection2 = -1;
+
+            // Sounds
+            var soundEffect = content.Load<SoundEffect>("Player/Sounds/footsteps");
+            footstepsSoundInstance = soundEffect.CreateInstance();
+            
+            base.LoadContent();
+        }
+        #endregion
+
+        #region Handle Input
+        /// <summary>
+        /// Responds to user input, changing the selected entry and accepting
+        /// or cancelling the menu.
+        /// </summary>
+        public override void HandleInput(XNInput input)
+        {
+            base.HandleInput(input);
+
+            // If the transition has finished, wait for player input
+            if (allowSelection)
+            {
+                float direction = input.CurrentGamePadStates[(int)Player.PlayerOne.PlayerIndex].ThumbSticks.Left.Y;
+                if (direction < -0.5f)
+                {
+                    // Head upwards
+                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Castle : Area.AreaEnvironment.Dungeon2;
+                    this.direction = 1;
+                    allowSelection = false;
+                }
+                else if (direction > 0.5f)
+                {
+                    // Head downwards
+                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Forest : Area.AreaEnvironment.Volcano;
+                    this.direction = -1;
+                    allowSelection = false;
+                }
+            }
+        }
+        #endregion
+
+        #region Draw
+        /// <summary>
+        /// Draws the transition screen.
+        /// </summary>
+        public override void Draw(GameTime gameTime)
+        {
+            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp,
+                          DepthStencilState.None, RasterizerState.CullNone);
+
+            // Background
+            var color = new Color((int)TransitionAlpha, (int)TransitionAlpha, (int)TransitionAlpha, (int)TransitionAlpha);
+            spriteBatch.Draw(bgTexture, new Rectangle(0, 0, 1280, 720), color);
+            
+            // Player can be drawn over background
+            player.Draw(approach || direction != 0 ? gameTime.ElapsedGameTime : TimeSpan.Zero, spriteBatch);
+
+            // Particles can be drawn over player
+            particles.Draw(spriteBatch);
+            
+            // Chest over everything
+            chest.Draw(spriteBatch);
+            if (!approach && direction == 0)
+            {
+                upText.Draw(spriteBatch);
+                downText.Draw(spriteBatch);
+                if (allowSelection)
+                {
+                    upArrow.Draw(spriteBatch);
+                    downArrow.Draw(spriteBatch);
+                }
+            }
+            
+            spriteBatch.End();
+        }
+        #endregion
+    }
+    
+    /// <summary>
+    /// Class for some dust particles.
+    /// </summary>
+    public class ParticleDust : XNParticleSystem
+    {
+        public ParticleDust(Texture2D texture, int howManyEffects)
+            : base(texture, howManyEffects)
+        {
+
+        }
+
+        protected override void InitializeConstants()
+        {
+            minAngle = 6.1f;
+            maxAngle = 6.46f;
+            minInitialSpeed = 0;
+            maxInitialSpeed = 0;
+            minAcceleration = 0;
+            maxAcceleration = 0;
+            minLifetime = 0.2f;
+            maxLifetime = 0.5f;
+            minScale = 1;
+            maxScale = 2;
+            minNumParticles = 5;
+            maxNumParticles = 5;
+            minRotationSpeed = -MathHelper.PiOver4;
+            maxRotationSpeed = MathHelper.PiOver4;
+            startColour = Color.Gray;
+            endColour = Color.White;
+        }
+
+        public override void UpdateParticle(XNParticle p, float delta)
+        {
+            p.Scale += delta * 5;
+            base.UpdateParticle(p, delta);
+        }
+    }
+
+    /// <summary>
+    /// Particle for a shockwave.
+    /// </summary>
+    public class ParticleShockwave : XNParticleSystem
+    {
+        public ParticleShockwave(Texture2D texture, int howManyEffects)
+            : base(texture, howManyEffects)
+        {
+
+        }
+
+        protected override void InitializeConstants()
+        {
+            minAngle = 0.0f;
+            maxAngle = MathHelper.TwoPi;
+            minInitialSpeed = 500;
+            maxInitialSpeed = 500;
+            minAcceleration = 200;
+            maxAcceleration = 200;
+            minLifetime = 0.5f;
+            maxLifetime = 0.5f;
+            minScale = 2;
+            maxScale = 2;
+            minNumParticles = 50;
+            maxNumParticles = 50;
+            minRotationSpeed = 0;
+            maxRotationSpeed = 0;
+            startColour = Color.White;
+            endColour = Color.Purple;
+        }
+    }
+}

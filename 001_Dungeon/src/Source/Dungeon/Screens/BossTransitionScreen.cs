@@ -1,0 +1,109 @@
+using System;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+
+using XN;
+
+namespace Dungeon
+{
+    /// <summary>
+    /// Boss Transition Screen.
+    /// </summary>
+    class BossTransitionScreen : XNScreen
+    {
+        #region Fields
+        #region Private
+
+        /// <summary>
+        /// Content Manager.
+        /// </summary>
+        private ContentManager content;
+
+        /// <summary>
+        /// Chest Textures.
+        /// </summary>
+        private Texture2D[] chestTextures;
+
+        /// <summary>
+        /// Player.
+        /// </summary>
+        private XNAnimatedSprite player;
+
+        /// <summary>
+        /// Chest.
+        /// </summary>
+        private XNSprite chest;
+
+        /// <summary>
+        /// Particles.
+        /// </summary>
+        private XNParticleSystem particles;
+
+        /// <summary>
+        /// Footsteps Sound Instance.
+        /// </summary>
+        private SoundEffectInstance footstepsSoundInstance;
+
+        #endregion
+        #endregion
+
+        /// <summary>
+        /// Initialises a new instance of the Boss Transition Screen class.
+        /// </summary>
+        public BossTransitionScreen(ContentManager content)
+        {
+            TransitionOnTime = TimeSpan.FromSeconds(1.0);
+            TransitionOffTime = TimeSpan.Zero;
+
+            player = new XNAnimatedSprite();
+            chest = new XNSprite();
+
+            this.content = content;
+        }
+
+        /// <summary>
+        /// Load Content.
+        /// </summary>
+        public override void LoadContent()
+        {
+            player.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49), "walk", 0.05f, XNAnimationFrameDirection.Forward, true);
+            player.Scale = new Vector2(5);
+            player.Position = new Vector2(-player.Width, 360);
+
+            chestTextures = new Texture2D[4];
+            for (int i = 0; i < 4; i++)
+            {
+                chestTextures[i] = content.Load<Texture2D>("Player/chestfront" + i.ToString());
+            }
+
+            particles = new ParticleDust(content.Load<Texture2D>("Particles/trail"), 3);
+
+            SoundEffect footstepsSound = content.Load<SoundEffect>("Player/Sounds/footsteps");
+            footstepsSoundInstance = footstepsSound.CreateInstance();
+
+            base.LoadContent();
+        }
+
+        /// <summary>
+        /// Draw.
+        /// </summary>
+        /// <param name="gameTime">Game Time.</param>
+        public override void Draw(GameTime gameTime)
+        {
+            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
+
+            player.Draw(gameTime.ElapsedGameTime, spriteBatch);
+            particles.Draw(spriteBatch);
+            chest.Draw(spriteBatch);
+
+            spriteBatch.End();
+        }
+    }
+}

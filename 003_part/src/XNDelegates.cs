@@ -1,0 +1,4 @@
+namespace XN
+{
+    public delegate void SimpleDelegate(object sender);
+}
