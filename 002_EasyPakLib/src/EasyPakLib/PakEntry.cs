@@ -11,6 +11,7 @@ namespace EasyPak
         private static int BUFFER_SIZE = 8192;
 
         private string _FileName;
+        internal string _sourceFile;   // the file to read when packing (_FileName is the stored, lower-cased name)
         private long _offset;
         private long _size;
         internal byte[] _allFilesData;
@@ -190,7 +191,7 @@ namespace EasyPak
             byte[] buffer = new byte[4096];
             int bytesRead;
 
-            Stream tmp = File.Open( _FileName, FileMode.Open );
+            Stream tmp = File.Open( _sourceFile ?? _FileName, FileMode.Open );
             _size = tmp.Length;
 
             WriteHeader(s, buffer);

@@ -45,6 +45,7 @@ namespace EasyPak
             
             // Add file to list of entries (using lowercased name, with only \ as separator in string)
             PakEntry newPakEntry = PakEntry.Create(fileName.ToLower().Replace('/', '\\'));
+            newPakEntry._sourceFile = fileName;
             if (WantVerbose)
             {
                 Console.WriteLine("adding {0}...", fileName);
