@@ -1,0 +1,73 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+using XN;
+
+namespace Dungeon
+{
+    /// <summary>
+    /// Particle Player Blood.
+    /// </summary>
+    public class ParticlePlayerBlood : XNParticleSystem
+    {
+        /// <summary>
+        /// Initialises a new instance of the Particle Player Blood class.
+        /// </summary>
+        /// <param name="texture">Texture.</param>
+        /// <param name="howManyEffects">How Many Effects.</param>
+        public ParticlePlayerBlood(Texture2D texture, int howManyEffects) : base(texture, howManyEffects) {}
+
+        /// <summary>
+        /// Initialise Constants.
+        /// </summary>
+        protected override void InitializeConstants()
+        {
+            // Random angles.
+            minAngle = 0.0f;
+            maxAngle = MathHelper.TwoPi;
+
+            // All between 100-300 initially.
+            minInitialSpeed = 100;
+            maxInitialSpeed = 300;
+
+            // All accelerate at 500.
+            minAcceleration = 500;
+            maxAcceleration = 500;
+
+            // All last 0.4-0.8 seconds.
+            minLifetime = 0.4f;
+            maxLifetime = 0.8f;
+
+            // Scale all sizes between 0.4-1.2.
+            minScale = 0.4f;
+            maxScale = 1.2f;
+
+            // 5 component particles.
+            minNumParticles = 5;
+            maxNumParticles = 5;
+
+            // Rotation speed.
+            minRotationSpeed = 0.0f;
+            maxRotationSpeed = 0.0f;
+
+            // Red, darkening.
+            startColour = Color.Red;
+            endColour = Color.DarkRed;
+        }
+
+        /// <summary>
+        /// Initialise Particle.
+        /// </summary>
+        /// <param name="p">XNParticle.</param>
+        /// <param name="where">Where.</param>
+        /// <param name="startColour">Start Colour.</param>
+        /// <param name="endColour">End Colour.</param>
+        protected override void InitializeParticle(XNParticle p, Vector2 where, Color startColour, Color endColour)
+        {
+            base.InitializeParticle(p, where, startColour, endColour);
+
+            // Add gravity.
+            p.Acceleration.Y += 1000;
+        }
+    }
+}
