@@ -1,0 +1,8 @@
+namespace Dungeon
+{
+    public enum SpikeState
+    {
+        Out,
+        In,
+    }
+}
