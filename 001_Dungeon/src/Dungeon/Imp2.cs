@@ -27,10 +27,10 @@ namespace Dungeon
         /// </summary>
         public Imp2()
         {
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/imp2F"), new Vector2(22, 26), "f", 0.05f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/imp2R"), new Vector2(20, 26), "l", 0.05f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/imp2B"), new Vector2(22, 26), "b", 0.05f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/imp2R"), new Vector2(20, 26), "r", 0.05f, XNAnimationFrameDirection.Right, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/imp2F"), new Vector2(22, 26), "f", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/imp2R"), new Vector2(20, 26), "l", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/imp2B"), new Vector2(22, 26), "b", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/imp2R"), new Vector2(20, 26), "r", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             SetView(SpriteView.Front);

@@ -33,10 +33,10 @@ namespace Dungeon
         /// </summary>
         public Toadstool()
         {
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool"), new Vector2(69, 72), "f", 1.0f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool"), new Vector2(69, 72), "l", 1.0f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool"), new Vector2(69, 72), "b", 1.0f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool"), new Vector2(69, 72), "r", 1.0f, XNAnimationFrameDirection.Right, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool"), new Vector2(69, 72), "f", 1.0f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool"), new Vector2(69, 72), "l", 1.0f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool"), new Vector2(69, 72), "b", 1.0f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool"), new Vector2(69, 72), "r", 1.0f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             SetView(SpriteView.Front);

@@ -68,13 +68,13 @@ namespace Dungeon
             switch (rarity)
             {
                 case ItemRarity.Normal:
-                    CurrentAnimation.Initialise(texture, new Vector2(8f, 10f), "idle", XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Forwards, true);
+                    CurrentAnimation.Initialise(texture, new Vector2(8f, 10f), "idle", XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.RIGHT, true);
                     break;
                 case ItemRarity.Rare:
-                    CurrentAnimation.Initialise(texture, new Vector2(50f, 47f), "idle", XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Forwards, true);
+                    CurrentAnimation.Initialise(texture, new Vector2(50f, 47f), "idle", XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.RIGHT, true);
                     break;
                 case ItemRarity.Ultra:
-                    CurrentAnimation.Initialise(texture, new Vector2(75f, 89f), "idle", XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Forwards, true);
+                    CurrentAnimation.Initialise(texture, new Vector2(75f, 89f), "idle", XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.RIGHT, true);
                     break;
             }
 

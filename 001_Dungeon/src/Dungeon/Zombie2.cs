@@ -46,32 +46,32 @@ namespace Dungeon
         /// </summary>
         public Zombie2()
         {
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2appear"), new Vector2(33, 38), "fa", 0.2f, XNAnimationFrameDirection.Right, false));
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2appear"), new Vector2(33, 38), "la", 0.2f, XNAnimationFrameDirection.Right, false));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2appear"), new Vector2(33, 38), "ba", 0.2f, XNAnimationFrameDirection.Right, false));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2appear"), new Vector2(33, 38), "ra", 0.2f, XNAnimationFrameDirection.Right, false));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2appear"), new Vector2(33, 38), "fa", 0.2f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2appear"), new Vector2(33, 38), "la", 0.2f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2appear"), new Vector2(33, 38), "ba", 0.2f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2appear"), new Vector2(33, 38), "ra", 0.2f, XNAnimationFrameDirection.RIGHT, false));
             GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2hide"), new Vector2(33, 38), "fh", 0.2f, XNAnimationFrameDirection.Right, false));
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2hide"), new Vector2(33, 38), "lh", 0.2f, XNAnimationFrameDirection.Right, false));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2hide"), new Vector2(33, 38), "bh", 0.2f, XNAnimationFrameDirection.Right, false));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2hide"), new Vector2(33, 38), "rh", 0.2f, XNAnimationFrameDirection.Right, false));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2hide"), new Vector2(33, 38), "fh", 0.2f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2hide"), new Vector2(33, 38), "lh", 0.2f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2hide"), new Vector2(33, 38), "bh", 0.2f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2hide"), new Vector2(33, 38), "rh", 0.2f, XNAnimationFrameDirection.RIGHT, false));
             GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             if (XNMath.Random.Next(2) == 1)
             {
-                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2front"), new Vector2(33, 50), "f", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2right"), new Vector2(38, 52), "l", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2back"), new Vector2(34, 45), "b", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2right"), new Vector2(38, 52), "r", 0.1f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2front"), new Vector2(33, 50), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2right"), new Vector2(38, 52), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2back"), new Vector2(34, 45), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2right"), new Vector2(38, 52), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
                 GetAnimation(SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
             }
             else
             {
-                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2front2"), new Vector2(34, 45), "f", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2right2"), new Vector2(42, 52), "l", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2back2"), new Vector2(31, 46), "b", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2right2"), new Vector2(42, 52), "r", 0.1f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2front2"), new Vector2(34, 45), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2right2"), new Vector2(42, 52), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2back2"), new Vector2(31, 46), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie2right2"), new Vector2(42, 52), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
                 GetAnimation(SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
             }
 

@@ -66,10 +66,10 @@ namespace Dungeon
         {
             Type = EnemyType.Boss;
 
-            AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3side"), new Vector2(43, 48), "f", 0.1f, XNAnimationFrameDirection.Forwards, true));
-            AddAnimation(SpriteView.Up, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3front"), new Vector2(46, 40), "l", 0.1f, XNAnimationFrameDirection.Forwards, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3side"), new Vector2(43, 48), "b", 0.1f, XNAnimationFrameDirection.Forwards, true));
-            AddAnimation(SpriteView.Down, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3front"), new Vector2(46, 40), "r", 0.1f, XNAnimationFrameDirection.Forwards, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3side"), new Vector2(43, 48), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Up, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3front"), new Vector2(46, 40), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3side"), new Vector2(43, 48), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Down, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3front"), new Vector2(46, 40), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Up, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
             SetView(SpriteView.Left);
             SetAnimation(0);

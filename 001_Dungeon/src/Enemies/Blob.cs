@@ -23,53 +23,53 @@ namespace Dungeon
             : base()
         {
             AddAnimation(SpriteView.Front,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappear"), new Vector2(51, 70), "fa", 0.1f, XNAnimationFrameDirection.Forward, false));
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappear"), new Vector2(51, 70), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, false));
             AddAnimation(SpriteView.Left,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappear"), new Vector2(51, 70), "la", 0.1f, XNAnimationFrameDirection.Forward, false));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappear"), new Vector2(51, 70), "la", 0.1f, XNAnimationFrameDirection.RIGHT, false));
             AddAnimation(SpriteView.Back,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappear"), new Vector2(51, 70), "ba", 0.1f, XNAnimationFrameDirection.Forward, false));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappear"), new Vector2(51, 70), "ba", 0.1f, XNAnimationFrameDirection.RIGHT, false));
             AddAnimation(SpriteView.Right,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappear"), new Vector2(51, 70), "ra", 0.1f, XNAnimationFrameDirection.Forward, false));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappear"), new Vector2(51, 70), "ra", 0.1f, XNAnimationFrameDirection.RIGHT, false));
             GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             AddAnimation(SpriteView.Front,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob"), new Vector2(51, 55), "f", 0.1f, XNAnimationFrameDirection.Forward, true));
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob"), new Vector2(51, 55), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob"), new Vector2(51, 55), "l", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob"), new Vector2(51, 55), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob"), new Vector2(51, 55), "b", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob"), new Vector2(51, 55), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob"), new Vector2(51, 55), "r", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob"), new Vector2(51, 55), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             AddAnimation(SpriteView.Front,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappeari"), new Vector2(51, 70), "fa", 0.1f, XNAnimationFrameDirection.Forward, false));
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappeari"), new Vector2(51, 70), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, false));
             AddAnimation(SpriteView.Left,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappeari"), new Vector2(51, 70), "la", 0.1f, XNAnimationFrameDirection.Forward, false));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappeari"), new Vector2(51, 70), "la", 0.1f, XNAnimationFrameDirection.RIGHT, false));
             AddAnimation(SpriteView.Back,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappeari"), new Vector2(51, 70), "ba", 0.1f, XNAnimationFrameDirection.Forward, false));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappeari"), new Vector2(51, 70), "ba", 0.1f, XNAnimationFrameDirection.RIGHT, false));
             AddAnimation(SpriteView.Right,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappeari"), new Vector2(51, 70), "ra", 0.1f, XNAnimationFrameDirection.Forward, false));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobappeari"), new Vector2(51, 70), "ra", 0.1f, XNAnimationFrameDirection.RIGHT, false));
             GetAnimation(SpriteView.Right, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             AddAnimation(SpriteView.Front,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobi"), new Vector2(51, 55), "f", 0.1f, XNAnimationFrameDirection.Forward, true));
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobi"), new Vector2(51, 55), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobi"), new Vector2(51, 55), "l", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobi"), new Vector2(51, 55), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobi"), new Vector2(51, 55), "b", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobi"), new Vector2(51, 55), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobi"), new Vector2(51, 55), "r", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobi"), new Vector2(51, 55), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Right, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             AddAnimation(SpriteView.Front,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobattacki"), new Vector2(51, 55), "fa", 0.1f, XNAnimationFrameDirection.Forward, true));
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobattacki"), new Vector2(51, 55), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobattacki"), new Vector2(51, 55), "la", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobattacki"), new Vector2(51, 55), "la", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobattacki"), new Vector2(51, 55), "ba", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobattacki"), new Vector2(51, 55), "ba", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobattacki"), new Vector2(51, 55), "ra", 0.1f, XNAnimationFrameDirection.Forward, true));
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blobattacki"), new Vector2(51, 55), "ra", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Right, 4).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             SetView(SpriteView.Front);

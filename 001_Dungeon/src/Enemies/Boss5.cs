@@ -62,11 +62,11 @@ namespace Dungeon
             Type = Enemy.EnemyType.Boss;
 
             // Load animations
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5side"), new Vector2(43, 48), "f", 0.1f, XNAnimationFrameDirection.Horizontal, true));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5front"), new Vector2(46, 40), "l", 0.1f, XNAnimationFrameDirection.Horizontal, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5side"), new Vector2(43, 48), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5front"), new Vector2(46, 40), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5side"), new Vector2(43, 48), "b", 0.1f, XNAnimationFrameDirection.Horizontal, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5front"), new Vector2(46, 40), "r", 0.1f, XNAnimationFrameDirection.Horizontal, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5side"), new Vector2(43, 48), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5front"), new Vector2(46, 40), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             GetAnimation(SpriteView.Back, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 

@@ -11,10 +11,10 @@ namespace Dungeon
 
         public Firey()
         {
-            this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfront"), new Vector2(37, 60), "f", 0.1f, XNAnimationFrameDirection.Forwards, true));
-            this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright"), new Vector2(40, 49), "l", 0.1f, XNAnimationFrameDirection.Forwards, true));
-            this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterback"), new Vector2(35, 47), "b", 0.1f, XNAnimationFrameDirection.Forwards, true));
-            this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright"), new Vector2(40, 49), "r", 0.1f, XNAnimationFrameDirection.Forwards, true));
+            this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfront"), new Vector2(37, 60), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright"), new Vector2(40, 49), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterback"), new Vector2(35, 47), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright"), new Vector2(40, 49), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             GetAnimation(SpriteView.Left).SpriteEffect = SpriteEffects.FlipHorizontally;
 

@@ -73,7 +73,7 @@ namespace Dungeon
 
             // Init the player
             player.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49),
-                "walk", 0.05f, XNAnimationFrameDirection.Right, true);
+                "walk", 0.05f, XNAnimationFrameDirection.RIGHT, true);
             player.Scale = new Vector2(5);
             player.Position = new Vector2(-player.Width, 360);
 

@@ -2328,7 +2328,7 @@ namespace Dungeon
             {
                 XNAnimatedSprite impact = wallImpacts.Get().Item;
                 impact.Initialise();
-                impact.CurrentAnimation.Initialise(p.ImpactTexture, new Vector2(33, 21), "", 0.05f, XNAnimationFrameDirection.Increasing, false);
+                impact.CurrentAnimation.Initialise(p.ImpactTexture, new Vector2(33, 21), "", 0.05f, XNAnimationFrameDirection.RIGHT, false);
                 impact.Position = p.Position;
                 impact.Rotation = p.Rotation;
             }
@@ -2859,7 +2859,7 @@ namespace Dungeon
             {
                 XNAnimatedSprite flash = flashs.Get().Item;
                 flash.Initialise();
-                flash.CurrentAnimation.Initialise(flashTexture, new Vector2(51, 122), "", 0.05f, XNAnimationFrameDirection.Increasing, false);
+                flash.CurrentAnimation.Initialise(flashTexture, new Vector2(51, 122), "", 0.05f, XNAnimationFrameDirection.RIGHT, false);
                 flash.Position = position;
                 flash.Scale = scale * 2;
                 flash.Colour = colour;

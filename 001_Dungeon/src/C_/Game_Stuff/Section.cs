@@ -71,7 +71,7 @@ namespace Dungeon
 
             List<Texture2D> material = textures[(int)environment,(int)Surface];
 
-            this.CurrentAnimation.Initialise(material[XNMath.Random.Next(material.Count)], new Vector2(64, 64), "floor", 0.5f, XNAnimationFrameDirection.Front, true);
+            this.CurrentAnimation.Initialise(material[XNMath.Random.Next(material.Count)], new Vector2(64, 64), "floor", 0.5f, XNAnimationFrameDirection.RIGHT, true);
             this.Scale = new Vector2(2.5f);
 
             this.AnimationController.Play(true);

@@ -38,8 +38,8 @@ namespace Dungeon
 
         public void Initialise(Area area, Section section)
         {
-            Animations[0].Initialise(upTexture, new Vector2(137, 152), "up", 0.05f, XNAnimationFrameDirection.FORWARD, false);
-            Animations[1].Initialise(downTexture, new Vector2(137, 152), "down", 0.05f, XNAnimationFrameDirection.FORWARD, false);
+            Animations[0].Initialise(upTexture, new Vector2(137, 152), "up", 0.05f, XNAnimationFrameDirection.RIGHT, false);
+            Animations[1].Initialise(downTexture, new Vector2(137, 152), "down", 0.05f, XNAnimationFrameDirection.RIGHT, false);
 
             if (XNMath.Random.Next(2) == 1)
             {

@@ -20,10 +20,10 @@ namespace Dungeon
         public ProfessorGold()
             : base()
         {
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/profgolddown"), new Vector2(19, 26), "f", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/profgoldleft"), new Vector2(19, 26), "l", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/profgoldup"), new Vector2(19, 26), "b", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/profgoldleft"), new Vector2(19, 26), "r", 0.1f, XNAnimationFrameDirection.Forward, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/profgolddown"), new Vector2(19, 26), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/profgoldleft"), new Vector2(19, 26), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/profgoldup"), new Vector2(19, 26), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/profgoldleft"), new Vector2(19, 26), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally; // Right is flipped
 
             SetView(SpriteView.Front);

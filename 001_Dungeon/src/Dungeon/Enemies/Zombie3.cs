@@ -20,10 +20,10 @@ namespace Dungeon
         public Zombie3()
             : base()
         {
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3front"), new Vector2(24, 24), "f", 0.3f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3right"), new Vector2(24, 24), "l", 0.3f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3back"), new Vector2(24, 24), "b", 0.3f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3right"), new Vector2(24, 24), "r", 0.3f, XNAnimationFrameDirection.Forward, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3front"), new Vector2(24, 24), "f", 0.3f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3right"), new Vector2(24, 24), "l", 0.3f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3back"), new Vector2(24, 24), "b", 0.3f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3right"), new Vector2(24, 24), "r", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally; // Right is flipped
 
             SetView(SpriteView.Front);
@@ -148,16 +148,16 @@ namespace Dungeon
             public Zombie3Head()
                 : base()
             {
-                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headfront"), new Vector2(33, 40), "f", 1f, XNAnimationFrameDirection.Forward, false));
-                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headright"), new Vector2(36, 36), "l", 1, XNAnimationFrameDirection.Forward, false));
-                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headback"), new Vector2(33, 36), "b", 1, XNAnimationFrameDirection.Forward, false));
-                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headright"), new Vector2(36, 36), "r", 1, XNAnimationFrameDirection.Forward, false));
+                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headfront"), new Vector2(33, 40), "f", 1f, XNAnimationFrameDirection.RIGHT, false));
+                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headright"), new Vector2(36, 36), "l", 1, XNAnimationFrameDirection.RIGHT, false));
+                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headback"), new Vector2(33, 36), "b", 1, XNAnimationFrameDirection.RIGHT, false));
+                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headright"), new Vector2(36, 36), "r", 1, XNAnimationFrameDirection.RIGHT, false));
                 GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally; // Right is flipped
 
-                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headfrontpulse"), new Vector2(35, 40), "f", 0.1f, XNAnimationFrameDirection.Forward, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headrightpulse"), new Vector2(36, 36), "l", 0.1f, XNAnimationFrameDirection.Forward, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headbackpulse"), new Vector2(35, 36), "b", 0.1f, XNAnimationFrameDirection.Forward, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headrightpulse"), new Vector2(36, 36), "r", 0.1f, XNAnimationFrameDirection.Forward, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headfrontpulse"), new Vector2(35, 40), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headrightpulse"), new Vector2(36, 36), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headbackpulse"), new Vector2(35, 36), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombie3headrightpulse"), new Vector2(36, 36), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
                 GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally; // Right is flipped
 
                 SetView(SpriteView.Front);

@@ -178,9 +178,9 @@ namespace Dungeon
             foreach (var node in blobs.AllNodes)
             {
                 if (XNMath.Random.Next(2) == 1)
-                    node.Item.CurrentAnimation.Initialise(content.Load<Texture2D>("Enemies/Textures/blob"), new Vector2(51, 55), "blob", 0.1f, XNAnimationFrameDirection.Right, true);
+                    node.Item.CurrentAnimation.Initialise(content.Load<Texture2D>("Enemies/Textures/blob"), new Vector2(51, 55), "blob", 0.1f, XNAnimationFrameDirection.RIGHT, true);
                 else
-                    node.Item.CurrentAnimation.Initialise(content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63), "blob", 0.1f, XNAnimationFrameDirection.Right, true);
+                    node.Item.CurrentAnimation.Initialise(content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63), "blob", 0.1f, XNAnimationFrameDirection.RIGHT, true);
 
                 node.Item.Colour = Color.SkyBlue;
             }

@@ -90,12 +90,12 @@ namespace Dungeon
             highlight.Scale = new Vector2(230, 8);
 
             upArrow = new XNAnimatedSprite();
-            upArrow.CurrentAnimation.Initialise(content.Load<Texture2D>("Menu/Pointer"), new Vector2(27.0f, 109.0f), "Idle", 0.5f, XNAnimationFrameDirection.Forward, true);
+            upArrow.CurrentAnimation.Initialise(content.Load<Texture2D>("Menu/Pointer"), new Vector2(27.0f, 109.0f), "Idle", 0.5f, XNAnimationFrameDirection.RIGHT, true);
             upArrow.Position = new Vector2(ScreenManager.SafeArea.Right - 50, ScreenManager.SafeArea.Top + 145);
             upArrow.Rotation = MathHelper.Pi;
 
             downArrow = new XNAnimatedSprite();
-            downArrow.CurrentAnimation.Initialise(content.Load<Texture2D>("Menu/Pointer"), new Vector2(27.0f, 109.0f), "Idle", 0.5f, XNAnimationFrameDirection.Forward, true);
+            downArrow.CurrentAnimation.Initialise(content.Load<Texture2D>("Menu/Pointer"), new Vector2(27.0f, 109.0f), "Idle", 0.5f, XNAnimationFrameDirection.RIGHT, true);
             downArrow.Position = new Vector2(ScreenManager.SafeArea.Right - 50, ScreenManager.SafeArea.Bottom - 120);
 
             base.LoadContent();

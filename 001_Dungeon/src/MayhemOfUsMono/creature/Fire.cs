@@ -26,7 +26,7 @@ namespace Dungeon
 
         public void Initialise(int life, Texture2D texture, Vector2 position, Vector2 direction, float velocity, Area area, Section section)
         {
-            CurrentAnimation.Initialise(texture, new Vector2(9, 14), "idle", XNMath.RandomBetween(0.1f, 0.2f), XNAnimationFrameDirection.Forward, true);
+            CurrentAnimation.Initialise(texture, new Vector2(9, 14), "idle", XNMath.RandomBetween(0.1f, 0.2f), XNAnimationFrameDirection.RIGHT, true);
             Position = position;
             this.position = position;
             this.direction = direction;

@@ -23,23 +23,23 @@ namespace Dungeon
         {
             // Add sprites
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiefront"), 
-                new Vector2(35, 55), "f", 0.3f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(35, 55), "f", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombieright"), 
-                new Vector2(34, 52), "l", 0.3f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(34, 52), "l", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombieback"),
-                new Vector2(33, 52), "b", 0.3f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(33, 52), "b", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombieright"), 
-                new Vector2(34, 52), "r", 0.3f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(34, 52), "r", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiepulsefront"),
-                new Vector2(35, 55), "fp", 0.05f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(35, 55), "fp", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiepulseright"),
-                new Vector2(34, 52), "lp", 0.05f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(34, 52), "lp", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiepulseback"),
-                new Vector2(33, 52), "bp", 0.05f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(33, 52), "bp", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiepulseright"),
-                new Vector2(34, 52), "rp", 0.05f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(34, 52), "rp", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
             
             // Set initial view/animation

@@ -30,10 +30,10 @@ namespace Dungeon
         {
             Type = EnemyType.Boss;
 
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2front"), new Vector2(24, 24), "f", 0.3f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2right"), new Vector2(24, 24), "l", 0.3f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2back"), new Vector2(24, 24), "b", 0.3f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2right"), new Vector2(24, 24), "r", 0.3f, XNAnimationFrameDirection.Right, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2front"), new Vector2(24, 24), "f", 0.3f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2right"), new Vector2(24, 24), "l", 0.3f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2back"), new Vector2(24, 24), "b", 0.3f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2right"), new Vector2(24, 24), "r", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             SetView(SpriteView.Front);
@@ -214,16 +214,16 @@ namespace Dungeon
             // Constructor
             public Boss2Head()
             {
-                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headfront"), new Vector2(33, 40), "f", 1, XNAnimationFrameDirection.Right, false));
-                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headright"), new Vector2(36, 36), "l", 1, XNAnimationFrameDirection.Right, false));
-                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headback"), new Vector2(33, 36), "b", 1, XNAnimationFrameDirection.Right, false));
-                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headright"), new Vector2(36, 36), "r", 1, XNAnimationFrameDirection.Right, false));
+                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headfront"), new Vector2(33, 40), "f", 1, XNAnimationFrameDirection.RIGHT, false));
+                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headright"), new Vector2(36, 36), "l", 1, XNAnimationFrameDirection.RIGHT, false));
+                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headback"), new Vector2(33, 36), "b", 1, XNAnimationFrameDirection.RIGHT, false));
+                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headright"), new Vector2(36, 36), "r", 1, XNAnimationFrameDirection.RIGHT, false));
                 GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headfrontpulse"), new Vector2(35, 40), "f", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headrightpulse"), new Vector2(36, 36), "l", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headbackpulse"), new Vector2(35, 36), "b", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headrightpulse"), new Vector2(36, 36), "r", 0.1f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headfrontpulse"), new Vector2(35, 40), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headrightpulse"), new Vector2(36, 36), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headbackpulse"), new Vector2(35, 36), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss2headrightpulse"), new Vector2(36, 36), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
                 GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
                 SetView(SpriteView.Front);

@@ -78,7 +78,7 @@ namespace Dungeon
         {
             CurrentAnimation.Initialise(
                 content.Load<Texture2D>("Slot/Chest/slotcase"), new Vector2(30, 32), "idle",
-                0.1f, XNAnimationFrameDirection.Right, false);
+                0.1f, XNAnimationFrameDirection.RIGHT, false);
             Scale = new Vector2(10);
             Stop();
             slotBack = new XNSprite(content.Load<Texture2D>("Slot/Chest/slotback"));
@@ -86,7 +86,7 @@ namespace Dungeon
             reelSpin = new XNAnimatedSprite();
             reelSpin.CurrentAnimation.Initialise(
                 content.Load<Texture2D>("Slot/Chest/reelspin"), new Vector2(168, 158), "reelspin",
-                0.01f, XNAnimationFrameDirection.Right, true);
+                0.01f, XNAnimationFrameDirection.RIGHT, true);
 
             // Reel icons
             iconTextures = new Texture2D[13];

@@ -34,31 +34,31 @@ namespace Dungeon
 
 			AddAnimation(XN4DirectionSprite.SpriteView.FaceForward,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4"),
-					new Vector2(61, 58), "f", 0.1f, XNAnimationFrameDirection.Forward, true));
+					new Vector2(61, 58), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 			AddAnimation(XN4DirectionSprite.SpriteView.FaceRight,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4"),
-					new Vector2(61, 58), "l", 0.1f, XNAnimationFrameDirection.Forward, true));
+					new Vector2(61, 58), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 			AddAnimation(XN4DirectionSprite.SpriteView.FaceBackward,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4"),
-					new Vector2(61, 58), "b", 0.1f, XNAnimationFrameDirection.Forward, true));
+					new Vector2(61, 58), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 			AddAnimation(XN4DirectionSprite.SpriteView.FaceLeft,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4"),
-					new Vector2(61, 58), "r", 0.1f, XNAnimationFrameDirection.Forward, true));
+					new Vector2(61, 58), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 			GetAnimation(XN4DirectionSprite.SpriteView.FaceLeft, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 			// Attack
 			AddAnimation(XN4DirectionSprite.SpriteView.FaceForward,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4attack"),
-					new Vector2(89, 69), "fa", 0.1f, XNAnimationFrameDirection.Forward, true));
+					new Vector2(89, 69), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 			AddAnimation(XN4DirectionSprite.SpriteView.FaceRight,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4attack"),
-					new Vector2(89, 69), "la", 0.1f, XNAnimationFrameDirection.Forward, true));
+					new Vector2(89, 69), "la", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 			AddAnimation(XN4DirectionSprite.SpriteView.FaceBackward,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4attack"),
-					new Vector2(89, 69), "ba", 0.1f, XNAnimationFrameDirection.Forward, true));
+					new Vector2(89, 69), "ba", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 			AddAnimation(XN4DirectionSprite.SpriteView.FaceLeft,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4attack"),
-					new Vector2(89, 69), "ra", 0.1f, XNAnimationFrameDirection.Forward, true));
+					new Vector2(89, 69), "ra", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 			GetAnimation(XN4DirectionSprite.SpriteView.FaceLeft, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 			// Particle

@@ -77,7 +77,7 @@ namespace Dungeon
                     new Vector2(44, 80),
                     "fa",
                     0.5f,
-                    XNAnimationFrameDirection.FORWARD,
+                    XNAnimationFrameDirection.RIGHT,
                     false));
             // LEFT
             AddAnimation(SpriteView.LEFT,
@@ -86,7 +86,7 @@ namespace Dungeon
                     new Vector2(74, 49),
                     "la",
                     0.5f,
-                    XNAnimationFrameDirection.FORWARD,
+                    XNAnimationFrameDirection.RIGHT,
                     false));
             // UP
             AddAnimation(SpriteView.UP,
@@ -95,7 +95,7 @@ namespace Dungeon
                     new Vector2(40, 74),
                     "ba",
                     0.5f,
-                    XNAnimationFrameDirection.FORWARD,
+                    XNAnimationFrameDirection.RIGHT,
                     false));
             // RIGHT
             AddAnimation(SpriteView.RIGHT,
@@ -104,7 +104,7 @@ namespace Dungeon
                     new Vector2(74, 49),
                     "ra",
                     0.5f,
-                    XNAnimationFrameDirection.FORWARD,
+                    XNAnimationFrameDirection.RIGHT,
                     false));
             GetAnimation(SpriteView.LEFT, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
@@ -116,7 +116,7 @@ namespace Dungeon
                     new Vector2(37, 50),
                     "fb",
                     0.5f,
-                    XNAnimationFrameDirection.FORWARD,
+                    XNAnimationFrameDirection.RIGHT,
                     false));
             // LEFT
             AddAnimation(SpriteView.LEFT,
@@ -125,7 +125,7 @@ namespace Dungeon
                     new Vector2(40, 49),
                     "lb",
                     0.5f,
-                    XNAnimationFrameDirection.FORWARD,
+                    XNAnimationFrameDirection.RIGHT,
                     false));
             // UP
             AddAnimation(SpriteView.UP,
@@ -134,7 +134,7 @@ namespace Dungeon
                     new Vector2(35, 47),
                     "bb",
                     0.5f,
-                    XNAnimationFrameDirection.FORWARD,
+                    XNAnimationFrameDirection.RIGHT,
                     false));
             // RIGHT
             AddAnimation(SpriteView.RIGHT,
@@ -143,7 +143,7 @@ namespace Dungeon
                     new Vector2(40, 49),
                     "rb",
                     0.5f,
-                    XNAnimationFrameDirection.FORWARD,
+                    XNAnimationFrameDirection.RIGHT,
                     false));
             GetAnimation(SpriteView.LEFT, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 

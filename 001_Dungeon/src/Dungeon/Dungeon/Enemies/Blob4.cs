@@ -41,22 +41,22 @@ namespace Dungeon
             AddAnimation
             (
                     SpriteView.Front,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4appear"), new Vector2(51, 70), "fa", 0.1f, XNAnimationFrameDirection.TopToBottom, false)
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4appear"), new Vector2(51, 70), "fa", 0.1f, XNAnimationFrameDirection.DOWN, false)
             );
             AddAnimation
             (
                 SpriteView.Left,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4appear"), new Vector2(51, 70), "la", 0.1f, XNAnimationFrameDirection.TopToBottom, false)
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4appear"), new Vector2(51, 70), "la", 0.1f, XNAnimationFrameDirection.DOWN, false)
             );
             AddAnimation
             (
                 SpriteView.Back,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4appear"), new Vector2(51, 70), "ba", 0.1f, XNAnimationFrameDirection.TopToBottom, false)
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4appear"), new Vector2(51, 70), "ba", 0.1f, XNAnimationFrameDirection.DOWN, false)
             );
             AddAnimation
             (
                     SpriteView.Right,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4appear"), new Vector2(51, 70), "ra", 0.1f, XNAnimationFrameDirection.TopToBottom, false)
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4appear"), new Vector2(51, 70), "ra", 0.1f, XNAnimationFrameDirection.DOWN, false)
             );
             GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
@@ -64,22 +64,22 @@ namespace Dungeon
             AddAnimation
             (
                  SpriteView.Front,
-                 new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4"), new Vector2(51, 55), "f", 0.1f, XNAnimationFrameDirection.TopToBottom, true)
+                 new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4"), new Vector2(51, 55), "f", 0.1f, XNAnimationFrameDirection.DOWN, true)
             );
             AddAnimation
             (
                  SpriteView.Left,
-                 new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4"), new Vector2(51, 55), "l", 0.1f, XNAnimationFrameDirection.TopToBottom, true)
+                 new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4"), new Vector2(51, 55), "l", 0.1f, XNAnimationFrameDirection.DOWN, true)
             );
             AddAnimation
             (
                 SpriteView.Back,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4"), new Vector2(51, 55), "b", 0.1f, XNAnimationFrameDirection.TopToBottom, true)
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4"), new Vector2(51, 55), "b", 0.1f, XNAnimationFrameDirection.DOWN, true)
             );
             AddAnimation
             (
                     SpriteView.Right,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4"), new Vector2(51, 55), "r", 0.1f, XNAnimationFrameDirection.TopToBottom, true)
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4"), new Vector2(51, 55), "r", 0.1f, XNAnimationFrameDirection.DOWN, true)
             );
             GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
@@ -87,22 +87,22 @@ namespace Dungeon
             AddAnimation
             (
                  SpriteView.Front,
-                 new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4attack"), new Vector2(51, 55), "fa", 0.1f, XNAnimationFrameDirection.TopToBottom, true)
+                 new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4attack"), new Vector2(51, 55), "fa", 0.1f, XNAnimationFrameDirection.DOWN, true)
             );
             AddAnimation
             (
                  SpriteView.Left,
-                 new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4attack"), new Vector2(51, 55), "la", 0.1f, XNAnimationFrameDirection.TopToBottom, true)
+                 new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4attack"), new Vector2(51, 55), "la", 0.1f, XNAnimationFrameDirection.DOWN, true)
             );
             AddAnimation
             (
                 SpriteView.Back,
-                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4attack"), new Vector2(51, 55), "ba", 0.1f, XNAnimationFrameDirection.TopToBottom, true)
+                new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4attack"), new Vector2(51, 55), "ba", 0.1f, XNAnimationFrameDirection.DOWN, true)
             );
             AddAnimation
             (
                     SpriteView.Right,
-                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4attack"), new Vector2(51, 55), "ra", 0.1f, XNAnimationFrameDirection.TopToBottom, true)
+                    new XNAnimation(Content.Load<Texture2D>(@"Enemies/Textures/blob4attack"), new Vector2(51, 55), "ra", 0.1f, XNAnimationFrameDirection.DOWN, true)
             );
             GetAnimation(SpriteView.Right, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 

@@ -41,9 +41,9 @@ namespace Dungeon
         public void Initialise(Area area, Section section, float rotation)
         {
             Animations[(int)SpikeState.Out].Initialise(outTexture, new Vector2(158, 202), "out", 0.1f, 
-                XNAnimationFrameDirection.Forward, false);
+                XNAnimationFrameDirection.RIGHT, false);
             Animations[(int)SpikeState.In].Initialise(inTexture, new Vector2(158, 202), "in", 0.1f,
-                XNAnimationFrameDirection.Forward, false);
+                XNAnimationFrameDirection.RIGHT, false);
             SetAnimation((int)SpikeState.In);
             spikes = false;
             Position = section.Position + XNMath.DirectionFromAngle(rotation) * 20f;

@@ -31,15 +31,15 @@ namespace Dungeon
 
         public EvilChest()
         {
-            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chestwaking"), new Vector2(32, 30), "fw", 0.05f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chestwaking"), new Vector2(32, 30), "lw", 0.05f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chestwaking"), new Vector2(32, 30), "bw", 0.05f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chestwaking"), new Vector2(32, 30), "rw", 0.05f, XNAnimationFrameDirection.Forward, true)); GetAnimation(XN4DirectionSprite.SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chestwaking"), new Vector2(32, 30), "fw", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chestwaking"), new Vector2(32, 30), "lw", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chestwaking"), new Vector2(32, 30), "bw", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chestwaking"), new Vector2(32, 30), "rw", 0.05f, XNAnimationFrameDirection.RIGHT, true)); GetAnimation(XN4DirectionSprite.SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chest"), new Vector2(32, 35), "f", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chest"), new Vector2(32, 35), "l", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chest"), new Vector2(32, 35), "b", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chest"), new Vector2(32, 35), "r", 0.1f, XNAnimationFrameDirection.Forward, true)); GetAnimation(XN4DirectionSprite.SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chest"), new Vector2(32, 35), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chest"), new Vector2(32, 35), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chest"), new Vector2(32, 35), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/chest"), new Vector2(32, 35), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true)); GetAnimation(XN4DirectionSprite.SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 
             SetView(XN4DirectionSprite.SpriteView.Front);

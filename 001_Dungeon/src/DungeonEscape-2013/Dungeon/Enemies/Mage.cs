@@ -29,15 +29,15 @@ namespace Dungeon
 
         public Mage()
         {
-            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magefront"), new Vector2(39, 50), "f", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/mageright"), new Vector2(35, 51), "l", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/mageback"), new Vector2(45, 47), "b", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/mageright"), new Vector2(35, 51), "r", 0.1f, XNAnimationFrameDirection.Forward, true)); GetAnimation(XN4DirectionSprite.SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magefront"), new Vector2(39, 50), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/mageright"), new Vector2(35, 51), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/mageback"), new Vector2(45, 47), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/mageright"), new Vector2(35, 51), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true)); GetAnimation(XN4DirectionSprite.SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magefrontattack"), new Vector2(39, 48), "fa", 0.1f, XNAnimationFrameDirection.Forward, false));
-            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magerightattack"), new Vector2(35, 49), "la", 0.1f, XNAnimationFrameDirection.Forward, false));
-            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magebackattack"), new Vector2(45, 45), "ba", 0.1f, XNAnimationFrameDirection.Forward, false));
-            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magerightattack"), new Vector2(35, 49), "ra", 0.1f, XNAnimationFrameDirection.Forward, false)); GetAnimation(XN4DirectionSprite.SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magefrontattack"), new Vector2(39, 48), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magerightattack"), new Vector2(35, 49), "la", 0.1f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magebackattack"), new Vector2(45, 45), "ba", 0.1f, XNAnimationFrameDirection.RIGHT, false));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/magerightattack"), new Vector2(35, 49), "ra", 0.1f, XNAnimationFrameDirection.RIGHT, false)); GetAnimation(XN4DirectionSprite.SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             SetView(XN4DirectionSprite.SpriteView.Front);
             SetAnimation(0);

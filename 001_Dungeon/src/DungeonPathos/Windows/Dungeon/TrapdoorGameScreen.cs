@@ -418,7 +418,7 @@ namespace Dungeon
             public TrapdoorEnemy(ContentManager content)
             {
                 CurrentAnimation.Initialise(content.Load<Texture2D>("Trapdoor/enemy"), new Vector2(46, 40),
-                    "idle", 0.1f, XNAnimationFrameDirection.Horizontal, true);
+                    "idle", 0.1f, XNAnimationFrameDirection.RIGHT, true);
                 Scale = new Vector2(1.2f);
 
                 trail = new ParticleTrapdoorTrail(content.Load<Texture2D>("Particles/trail"), 50);
@@ -558,7 +558,7 @@ namespace Dungeon
             public TrapdoorFire(ContentManager content)
             {
                 CurrentAnimation.Initialise(content.Load<Texture2D>("Area/fire"), new Vector2(9, 14),
-                        "idle", XNMath.RandomBetween(0.1f, 0.2f), XNAnimationFrameDirection.Horizontal, true);
+                        "idle", XNMath.RandomBetween(0.1f, 0.2f), XNAnimationFrameDirection.RIGHT, true);
 
                 particles = new ParticleTrapdoorBlood(content.Load<Texture2D>("Particles/trail"), 1);
             }

@@ -304,41 +304,41 @@ namespace Dungeon
 
     private void LoadContent(ContentManager content)
     {
-      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontwithsword"), new Vector2(40, 78), "f", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49), "r", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backwithsword"), new Vector2(35, 66), "b", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49), "l", 0.05f, XNAnimationFrameDirection.Forwards, true));
+      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontwithsword"), new Vector2(40, 78), "f", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49), "r", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backwithsword"), new Vector2(35, 66), "b", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49), "l", 0.05f, XNAnimationFrameDirection.RIGHT, true));
       GetAnimation((int)SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontwalk"), new Vector2(39, 50), "fn", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightwalk"), new Vector2(35, 49), "rn", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backwalk"), new Vector2(45, 47), "bn", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightwalk"), new Vector2(35, 49), "ln", 0.05f, XNAnimationFrameDirection.Forwards, true));
+      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontwalk"), new Vector2(39, 50), "fn", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightwalk"), new Vector2(35, 49), "rn", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backwalk"), new Vector2(45, 47), "bn", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightwalk"), new Vector2(35, 49), "ln", 0.05f, XNAnimationFrameDirection.RIGHT, true));
       GetAnimation((int)SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontattack"), new Vector2(48, 96), "fs", 0.1f, XNAnimationFrameDirection.Forwards, false));
-      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightattack"), new Vector2(88, 47), "rs", 0.1f, XNAnimationFrameDirection.Forwards, false));
-      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backattack"), new Vector2(40, 92), "bs", 0.1f, XNAnimationFrameDirection.Forwards, false));
-      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightattack"), new Vector2(88, 47), "ls", 0.1f, XNAnimationFrameDirection.Forwards, false));
+      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontattack"), new Vector2(48, 96), "fs", 0.1f, XNAnimationFrameDirection.RIGHT, false));
+      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightattack"), new Vector2(88, 47), "rs", 0.1f, XNAnimationFrameDirection.RIGHT, false));
+      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backattack"), new Vector2(40, 92), "bs", 0.1f, XNAnimationFrameDirection.RIGHT, false));
+      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightattack"), new Vector2(88, 47), "ls", 0.1f, XNAnimationFrameDirection.RIGHT, false));
       GetAnimation((int)SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontaim"), new Vector2(33, 51), "fa", 0.1f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightaim"), new Vector2(70, 49), "ra", 0.1f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backaim"), new Vector2(34, 46), "ba", 0.1f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightaim"), new Vector2(70, 49), "la", 0.1f, XNAnimationFrameDirection.Forwards, true));
+      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontaim"), new Vector2(33, 51), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightaim"), new Vector2(70, 49), "ra", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backaim"), new Vector2(34, 46), "ba", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightaim"), new Vector2(70, 49), "la", 0.1f, XNAnimationFrameDirection.RIGHT, true));
       GetAnimation((int)SpriteView.Left, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontkey"), new Vector2(37, 50), "fk", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightkey"), new Vector2(55, 49), "rk", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backkey"), new Vector2(37, 47), "bk", 0.05f, XNAnimationFrameDirection.Forwards, true));
-      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightkey"), new Vector2(55, 49), "lk", 0.05f, XNAnimationFrameDirection.Forwards, true));
+      AddAnimation((int)SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/frontkey"), new Vector2(37, 50), "fk", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/rightkey"), new Vector2(55, 49), "rk", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/backkey"), new Vector2(37, 47), "bk", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+      AddAnimation((int)SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/rightkey"), new Vector2(55, 49), "lk", 0.05f, XNAnimationFrameDirection.RIGHT, true));
       GetAnimation((int)SpriteView.Left, 4).SpriteEffect = SpriteEffects.FlipHorizontally;
 
       SetAnimation(PlayerAnimations.WalkNoWeapon);
       SetView(SpriteView.Right);
       
       startKO = new XNAnimatedSprite();
-      startKO.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/startko"), new Vector2(58, 56), "startko", 1.5f, XNAnimationFrameDirection.Forwards, false);
+      startKO.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/startko"), new Vector2(58, 56), "startko", 1.5f, XNAnimationFrameDirection.RIGHT, false);
       startKO.Stop();
       startKO.SortLevel = 6;
 

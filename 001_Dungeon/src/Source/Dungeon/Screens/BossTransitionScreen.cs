@@ -72,7 +72,7 @@ namespace Dungeon
         /// </summary>
         public override void LoadContent()
         {
-            player.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49), "walk", 0.05f, XNAnimationFrameDirection.Forward, true);
+            player.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49), "walk", 0.05f, XNAnimationFrameDirection.RIGHT, true);
             player.Scale = new Vector2(5);
             player.Position = new Vector2(-player.Width, 360);
 

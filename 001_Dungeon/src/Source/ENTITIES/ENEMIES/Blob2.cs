@@ -43,30 +43,30 @@ namespace Dungeon
         {
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2appear"), new Vector2(57, 78),
-                "fa", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "fa", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2appear"), new Vector2(57, 78),
-                "la", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "la", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2appear"), new Vector2(57, 78),
-                "ba", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "ba", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2appear"), new Vector2(57, 78),
-                "ra", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "ra", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontal;
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63),
-                "f", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63),
-                "l", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63),
-                "b", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63),
-                "r", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontal;
 

@@ -31,42 +31,42 @@ namespace Dungeon
         {
             if (XNMath.Random.Next(2) == 1)
             {
-                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfront"), new Vector2(37, 52), "f", .1f, XNAnimationFrameDirection.Horizontal, true));
-                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright"), new Vector2(40, 51), "l", .1f, XNAnimationFrameDirection.Horizontal, true));
-                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterback"), new Vector2(35, 49), "b", .1f, XNAnimationFrameDirection.Horizontal, true));
-                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright"), new Vector2(40, 51), "r", .1f, XNAnimationFrameDirection.Horizontal, true));
+                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfront"), new Vector2(37, 52), "f", .1f, XNAnimationFrameDirection.RIGHT, true));
+                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright"), new Vector2(40, 51), "l", .1f, XNAnimationFrameDirection.RIGHT, true));
+                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterback"), new Vector2(35, 49), "b", .1f, XNAnimationFrameDirection.RIGHT, true));
+                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright"), new Vector2(40, 51), "r", .1f, XNAnimationFrameDirection.RIGHT, true));
                 this.GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfrontattack"), new Vector2(44, 80), "fa", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightattack"), new Vector2(74, 49), "la", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterbackattack"), new Vector2(40, 74), "ba", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightattack"), new Vector2(74, 49), "ra", .5f, XNAnimationFrameDirection.Horizontal, false));
+                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfrontattack"), new Vector2(44, 80), "fa", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightattack"), new Vector2(74, 49), "la", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterbackattack"), new Vector2(40, 74), "ba", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightattack"), new Vector2(74, 49), "ra", .5f, XNAnimationFrameDirection.RIGHT, false));
                 this.GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfrontblock"), new Vector2(37, 50), "fb", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightblock"), new Vector2(40, 49), "lb", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterbackblock"), new Vector2(35, 47), "bb", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightblock"), new Vector2(40, 49), "rb", .5f, XNAnimationFrameDirection.Horizontal, false));
+                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfrontblock"), new Vector2(37, 50), "fb", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightblock"), new Vector2(40, 49), "lb", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterbackblock"), new Vector2(35, 47), "bb", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightblock"), new Vector2(40, 49), "rb", .5f, XNAnimationFrameDirection.RIGHT, false));
                 this.GetAnimation(SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
             }
             else
             {
-                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfront2"), new Vector2(37, 52), "f", .1f, XNAnimationFrameDirection.Horizontal, true));
-                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright2"), new Vector2(40, 51), "l", .1f, XNAnimationFrameDirection.Horizontal, true));
-                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterback2"), new Vector2(35, 49), "b", .1f, XNAnimationFrameDirection.Horizontal, true));
-                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright2"), new Vector2(40, 51), "r", .1f, XNAnimationFrameDirection.Horizontal, true));
+                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfront2"), new Vector2(37, 52), "f", .1f, XNAnimationFrameDirection.RIGHT, true));
+                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright2"), new Vector2(40, 51), "l", .1f, XNAnimationFrameDirection.RIGHT, true));
+                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterback2"), new Vector2(35, 49), "b", .1f, XNAnimationFrameDirection.RIGHT, true));
+                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterright2"), new Vector2(40, 51), "r", .1f, XNAnimationFrameDirection.RIGHT, true));
                 this.GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfrontattack2"), new Vector2(44, 80), "fa", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightattack2"), new Vector2(74, 49), "la", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterbackattack2"), new Vector2(40, 74), "ba", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightattack2"), new Vector2(74, 49), "ra", .5f, XNAnimationFrameDirection.Horizontal, false));
+                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfrontattack2"), new Vector2(44, 80), "fa", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightattack2"), new Vector2(74, 49), "la", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterbackattack2"), new Vector2(40, 74), "ba", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightattack2"), new Vector2(74, 49), "ra", .5f, XNAnimationFrameDirection.RIGHT, false));
                 this.GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfrontblock2"), new Vector2(37, 50), "fb", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightblock2"), new Vector2(40, 49), "lb", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterbackblock2"), new Vector2(35, 47), "bb", .5f, XNAnimationFrameDirection.Horizontal, false));
-                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightblock2"), new Vector2(40, 49), "rb", .5f, XNAnimationFrameDirection.Horizontal, false));
+                this.AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterfrontblock2"), new Vector2(37, 50), "fb", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightblock2"), new Vector2(40, 49), "lb", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterbackblock2"), new Vector2(35, 47), "bb", .5f, XNAnimationFrameDirection.RIGHT, false));
+                this.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/fighterrightblock2"), new Vector2(40, 49), "rb", .5f, XNAnimationFrameDirection.RIGHT, false));
                 this.GetAnimation(SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
             }
 

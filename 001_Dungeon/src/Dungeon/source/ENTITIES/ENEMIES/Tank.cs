@@ -94,91 +94,91 @@ namespace Dungeon
         public Tank()
         {
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfront"), new Vector2(40, 52),
-                "f", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankright"), new Vector2(40, 51),
-                "l", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankback"), new Vector2(37, 49),
-                "b", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankright"), new Vector2(40, 51),
-                "r", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontal;
             
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontblock"), new Vector2(40, 50),
-                "fb", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "fb", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightblock"), new Vector2(40, 49),
-                "lb", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "lb", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankbackblock"), new Vector2(37, 47),
-                "bb", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "bb", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightblock"), new Vector2(40, 49),
-                "rb", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "rb", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontal;
 
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontattack"), new Vector2(44, 80),
-                "fa", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "fa", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightattack"), new Vector2(74, 49),
-                "la", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "la", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankbackattack"), new Vector2(40, 74),
-                "ba", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "ba", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightattack"), new Vector2(74, 49),
-                "ra", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "ra", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             GetAnimation(SpriteView.Right, 2).SpriteEffect = SpriteEffects.FlipHorizontal;
 
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontn"), new Vector2(37, 52),
-                "fn", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "fn", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightn"), new Vector2(40, 51),
-                "ln", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "ln", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankbackn"), new Vector2(35, 49),
-                "bn", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "bn", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightn"), new Vector2(40, 51),
-                "rn", 0.1f, XNAnimationFrameDirection.Forwards, true));
+                "rn", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             GetAnimation(SpriteView.Right, 3).SpriteEffect = SpriteEffects.FlipHorizontal;
 
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontattackn"), new Vector2(44, 80),
-                "fan", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "fan", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightattackn"), new Vector2(74, 49),
-                "lan", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "lan", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankbackattackn"), new Vector2(40, 74),
-                "ban", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "ban", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightattackn"), new Vector2(74, 49),
-                "ran", 0.1f, XNAnimationFrameDirection.Forwards, false));
+                "ran", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
             GetAnimation(SpriteView.Right, 4).SpriteEffect = SpriteEffects.FlipHorizontal;
 
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontblockn"), new Vector2(37, 50),
-                "fbn", 0.5f, XNAnimationFrameDirection.Forwards, false));
+                "fbn", 0.5f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightblockn"), new Vector2(40, 49),
-                "lbn", 0.5f, XNAnimationFrameDirection.Forwards, false));
+                "lbn", 0.5f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankbackblockn"), new Vector2(35, 47),
-                "bbn", 0.5f, XNAnimationFrameDirection.Forwards, false));
+                "bbn", 0.5f, XNAnimationFrameDirection.RIGHT, false));
 
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightblockn"), new Vector2(40, 49),
-                "rbn", 0.5f, XNAnimationFrameDirection.Forwards, false));
+                "rbn", 0.5f, XNAnimationFrameDirection.RIGHT, false));
 
             GetAnimation(SpriteView.Right, 5).SpriteEffect = SpriteEffects.FlipHorizontal;
 

@@ -86,11 +86,11 @@ namespace Dungeon
             Type = LightType.Torch;
             if (blue)
             {
-                CurrentAnimation.Initialise(lightBlueTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.Forwards, true);
+                CurrentAnimation.Initialise(lightBlueTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.RIGHT, true);
             }
             else
             {
-                CurrentAnimation.Initialise(lightTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.Forwards, true);
+                CurrentAnimation.Initialise(lightTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.RIGHT, true);
             }
             Initialise(position, rotation, area, section);
 
@@ -109,7 +109,7 @@ namespace Dungeon
         public void InitialiseSwitch(Vector2 position, float rotation, Area area, Section section)
         {
             Type = LightType.Switch;
-            CurrentAnimation.Initialise(switchTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.Forwards, true);
+            CurrentAnimation.Initialise(switchTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.RIGHT, true);
             Initialise(position, rotation, area, section);
 
             Scale = new Vector2(2f);
@@ -205,7 +205,7 @@ namespace Dungeon
 
         public void SwitchOn()
         {
-            CurrentAnimation.Initialise(switchActiveTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.Forwards, true);
+            CurrentAnimation.Initialise(switchActiveTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.RIGHT, true);
             Play(true);
 
             maskColour = new Color(220, 255, 220);
@@ -223,7 +223,7 @@ namespace Dungeon
 
         public void SwitchOff()
         {
-            CurrentAnimation.Initialise(switchTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.Forwards, true);
+            CurrentAnimation.Initialise(switchTexture, new Vector2(36f, 33f), "idle", 0.2f, XNAnimationFrameDirection.RIGHT, true);
             Play(true);
             maskColour = new Color(255, 220, 220);
             SwitchActive = false;

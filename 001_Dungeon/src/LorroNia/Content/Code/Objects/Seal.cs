@@ -26,7 +26,7 @@ namespace Dungeon
             base.Initialise(texture);
 
             glint = new XNAnimatedSprite();
-            glint.CurrentAnimation.Initialise(glintTexture, new Vector2(8f, 8f), "glint", 0.2f, XNAnimationFrameDirection.Forwards, true);
+            glint.CurrentAnimation.Initialise(glintTexture, new Vector2(8f, 8f), "glint", 0.2f, XNAnimationFrameDirection.RIGHT, true);
             glint.Scale = new Vector2(4f);
 
             this.Scale = new Vector2(4f);

@@ -48,20 +48,20 @@ namespace Dungeon
             if (XNMath.Random.Next(2) == 1)
             {
                 // Create animations for each view
-                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot"), new Vector2(48, 46), "f", 0.25f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot"), new Vector2(48, 46), "l", 0.25f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot"), new Vector2(48, 46), "b", 0.25f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot"), new Vector2(48, 46), "r", 0.25f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot"), new Vector2(48, 46), "f", 0.25f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot"), new Vector2(48, 46), "l", 0.25f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot"), new Vector2(48, 46), "b", 0.25f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot"), new Vector2(48, 46), "r", 0.25f, XNAnimationFrameDirection.RIGHT, true));
 
-                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright"), new Vector2(48, 46), "fu", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright"), new Vector2(48, 46), "lu", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright"), new Vector2(48, 46), "bu", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright"), new Vector2(48, 46), "ru", 0.1f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright"), new Vector2(48, 46), "fu", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright"), new Vector2(48, 46), "lu", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright"), new Vector2(48, 46), "bu", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright"), new Vector2(48, 46), "ru", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
-                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotfronttipped"), new Vector2(48, 50), "ft", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotrighttipped"), new Vector2(48, 51), "lt", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotbacktipped"), new Vector2(48, 48), "bt", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotrighttipped"), new Vector2(48, 51), "rt", 0.1f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotfronttipped"), new Vector2(48, 50), "ft", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotrighttipped"), new Vector2(48, 51), "lt", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotbacktipped"), new Vector2(48, 48), "bt", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotrighttipped"), new Vector2(48, 51), "rt", 0.1f, XNAnimationFrameDirection.RIGHT, true));
                 GetAnimation(SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
                 parts = new PotPart[3];
@@ -71,30 +71,30 @@ namespace Dungeon
             else
             {
                 // Create animations for each view
-                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2"), new Vector2(48, 46), "f", 0.25f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2"), new Vector2(48, 46), "l", 0.25f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2"), new Vector2(48, 46), "b", 0.25f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2"), new Vector2(48, 46), "r", 0.25f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2"), new Vector2(48, 46), "f", 0.25f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2"), new Vector2(48, 46), "l", 0.25f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2"), new Vector2(48, 46), "b", 0.25f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2"), new Vector2(48, 46), "r", 0.25f, XNAnimationFrameDirection.RIGHT, true));
 
-                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright2"), new Vector2(48, 46), "fu", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright2"), new Vector2(48, 46), "lu", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright2"), new Vector2(48, 46), "bu", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright2"), new Vector2(48, 46), "ru", 0.1f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright2"), new Vector2(48, 46), "fu", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright2"), new Vector2(48, 46), "lu", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright2"), new Vector2(48, 46), "bu", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotupright2"), new Vector2(48, 46), "ru", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
-                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotfronttipped2"), new Vector2(48, 50), "ft", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotrighttipped2"), new Vector2(48, 51), "lt", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotbacktipped2"), new Vector2(48, 48), "bt", 0.1f, XNAnimationFrameDirection.Right, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotrighttipped2"), new Vector2(48, 51), "rt", 0.1f, XNAnimationFrameDirection.Right, true));
+                AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotfronttipped2"), new Vector2(48, 50), "ft", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotrighttipped2"), new Vector2(48, 51), "lt", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotbacktipped2"), new Vector2(48, 48), "bt", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppotrighttipped2"), new Vector2(48, 51), "rt", 0.1f, XNAnimationFrameDirection.RIGHT, true));
                 GetAnimation(SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
                 parts = new PotPart[3];
                 for (int i = 0; i < 3; ++i)
                     parts[i] = new PotPart(Enemy.Content.Load<Texture2D>("Enemies/Textures/imppot2part" + i)); 
             }
-            AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imp2F"), new Vector2(22, 26), "fi", 0.05f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imp2R"), new Vector2(20, 26), "li", 0.05f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imp2B"), new Vector2(22, 26), "bi", 0.05f, XNAnimationFrameDirection.Right, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imp2R"), new Vector2(20, 26), "ri", 0.05f, XNAnimationFrameDirection.Right, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imp2F"), new Vector2(22, 26), "fi", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imp2R"), new Vector2(20, 26), "li", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imp2B"), new Vector2(22, 26), "bi", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/imp2R"), new Vector2(20, 26), "ri", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Left, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
             SetView(SpriteView.Front);
             SetAnimation(0);
