@@ -227,8 +227,8 @@ namespace Dungeon
 
             time = TimeSpan.FromMinutes(3);
 
-            minutesText = new XNTextE(timerFont, "03:", new Vector2(ScreenManager.SafeArea.Center.X - 70, 130), 0, new Vector2(2, 3), new Color(0.2f, 0.2f, 0.2f, 0.2f), XNTextAlignment.Center);
-            secondsText = new XNTextE(timerFont, "00", new Vector2(ScreenManager.SafeArea.Center.X + 80, 130), 0, new Vector2(2, 3), new Color(0.2f, 0.2f, 0.2f, 0.2f), XNTextAlignment.Center);
+            minutesText = new XNTextE(timerFont, "03:", new Vector2(ScreenManager.SafeArea.Center.X - 70, 130), 0, new Vector2(2, 3), new Color(0.2f, 0.2f, 0.2f, 0.2f), XNTextAlignment.Centered);
+            secondsText = new XNTextE(timerFont, "00", new Vector2(ScreenManager.SafeArea.Center.X + 80, 130), 0, new Vector2(2, 3), new Color(0.2f, 0.2f, 0.2f, 0.2f), XNTextAlignment.Centered);
 
             mayhemScore = new XNText("0", new Vector2(ScreenManager.SafeArea.Left + 100, ScreenManager.SafeArea.Top), ScreenManager.Fonts["menufont"]);
             mayhemLevelText = new XNText("level", new Vector2(ScreenManager.SafeArea.Left, ScreenManager.SafeArea.Top), ScreenManager.Fonts["menufont"])
@@ -401,7 +401,7 @@ namespace Dungeon
 
         public void ShowInstruction(string text, Vector2 position)
         {
-            instruction.Initialise(text, position, 0, new Vector2(0.75f), Color.White, XNTextAlignment.Center);
+            instruction.Initialise(text, position, 0, new Vector2(0.75f), Color.White, XNTextAlignment.Centered);
             InstructionVisible = true;
         }
 

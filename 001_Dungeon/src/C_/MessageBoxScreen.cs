@@ -33,10 +33,10 @@ namespace Dungeon
         /// </summary>
         public MessageBoxScreen(string message, bool okOnly)
         {
-            this.message = new XNTextE(message, Vector2.Zero, new Vector2(0.8f), Color.White, XNTextAlignment.Center);
+            this.message = new XNTextE(message, Vector2.Zero, new Vector2(0.8f), Color.White, XNTextAlignment.Centered);
 
             string text = okOnly ? "[A] OK" : "[A] OK      [B] CANCEL";
-            usage = new XNTextE(text, Vector2.Zero, new Vector2(1), Color.White, XNTextAlignment.Center);
+            usage = new XNTextE(text, Vector2.Zero, new Vector2(1), Color.White, XNTextAlignment.Centered);
             
             IsPopup = true;
 

@@ -96,7 +96,7 @@ namespace Dungeon
             time = TimeSpan.FromSeconds(XNMath.RandomBetween(2, 5));
 
             gamertagText.Initialise(gamertag, new Vector2(Position.X, Position.Y - 40),
-                0, new Vector2(0.6f), Color.White, XNTextAlignment.Center);
+                0, new Vector2(0.6f), Color.White, XNTextAlignment.Centered);
 
             Finished = false;
         }

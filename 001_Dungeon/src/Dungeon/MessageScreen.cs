@@ -59,8 +59,8 @@ namespace Dungeon
             p2 = new Vector2(1680.0f, ScreenManager.SafeArea.Center.Y);
             p3 = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 50.0f);
             p4 = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y);
-            text1.Initialise(s1, p1, 0.0f, Vector2.One, Color.White, XNTextAlignment.Center);
-            text2.Initialise(s2, p2, 0.0f, Vector2.One, Color.White, XNTextAlignment.Center);
+            text1.Initialise(s1, p1, 0.0f, Vector2.One, Color.White, XNTextAlignment.Centered);
+            text2.Initialise(s2, p2, 0.0f, Vector2.One, Color.White, XNTextAlignment.Centered);
 
             announce = true;
 

@@ -28,8 +28,8 @@ namespace Dungeon
             this.IsPopup = true;
             choice1 = new XNSprite(content.Load<Texture2D>("Menu/moralchoicegood"));
             choice2 = new XNSprite(content.Load<Texture2D>("Menu/moralchoiceevil"));
-            description = new XNTextE("Choose the mark you wish to leave for\n\nothers that dare to enter the dungeon", new Vector2(0), new Vector2(0.7f), Color.White, XNTextAlignment.Centre);
-            select = new XNTextE("[A] Choose", new Vector2(0), new Vector2(1), Color.White, XNTextAlignment.Centre);
+            description = new XNTextE("Choose the mark you wish to leave for\n\nothers that dare to enter the dungeon", new Vector2(0), new Vector2(0.7f), Color.White, XNTextAlignment.Centered);
+            select = new XNTextE("[A] Choose", new Vector2(0), new Vector2(1), Color.White, XNTextAlignment.Centered);
             sound = content.Load<SoundEffect>("Sounds/mark");
         }
 

@@ -54,7 +54,7 @@ namespace Dungeon
             this.TransitionOffTime = TimeSpan.Zero;
 
             this.message = message;
-            this.text = new XNTextE("", new Vector2(GlobalVariables.ScreenWidth / 2, GlobalVariables.ScreenHeight / 2), XNTextAlignment.Centre);
+            this.text = new XNTextE("", new Vector2(GlobalVariables.ScreenWidth / 2, GlobalVariables.ScreenHeight / 2), XNTextAlignment.Centered);
         }
 
 

@@ -23,10 +23,10 @@ namespace Dungeon
 
         public override void Initialise()
         {
-            created = new XNTextE("CREATED BY", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 100), new Vector2(1.5f), Color.Gray, XNTextAlignment.Centre);
-            me = new XNTextE("ALEX MORGAN", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 30), new Vector2(1f), Color.White, XNTextAlignment.Centre);
-            website = new XNTextE("www.game-studio.example", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 50), new Vector2(.6f), Color.White, XNTextAlignment.Centre);
-            twitter = new XNTextE("Follow me on Twitter @example_dev ", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 100), new Vector2(.6f), Color.White, XNTextAlignment.Centre);
+            created = new XNTextE("CREATED BY", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 100), new Vector2(1.5f), Color.Gray, XNTextAlignment.Centered);
+            me = new XNTextE("ALEX MORGAN", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 30), new Vector2(1f), Color.White, XNTextAlignment.Centered);
+            website = new XNTextE("www.game-studio.example", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 50), new Vector2(.6f), Color.White, XNTextAlignment.Centered);
+            twitter = new XNTextE("Follow me on Twitter @example_dev ", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 100), new Vector2(.6f), Color.White, XNTextAlignment.Centered);
             next = new XNTextE("[A] Next", new Vector2(ScreenManager.SafeArea.Right - 300, ScreenManager.SafeArea.Bottom - 30), new Vector2(1f), Color.White);
 
             base.Initialise();

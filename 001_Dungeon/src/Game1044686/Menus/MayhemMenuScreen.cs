@@ -115,7 +115,7 @@ namespace Dungeon
         public override void Initialise()
         {
             back = new XNTextE("[B] Back", new Vector2(0), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
-            copyright = new XNTextE("(C)2012 valvonia. All rights reserved.", new Vector2(0), new Vector2(0.5f), Color.Gray, XNTextAlignment.Center);
+            copyright = new XNTextE("(C)2012 valvonia. All rights reserved.", new Vector2(0), new Vector2(0.5f), Color.Gray, XNTextAlignment.Centered);
             MenuEntriesStartPosition = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 30);
 
             MenuEntry playMenuEntry = new MenuEntry("PLAY", this);

@@ -27,7 +27,7 @@ namespace Dungeon
             back = new XNTextE("[B] BACK", new Vector2(ScreenManager.SafeArea.Right - 250, ScreenManager.SafeArea.Bottom - 45),
                                            new Vector2(1),
                                            Color.White,
-                                           XNTextAlignment.LEFT);
+                                           XNTextAlignment.Left);
         }
 
         public override void Draw(GameTime gameTime)

@@ -105,10 +105,10 @@ namespace Dungeon
             ability = new XNSprite();
 
             SpriteFont font = content.Load<SpriteFont>("Fonts/PixelSpriteFont");
-            countdownText = new XNTextE(font, "", new Vector2(640, 360), 0, new Vector2(5), Color.White, XNTextAlignment.Center);
-            firesRemainingText = new XNTextE(" Fires Remaining", new Vector2(700, 75), new Vector2(1), Color.White, XNTextAlignment.Center);
-            remainingText = new XNTextE("", new Vector2(450, 75), new Vector2(2), Color.Orange, XNTextAlignment.Center);
-            getText = new XNTextE("Get the ability!", new Vector2(640, 75), new Vector2(1.5f), Color.White, XNTextAlignment.Center);
+            countdownText = new XNTextE(font, "", new Vector2(640, 360), 0, new Vector2(5), Color.White, XNTextAlignment.Centered);
+            firesRemainingText = new XNTextE(" Fires Remaining", new Vector2(700, 75), new Vector2(1), Color.White, XNTextAlignment.Centered);
+            remainingText = new XNTextE("", new Vector2(450, 75), new Vector2(2), Color.Orange, XNTextAlignment.Centered);
+            getText = new XNTextE("Get the ability!", new Vector2(640, 75), new Vector2(1.5f), Color.White, XNTextAlignment.Centered);
 
             countdownSound = content.Load<SoundEffect>("Sounds/countdown");
             extinguishSound = content.Load<SoundEffect>("Sounds/fire");

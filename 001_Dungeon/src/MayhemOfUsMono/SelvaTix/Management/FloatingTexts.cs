@@ -104,13 +104,13 @@ namespace Dungeon
                 switch (style)
                 {
                     case FloatingTextStyle.None:
-                        ft.Initialise(text, position, 0f, new Vector2(scale), colour, XNTextAlignment.Center, style);
+                        ft.Initialise(text, position, 0f, new Vector2(scale), colour, XNTextAlignment.Centered, style);
                         break;
                     case FloatingTextStyle.Expand:
-                        ft.Initialise(text, position, 0f, new Vector2(scale, scale * 0.1f), colour, XNTextAlignment.Center, style);
+                        ft.Initialise(text, position, 0f, new Vector2(scale, scale * 0.1f), colour, XNTextAlignment.Centered, style);
                         break;
                     case FloatingTextStyle.Bounce:
-                        ft.Initialise(text, position, 0f, new Vector2(scale), colour, XNTextAlignment.Center, style);
+                        ft.Initialise(text, position, 0f, new Vector2(scale), colour, XNTextAlignment.Centered, style);
                         break;
                 }
                 return ft;

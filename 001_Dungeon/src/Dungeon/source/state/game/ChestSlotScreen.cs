@@ -79,15 +79,15 @@ namespace Dungeon
         {
             base.Initialise();
 
-            title = new XN.XNTextE("Chest Bonus", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 250), Vector2.One, Color.White, XN.XNTextAlignment.Center);
-            spinsText = new XN.XNTextE("Chances", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 150), Vector2.One, Color.White, XN.XNTextAlignment.Center);
-            stopText = new XN.XNTextE("[A] Stop", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 100), Vector2.One, Color.White, XN.XNTextAlignment.Center);
+            title = new XN.XNTextE("Chest Bonus", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 250), Vector2.One, Color.White, XN.XNTextAlignment.Centered);
+            spinsText = new XN.XNTextE("Chances", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 150), Vector2.One, Color.White, XN.XNTextAlignment.Centered);
+            stopText = new XN.XNTextE("[A] Stop", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 100), Vector2.One, Color.White, XN.XNTextAlignment.Centered);
 
             spinText = new XN.XNTextE[4];
             for (int s = 0; s < 4; s++)
             {
                 Color col = s == 0 ? Color.Red : Color.Gray;
-                spinText[s] = new XN.XNTextE(s.ToString(), new Vector2(ScreenManager.SafeArea.Center.X - 150 + (s * 100), ScreenManager.SafeArea.Center.Y), new Vector2(2, 4), col, XN.XNTextAlignment.Center);
+                spinText[s] = new XN.XNTextE(s.ToString(), new Vector2(ScreenManager.SafeArea.Center.X - 150 + (s * 100), ScreenManager.SafeArea.Center.Y), new Vector2(2, 4), col, XN.XNTextAlignment.Centered);
             }
         }
 
