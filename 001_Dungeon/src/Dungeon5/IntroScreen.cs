@@ -146,7 +146,7 @@ namespace Dungeon
 
             if(drawCorrection)
             {
-                correction.Colour=new Color(TransitionAlpha, 0, 0, TransitionAlpha);
+                correction.Colour=new Color((int)TransitionAlpha, 0, 0, TransitionAlpha);
                 correction.Draw(batch);
             }
 

@@ -155,7 +155,7 @@ namespace Dungeon
         {
             base.Update(gameTime, screenHasFocus, false);
 
-            if (ScreenState == XN.XNScreenState.Visible)
+            if (ScreenState == XN.XNScreenState.Active)
             {
                 if (announce)
                 {
