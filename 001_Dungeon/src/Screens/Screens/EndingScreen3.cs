@@ -60,7 +60,7 @@ namespace Dungeon
             sky = new XNScrollingLayer(ScreenManager.GraphicsDevice.Viewport);
             sky.AddSprite(new XNSprite(content.Load<Texture2D>("Menu/endsky")), false);
             sky.AddSprite(new XNSprite(content.Load<Texture2D>("Menu/endsky")), false);
-            sky.Initialise(XNScrollingLayer.ScrollDirection.UP, true);
+            sky.Initialise(XNScrollingLayer.ScrollDirection.Up, true);
 
             base.LoadContent();
         }

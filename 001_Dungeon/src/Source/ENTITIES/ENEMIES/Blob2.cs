@@ -54,7 +54,7 @@ namespace Dungeon
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2appear"), new Vector2(57, 78),
                 "ra", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
-            GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontal;
+            GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63),
                 "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
@@ -68,7 +68,7 @@ namespace Dungeon
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63),
                 "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
-            GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontal;
+            GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             //set inital view and animation
             SetView(SpriteView.Front);

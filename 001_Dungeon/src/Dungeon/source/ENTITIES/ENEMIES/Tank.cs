@@ -105,7 +105,7 @@ namespace Dungeon
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankright"), new Vector2(40, 51),
                 "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
-            GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontal;
+            GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
             
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontblock"), new Vector2(40, 50),
@@ -120,7 +120,7 @@ namespace Dungeon
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightblock"), new Vector2(40, 49),
                 "rb", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
-            GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontal;
+            GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontattack"), new Vector2(44, 80),
@@ -135,7 +135,7 @@ namespace Dungeon
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightattack"), new Vector2(74, 49),
                 "ra", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
-            GetAnimation(SpriteView.Right, 2).SpriteEffect = SpriteEffects.FlipHorizontal;
+            GetAnimation(SpriteView.Right, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontn"), new Vector2(37, 52),
@@ -150,7 +150,7 @@ namespace Dungeon
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightn"), new Vector2(40, 51),
                 "rn", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
-            GetAnimation(SpriteView.Right, 3).SpriteEffect = SpriteEffects.FlipHorizontal;
+            GetAnimation(SpriteView.Right, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontattackn"), new Vector2(44, 80),
@@ -165,7 +165,7 @@ namespace Dungeon
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightattackn"), new Vector2(74, 49),
                 "ran", 0.1f, XNAnimationFrameDirection.RIGHT, false));
 
-            GetAnimation(SpriteView.Right, 4).SpriteEffect = SpriteEffects.FlipHorizontal;
+            GetAnimation(SpriteView.Right, 4).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankfrontblockn"), new Vector2(37, 50),
@@ -180,7 +180,7 @@ namespace Dungeon
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/tankrightblockn"), new Vector2(40, 49),
                 "rbn", 0.5f, XNAnimationFrameDirection.RIGHT, false));
 
-            GetAnimation(SpriteView.Right, 5).SpriteEffect = SpriteEffects.FlipHorizontal;
+            GetAnimation(SpriteView.Right, 5).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             shield = new XNSprite(Content.Load<Texture2D>("Enemies/Textures/tankshield"));
             shield.Scale = new Vector2(2.0f);
