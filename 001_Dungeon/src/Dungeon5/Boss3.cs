@@ -66,12 +66,12 @@ namespace Dungeon
         {
             Type = EnemyType.Boss;
 
-            AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3side"), new Vector2(43, 48), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(SpriteView.Up, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3front"), new Vector2(46, 40), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3side"), new Vector2(43, 48), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(SpriteView.Down, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3front"), new Vector2(46, 40), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-            GetAnimation(SpriteView.Up, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
-            SetView(SpriteView.Left);
+            AddAnimation(SpriteView.Front, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3side"), new Vector2(43, 48), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3front"), new Vector2(46, 40), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3side"), new Vector2(43, 48), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Enemy.Content.Load<Texture2D>("Enemies/Textures/boss3front"), new Vector2(46, 40), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+            SetView(SpriteView.Front);
             SetAnimation(0);
 
             trail = new ParticleTrail(Enemy.Content.Load<Texture2D>("Particles/trail"), 50);
@@ -109,7 +109,7 @@ namespace Dungeon
             speed = 0.1f;
             Health = 200;
 
-            SetView(SpriteView.Left);
+            SetView(SpriteView.Front);
             SetAnimation(0);
             Play(true);
 

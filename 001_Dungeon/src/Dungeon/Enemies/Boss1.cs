@@ -28,23 +28,23 @@ namespace Dungeon
         public Boss1()
         {
             Type = EnemyType.Boss;
-            AddAnimation(XN4DirectionSprite.SpriteView.N, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1front"), new Vector2(39f, 50f), "fs", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.E, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1right"), new Vector2(35f, 51f), "ls", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.S, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1back"), new Vector2(45f, 47f), "bs", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.W, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1right"), new Vector2(35f, 51f), "rs", 0.2f));
-            GetAnimation(XN4DirectionSprite.SpriteView.E, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1front"), new Vector2(39f, 50f), "fs", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1right"), new Vector2(35f, 51f), "ls", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1back"), new Vector2(45f, 47f), "bs", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1right"), new Vector2(35f, 51f), "rs", 0.2f));
+            GetAnimation(XN4DirectionSprite.SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.N, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1front"), new Vector2(39f, 50f), "f", 0.1f));
-            AddAnimation(XN4DirectionSprite.SpriteView.E, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1right"), new Vector2(35f, 51f), "l", 0.1f));
-            AddAnimation(XN4DirectionSprite.SpriteView.S, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1back"), new Vector2(45f, 47f), "b", 0.1f));
-            AddAnimation(XN4DirectionSprite.SpriteView.W, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1right"), new Vector2(35f, 51f), "r", 0.1f));
-            GetAnimation(XN4DirectionSprite.SpriteView.E, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1front"), new Vector2(39f, 50f), "f", 0.1f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1right"), new Vector2(35f, 51f), "l", 0.1f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1back"), new Vector2(45f, 47f), "b", 0.1f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1right"), new Vector2(35f, 51f), "r", 0.1f));
+            GetAnimation(XN4DirectionSprite.SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.N, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1frontattack"), new Vector2(39f, 48f), "fa", 0.1f, false));
-            AddAnimation(XN4DirectionSprite.SpriteView.E, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1rightattack"), new Vector2(35f, 49f), "la", 0.1f, false));
-            AddAnimation(XN4DirectionSprite.SpriteView.S, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1backattack"), new Vector2(45f, 45f), "ba", 0.1f, false));
-            AddAnimation(XN4DirectionSprite.SpriteView.W, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1rightattack"), new Vector2(35f, 49f), "ra", 0.1f, false));
-            GetAnimation(XN4DirectionSprite.SpriteView.E, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1frontattack"), new Vector2(39f, 48f), "fa", 0.1f, false));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1rightattack"), new Vector2(35f, 49f), "la", 0.1f, false));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1backattack"), new Vector2(45f, 45f), "ba", 0.1f, false));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss1rightattack"), new Vector2(35f, 49f), "ra", 0.1f, false));
+            GetAnimation(XN4DirectionSprite.SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             projectiles = new XNPool<MageProjectileCluster>(3);
 
@@ -72,7 +72,7 @@ namespace Dungeon
             fleeTime = TimeSpan.Zero;
             teleportTime = TimeSpan.Zero;
             changeAnimation = true;
-            SetView(XN4DirectionSprite.SpriteView.E);
+            SetView(XN4DirectionSprite.SpriteView.Left);
 
             pause = true;
             pauseTime = TimeSpan.Zero;

@@ -26,27 +26,27 @@ namespace Dungeon
 
         public Sloth()
         {
-            AddAnimation(XN4DirectionSprite.SpriteView.N, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothfront"), new Vector2(63f, 68f), "f", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.E, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothright"), new Vector2(63f, 68f), "l", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.S, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothback"), new Vector2(63f, 68f), "b", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.W, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothright"), new Vector2(63f, 68f), "r", 0.2f));
-            GetAnimation(XN4DirectionSprite.SpriteView.E, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothfront"), new Vector2(63f, 68f), "f", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothright"), new Vector2(63f, 68f), "l", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothback"), new Vector2(63f, 68f), "b", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothright"), new Vector2(63f, 68f), "r", 0.2f));
+            GetAnimation(XN4DirectionSprite.SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.N, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothchargefront"), new Vector2(63f, 68f), "fc", 0.05f));
-            AddAnimation(XN4DirectionSprite.SpriteView.E, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothchargeright"), new Vector2(63f, 68f), "lc", 0.05f));
-            AddAnimation(XN4DirectionSprite.SpriteView.S, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothchargeback"), new Vector2(63f, 68f), "bc", 0.05f));
-            AddAnimation(XN4DirectionSprite.SpriteView.W, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothchargeright"), new Vector2(63f, 68f), "rc", 0.05f));
-            GetAnimation(XN4DirectionSprite.SpriteView.E, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothchargefront"), new Vector2(63f, 68f), "fc", 0.05f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothchargeright"), new Vector2(63f, 68f), "lc", 0.05f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothchargeback"), new Vector2(63f, 68f), "bc", 0.05f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothchargeright"), new Vector2(63f, 68f), "rc", 0.05f));
+            GetAnimation(XN4DirectionSprite.SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.N, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothdazedfront"), new Vector2(63f, 68f), "fd", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.E, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothdazedright"), new Vector2(63f, 68f), "ld", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.S, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothdazedback"), new Vector2(63f, 68f), "bd", 0.2f));
-            AddAnimation(XN4DirectionSprite.SpriteView.W, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothdazedright"), new Vector2(63f, 68f), "rd", 0.2f));
-            GetAnimation(XN4DirectionSprite.SpriteView.E, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothdazedfront"), new Vector2(63f, 68f), "fd", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothdazedright"), new Vector2(63f, 68f), "ld", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothdazedback"), new Vector2(63f, 68f), "bd", 0.2f));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/slothdazedright"), new Vector2(63f, 68f), "rd", 0.2f));
+            GetAnimation(XN4DirectionSprite.SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             Scale = new Vector2(2f);
 
-            SetView(XN4DirectionSprite.SpriteView.N);
+            SetView(XN4DirectionSprite.SpriteView.Front);
             SetAnimation(0);
 
             dazedSprite = new XNSprite(Content.Load<Texture2D>("Player/dazed"));

@@ -463,7 +463,7 @@ namespace Dungeon
         {
             if(angle < 45 || angle > 315)
             {
-                SetView(SpriteView.Up);
+                SetView(SpriteView.Back);
             }
             else if(angle < 135)
             {
@@ -471,7 +471,7 @@ namespace Dungeon
             }
             else if(angle < 225)
             {
-                SetView(SpriteView.Down);
+                SetView(SpriteView.Front);
             }
             else
             {

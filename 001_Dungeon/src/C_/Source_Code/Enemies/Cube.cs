@@ -12,19 +12,19 @@ namespace Dungeon
         #region Construction
         public Cube()
         {
-            AddAnimation(SpriteView.Forward, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cube"), new Vector2(23, 25), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cube"), new Vector2(23, 25), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cube"), new Vector2(23, 25), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cube"), new Vector2(23, 25), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cube"), new Vector2(23, 25), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(SpriteView.Forward, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cubeattack"), new Vector2(25, 28), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cubeattack"), new Vector2(25, 28), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cubeattack"), new Vector2(25, 28), "la", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cubeattack"), new Vector2(25, 28), "ba", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/cubeattack"), new Vector2(25, 28), "ra", 0.1f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            SetView(SpriteView.Forward);
+            SetView(SpriteView.Front);
             SetAnimation(0);
 
             Scale = new Vector2(2);

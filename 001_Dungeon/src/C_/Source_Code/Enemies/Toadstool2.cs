@@ -11,12 +11,12 @@ namespace Dungeon
         #region Construction
         public Toadstool2()
         {
-            AddAnimation(SpriteView.Forward, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool2"), new Vector2(69, 72), "f", 0.15f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool2"), new Vector2(69, 72), "f", 0.15f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool2"), new Vector2(69, 72), "l", 0.15f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool2"), new Vector2(69, 72), "b", 0.15f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/toadstool2"), new Vector2(69, 72), "r", 0.15f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
-            SetView(SpriteView.Forward);
+            SetView(SpriteView.Front);
             SetAnimation(0);
 
             projectiles = new XNPool<Projectile>(12);

@@ -28,32 +28,32 @@ namespace Dungeon
             : base()
         {
 
-            AddAnimation(XN4DirectionSprite.SpriteView.Side, new XNAnimation(Content.Load<Texture2D>("Player/chestside0"), new Vector2(25, 35), "f", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Player/chestfront0"), new Vector2(30, 30), "r", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Behind, new XNAnimation(Content.Load<Texture2D>("Player/chestside0"), new Vector2(25, 35), "b", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Reversed, new XNAnimation(Content.Load<Texture2D>("Player/chestfront0"), new Vector2(30, 30), "l", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            GetAnimation(XN4DirectionSprite.SpriteView.Reversed, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Player/chestside0"), new Vector2(25, 35), "f", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Player/chestfront0"), new Vector2(30, 30), "r", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Player/chestside0"), new Vector2(25, 35), "b", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Player/chestfront0"), new Vector2(30, 30), "l", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            GetAnimation(XN4DirectionSprite.SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.Side, new XNAnimation(Content.Load<Texture2D>("Player/chestside1"), new Vector2(25, 35), "f1", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Player/chestfront1"), new Vector2(30, 30), "r1", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Behind, new XNAnimation(Content.Load<Texture2D>("Player/chestside1"), new Vector2(25, 35), "b1", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Reversed, new XNAnimation(Content.Load<Texture2D>("Player/chestfront1"), new Vector2(30, 30), "l1", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            GetAnimation(XN4DirectionSprite.SpriteView.Reversed, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Player/chestside1"), new Vector2(25, 35), "f1", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Player/chestfront1"), new Vector2(30, 30), "r1", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Player/chestside1"), new Vector2(25, 35), "b1", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Player/chestfront1"), new Vector2(30, 30), "l1", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            GetAnimation(XN4DirectionSprite.SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.Side, new XNAnimation(Content.Load<Texture2D>("Player/chestside2"), new Vector2(25, 35), "f2", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Player/chestfront2"), new Vector2(30, 30), "r2", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Behind, new XNAnimation(Content.Load<Texture2D>("Player/chestside2"), new Vector2(25, 35), "b2", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Reversed, new XNAnimation(Content.Load<Texture2D>("Player/chestfront2"), new Vector2(30, 30), "l2", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            GetAnimation(XN4DirectionSprite.SpriteView.Reversed, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Player/chestside2"), new Vector2(25, 35), "f2", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Player/chestfront2"), new Vector2(30, 30), "r2", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Player/chestside2"), new Vector2(25, 35), "b2", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Player/chestfront2"), new Vector2(30, 30), "l2", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            GetAnimation(XN4DirectionSprite.SpriteView.Right, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(XN4DirectionSprite.SpriteView.Side, new XNAnimation(Content.Load<Texture2D>("Player/chestside3"), new Vector2(25, 35), "f3", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Player/chestfront3"), new Vector2(30, 30), "r3", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Behind, new XNAnimation(Content.Load<Texture2D>("Player/chestside3"), new Vector2(25, 35), "b3", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            AddAnimation(XN4DirectionSprite.SpriteView.Reversed, new XNAnimation(Content.Load<Texture2D>("Player/chestfront3"), new Vector2(30, 30), "l3", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-            GetAnimation(XN4DirectionSprite.SpriteView.Reversed, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
+            AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Player/chestside3"), new Vector2(25, 35), "f3", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Player/chestfront3"), new Vector2(30, 30), "r3", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Player/chestside3"), new Vector2(25, 35), "b3", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Player/chestfront3"), new Vector2(30, 30), "l3", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+            GetAnimation(XN4DirectionSprite.SpriteView.Right, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 
-            SetView(XN4DirectionSprite.SpriteView.Side);
+            SetView(XN4DirectionSprite.SpriteView.Front);
             SetAnimation(0);
             base.SortLevel = 5;
             DepthSort = true;
@@ -80,7 +80,7 @@ namespace Dungeon
             speed = (spawns < 2) ? 0.1f : 0.4f;
 
             Health = 9;
-            SetView(XN4DirectionSprite.SpriteView.Side);
+            SetView(XN4DirectionSprite.SpriteView.Front);
             SetAnimation((int)Player.PlayerOne.Chest.UpgradeLevel);
             Play(true);
 

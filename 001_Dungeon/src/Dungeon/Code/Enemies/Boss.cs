@@ -32,34 +32,34 @@ namespace Dungeon
 		{
 			Type = EnemyType.Boss;
 
-			AddAnimation(XN4DirectionSprite.SpriteView.FaceForward,
+			AddAnimation(XN4DirectionSprite.SpriteView.Front,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4"),
 					new Vector2(61, 58), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-			AddAnimation(XN4DirectionSprite.SpriteView.FaceRight,
+			AddAnimation(XN4DirectionSprite.SpriteView.Left,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4"),
 					new Vector2(61, 58), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-			AddAnimation(XN4DirectionSprite.SpriteView.FaceBackward,
+			AddAnimation(XN4DirectionSprite.SpriteView.Back,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4"),
 					new Vector2(61, 58), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-			AddAnimation(XN4DirectionSprite.SpriteView.FaceLeft,
+			AddAnimation(XN4DirectionSprite.SpriteView.Right,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4"),
 					new Vector2(61, 58), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-			GetAnimation(XN4DirectionSprite.SpriteView.FaceLeft, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+			GetAnimation(XN4DirectionSprite.SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 			// Attack
-			AddAnimation(XN4DirectionSprite.SpriteView.FaceForward,
+			AddAnimation(XN4DirectionSprite.SpriteView.Front,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4attack"),
 					new Vector2(89, 69), "fa", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-			AddAnimation(XN4DirectionSprite.SpriteView.FaceRight,
+			AddAnimation(XN4DirectionSprite.SpriteView.Left,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4attack"),
 					new Vector2(89, 69), "la", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-			AddAnimation(XN4DirectionSprite.SpriteView.FaceBackward,
+			AddAnimation(XN4DirectionSprite.SpriteView.Back,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4attack"),
 					new Vector2(89, 69), "ba", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-			AddAnimation(XN4DirectionSprite.SpriteView.FaceLeft,
+			AddAnimation(XN4DirectionSprite.SpriteView.Right,
 				new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss4attack"),
 					new Vector2(89, 69), "ra", 0.1f, XNAnimationFrameDirection.RIGHT, true));
-			GetAnimation(XN4DirectionSprite.SpriteView.FaceLeft, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+			GetAnimation(XN4DirectionSprite.SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
 			// Particle
 			explosionParticles = new ParticleDynamite(
@@ -81,7 +81,7 @@ namespace Dungeon
 			Play(true);
 			ImmuneEffects = new StatusEffects(true, true, true);
 			Scale = new Vector2(3);
-			SetView(XN4DirectionSprite.SpriteView.FaceRight);
+			SetView(XN4DirectionSprite.SpriteView.Left);
 
 			pause = true;
 			pauseTime = TimeSpan.Zero;

@@ -40,38 +40,38 @@ namespace Dungeon
             Type = EnemyType.Boss;
 
             // DOWN
-            AddAnimation(SpriteView.DOWN,
+            AddAnimation(SpriteView.Front,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6front"),
                     new Vector2(37, 52),
                     "f",
                     0.1f));
             // LEFT
-            AddAnimation(SpriteView.LEFT,
+            AddAnimation(SpriteView.Left,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6right"),
                     new Vector2(40, 51),
                     "l",
                     0.1f));
             // UP
-            AddAnimation(SpriteView.UP,
+            AddAnimation(SpriteView.Back,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6back"),
                     new Vector2(35, 49),
                     "b",
                     0.1f));
             // RIGHT
-            AddAnimation(SpriteView.RIGHT,
+            AddAnimation(SpriteView.Right,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6right"),
                     new Vector2(40, 51),
                     "r",
                     0.1f));
-            GetAnimation(SpriteView.LEFT).SpriteEffect = SpriteEffects.FlipHorizontally;
+            GetAnimation(SpriteView.Left).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             // ATTACK
             // DOWN
-            AddAnimation(SpriteView.DOWN,
+            AddAnimation(SpriteView.Front,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6frontattack"),
                     new Vector2(44, 80),
@@ -80,7 +80,7 @@ namespace Dungeon
                     XNAnimationFrameDirection.RIGHT,
                     false));
             // LEFT
-            AddAnimation(SpriteView.LEFT,
+            AddAnimation(SpriteView.Left,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6rightattack"),
                     new Vector2(74, 49),
@@ -89,7 +89,7 @@ namespace Dungeon
                     XNAnimationFrameDirection.RIGHT,
                     false));
             // UP
-            AddAnimation(SpriteView.UP,
+            AddAnimation(SpriteView.Back,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6backattack"),
                     new Vector2(40, 74),
@@ -98,7 +98,7 @@ namespace Dungeon
                     XNAnimationFrameDirection.RIGHT,
                     false));
             // RIGHT
-            AddAnimation(SpriteView.RIGHT,
+            AddAnimation(SpriteView.Right,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6rightattack"),
                     new Vector2(74, 49),
@@ -106,11 +106,11 @@ namespace Dungeon
                     0.5f,
                     XNAnimationFrameDirection.RIGHT,
                     false));
-            GetAnimation(SpriteView.LEFT, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+            GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             // BLOCK
             // DOWN
-            AddAnimation(SpriteView.DOWN,
+            AddAnimation(SpriteView.Front,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6frontblock"),
                     new Vector2(37, 50),
@@ -119,7 +119,7 @@ namespace Dungeon
                     XNAnimationFrameDirection.RIGHT,
                     false));
             // LEFT
-            AddAnimation(SpriteView.LEFT,
+            AddAnimation(SpriteView.Left,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6rightblock"),
                     new Vector2(40, 49),
@@ -128,7 +128,7 @@ namespace Dungeon
                     XNAnimationFrameDirection.RIGHT,
                     false));
             // UP
-            AddAnimation(SpriteView.UP,
+            AddAnimation(SpriteView.Back,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6backblock"),
                     new Vector2(35, 47),
@@ -137,7 +137,7 @@ namespace Dungeon
                     XNAnimationFrameDirection.RIGHT,
                     false));
             // RIGHT
-            AddAnimation(SpriteView.RIGHT,
+            AddAnimation(SpriteView.Right,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6rightblock"),
                     new Vector2(40, 49),
@@ -145,41 +145,41 @@ namespace Dungeon
                     0.5f,
                     XNAnimationFrameDirection.RIGHT,
                     false));
-            GetAnimation(SpriteView.LEFT, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
+            GetAnimation(SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             // SPIN
             // DOWN
-            AddAnimation(SpriteView.DOWN,
+            AddAnimation(SpriteView.Front,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6spin"),
                     new Vector2(67, 76),
                     "fs",
                     0.1f));
             // LEFT
-            AddAnimation(SpriteView.LEFT,
+            AddAnimation(SpriteView.Left,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6spin"),
                     new Vector2(67, 76),
                     "ls",
                     0.1f));
             // UP
-            AddAnimation(SpriteView.UP,
+            AddAnimation(SpriteView.Back,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6spin"),
                     new Vector2(67, 76),
                     "bs",
                     0.1f));
             // RIGHT
-            AddAnimation(SpriteView.RIGHT,
+            AddAnimation(SpriteView.Right,
                 new XNAnimation(
                     Content.Load<Texture2D>("Enemies/Textures/boss6spin"),
                     new Vector2(67, 76),
                     "rs",
                     0.1f));
-            GetAnimation(SpriteView.LEFT, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
+            GetAnimation(SpriteView.Left, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             Scale = new Vector2(1.3f);
-            SetView(SpriteView.DOWN);
+            SetView(SpriteView.Front);
             SetAnimation(0);
 
             explosionParticles = new ParticleDynamite(Content.Load<Texture2D>("Particles/explosion"), 5);
@@ -434,25 +434,25 @@ namespace Dungeon
                 // Get hit direction
                 switch (View)
                 {
-                    case SpriteView.DOWN:
+                    case SpriteView.Front:
                         if (direction.Y > 0)
                         {
                             result = HitResult.Hit;
                         }
                         break;
-                    case SpriteView.LEFT:
+                    case SpriteView.Left:
                         if (direction.X < 0)
                         {
                             result = HitResult.Hit;
                         }
                         break;
-                    case SpriteView.UP:
+                    case SpriteView.Back:
                         if (direction.Y < 0)
                         {
                             result = HitResult.Hit;
                         }
                         break;
-                    case SpriteView.RIGHT:
+                    case SpriteView.Right:
                         if (direction.X > 0)
                         {
                             result = HitResult.Hit;
@@ -526,16 +526,16 @@ namespace Dungeon
             Circle cir = new Circle();
             switch (View)
             {
-                case SpriteView.UP:
+                case SpriteView.Back:
                     cir = new Circle(new Vector2(Position.X, Position.Y - 50), 20);
                     break;
-                case SpriteView.RIGHT:
+                case SpriteView.Right:
                     cir = new Circle(new Vector2(Position.X + 50, Position.Y), 20);
                     break;
-                case SpriteView.DOWN:
+                case SpriteView.Front:
                     cir = new Circle(new Vector2(Position.X, Position.Y + 50), 20);
                     break;
-                case SpriteView.LEFT:
+                case SpriteView.Left:
                     cir = new Circle(new Vector2(Position.X - 50, Position.Y), 20);
                     break;
             }

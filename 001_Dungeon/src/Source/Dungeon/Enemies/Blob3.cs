@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 
 using XN;
-using XN.XN4DirectionSprite;
+using static XN.XN4DirectionSprite;
 
 namespace Dungeon
 {
