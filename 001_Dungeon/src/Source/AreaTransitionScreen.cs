@@ -120,14 +120,14 @@ namespace Dungeon
                 if (direction < -0.5f)
                 {
                     // Head upwards
-                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Castle : Area.AreaEnvironment.Dungeon2;
+                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Chambers : Area.AreaEnvironment.Temple;
                     this.direction = 1;
                     allowSelection = false;
                 }
                 else if (direction > 0.5f)
                 {
                     // Head downwards
-                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Forest : Area.AreaEnvironment.Volcano;
+                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Underground : Area.AreaEnvironment.Infested;
                     this.direction = -1;
                     allowSelection = false;
                 }

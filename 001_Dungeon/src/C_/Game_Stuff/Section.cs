@@ -33,29 +33,29 @@ namespace Dungeon
                 }
             }
 
-            textures[(int)Area.AreaEnvironment.DarkCaves, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment0/normal0"));
-            textures[(int)Area.AreaEnvironment.DarkCaves, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment0/normal1"));
-            textures[(int)Area.AreaEnvironment.DarkCaves, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment0/normal2"));
-            textures[(int)Area.AreaEnvironment.DarkCaves, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment0/normal3"));
-            textures[(int)Area.AreaEnvironment.DarkCaves, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment0/dust0"));
-            textures[(int)Area.AreaEnvironment.DarkCaves, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment0/water0"));
-            textures[(int)Area.AreaEnvironment.DarkCaves, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment0/doorway0"));
-            textures[(int)Area.AreaEnvironment.StinkingFields, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment1/normal0"));
-            textures[(int)Area.AreaEnvironment.StinkingFields, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment1/dust0"));
-            textures[(int)Area.AreaEnvironment.StinkingFields, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment1/water0"));
-            textures[(int)Area.AreaEnvironment.StinkingFields, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment1/doorway0"));
-            textures[(int)Area.AreaEnvironment.Sandling, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment2/normal0"));
-            textures[(int)Area.AreaEnvironment.Sandling, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment2/dust0"));
-            textures[(int)Area.AreaEnvironment.Sandling, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment2/water0"));
-            textures[(int)Area.AreaEnvironment.Sandling, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment2/doorway0"));
-            textures[(int)Area.AreaEnvironment.Escapa, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment3/normal0"));
-            textures[(int)Area.AreaEnvironment.Escapa, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment3/dust0"));
-            textures[(int)Area.AreaEnvironment.Escapa, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment3/water0"));
-            textures[(int)Area.AreaEnvironment.Escapa, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment3/doorway0"));
-            textures[(int)Area.AreaEnvironment.DryCanyon, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment4/normal0"));
-            textures[(int)Area.AreaEnvironment.DryCanyon, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment4/dust0"));
-            textures[(int)Area.AreaEnvironment.DryCanyon, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment4/water0"));
-            textures[(int)Area.AreaEnvironment.DryCanyon, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment4/doorway0"));
+            textures[(int)Area.AreaEnvironment.Dungeon, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment0/normal0"));
+            textures[(int)Area.AreaEnvironment.Dungeon, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment0/normal1"));
+            textures[(int)Area.AreaEnvironment.Dungeon, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment0/normal2"));
+            textures[(int)Area.AreaEnvironment.Dungeon, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment0/normal3"));
+            textures[(int)Area.AreaEnvironment.Dungeon, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment0/dust0"));
+            textures[(int)Area.AreaEnvironment.Dungeon, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment0/water0"));
+            textures[(int)Area.AreaEnvironment.Dungeon, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment0/doorway0"));
+            textures[(int)Area.AreaEnvironment.Chambers, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment1/normal0"));
+            textures[(int)Area.AreaEnvironment.Chambers, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment1/dust0"));
+            textures[(int)Area.AreaEnvironment.Chambers, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment1/water0"));
+            textures[(int)Area.AreaEnvironment.Chambers, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment1/doorway0"));
+            textures[(int)Area.AreaEnvironment.Underground, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment2/normal0"));
+            textures[(int)Area.AreaEnvironment.Underground, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment2/dust0"));
+            textures[(int)Area.AreaEnvironment.Underground, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment2/water0"));
+            textures[(int)Area.AreaEnvironment.Underground, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment2/doorway0"));
+            textures[(int)Area.AreaEnvironment.Temple, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment3/normal0"));
+            textures[(int)Area.AreaEnvironment.Temple, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment3/dust0"));
+            textures[(int)Area.AreaEnvironment.Temple, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment3/water0"));
+            textures[(int)Area.AreaEnvironment.Temple, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment3/doorway0"));
+            textures[(int)Area.AreaEnvironment.Infested, (int)SurfaceType.Normal].Add(content.Load<Texture2D>("Area/Environment4/normal0"));
+            textures[(int)Area.AreaEnvironment.Infested, (int)SurfaceType.Dust].Add(content.Load<Texture2D>("Area/Environment4/dust0"));
+            textures[(int)Area.AreaEnvironment.Infested, (int)SurfaceType.Water].Add(content.Load<Texture2D>("Area/Environment4/water0"));
+            textures[(int)Area.AreaEnvironment.Infested, (int)SurfaceType.Doorway].Add(content.Load<Texture2D>("Area/Environment4/doorway0"));
         }
         public void Initialise(Area.AreaEnvironment environment, SurfaceType surface, Point gridPosition)
         {
