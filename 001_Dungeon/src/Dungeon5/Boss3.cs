@@ -352,7 +352,7 @@ namespace Dungeon
             foreach (XNPool<Light>.Node node in Area.Lights.ActiveNodes)
             {
                 Light light = node.Item;
-                if (light.Type == Light.LightType.Static || light.Destroyed) continue;
+                if (light.Type == LightType.Spot || light.Destroyed) continue;
                 if (XNMath.CirclesIntersect(light.BoundingCircle(), circle)) light.Hit(XNMath.GetDirection(Position, light.Position));
             }
 

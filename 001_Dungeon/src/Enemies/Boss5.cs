@@ -338,7 +338,7 @@ namespace Dungeon
             Circle explosionRadius = new Circle(Position, 500);
 
             foreach (XNPool<Light>.Node light in Area.Lights.ActiveNodes)
-                if (light.Item.Type != Light.LightType.Foreground && !light.Item.Destroyed)
+                if (light.Item.Type != LightType.Spot && !light.Item.Destroyed)
                     if (XNMath.CirclesIntersect(light.Item.BoundingCircle(), explosionRadius))
                         light.Item.Hit(XNMath.GetDirection(Position, light.Item.Position));
 

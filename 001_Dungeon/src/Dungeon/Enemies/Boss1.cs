@@ -231,7 +231,7 @@ namespace Dungeon
             foreach (XNPool<Light>.Node l in Area.Lights.ActiveNodes)
             {
                 Light l2 = l.Item;
-                if (l2.Type != Light.LightType.Stationary)
+                if (l2.Type != LightType.Spot)
                 {
                     if (!l2.Destroyed)
                     {

@@ -171,7 +171,7 @@ namespace Dungeon
             foreach (XNPool<Light>.Node node in Area.Lights.ActiveNodes)
             {
                 Light light = node.Item;
-                if (light.Type != LightType.Inactive && !light.Destroyed && XNMath.CirclesIntersect(
+                if (light.Type != LightType.Spot && !light.Destroyed && XNMath.CirclesIntersect(
                     light.BoundingCircle(), circle))
                     light.Hit(XNMath.GetDirection(light.BoundingCircle().Center, circle.Center));
             }

@@ -157,7 +157,7 @@ namespace Dungeon
             foreach (XNPool<Light>.Node node in Area.Lights.ActiveNodes)
             {
                 Light light = node.Item;
-                if (light.Type == LightType.Permanent)
+                if (light.Type == LightType.Spot)
                     continue;
 
                 if (!light.Destroyed && XNMath.CirclesIntersect(light.BoundingCircle(), circle))

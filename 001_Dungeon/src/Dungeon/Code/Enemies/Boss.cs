@@ -207,7 +207,7 @@ namespace Dungeon
 			{
 				Light checkAgainst = node.Item;
 
-				if (checkAgainst.Type != Light.LightType.Disabled
+				if (checkAgainst.Type != LightType.Spot
 					&& !checkAgainst.Destroyed
 					&& XNMath.CirclesIntersect(checkAgainst.BoundingCircle(), range))
 				{

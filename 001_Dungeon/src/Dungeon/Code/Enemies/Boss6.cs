@@ -583,7 +583,7 @@ namespace Dungeon
             {
                 Light light = node.Item;
 
-                if (light.Type != LightType.Sun &&
+                if (light.Type != LightType.Spot &&
                     !light.Destroyed &&
                     XNMath.CirclesIntersect(light.BoundingCircle(), cir))
                 {

@@ -795,7 +795,7 @@ namespace Dungeon
         foreach (XNPool<Light>.Node lightNode in area.Lights.ActiveNodes)
         {
           Light light = lightNode.Item;
-          if (light.Type != Light.LightType.Fixed)
+          if (light.Type != LightType.Spot)
           {
             if (!light.Destroyed)
             {
@@ -868,7 +868,7 @@ namespace Dungeon
           foreach (XNPool<Light>.Node lightNode in area.Lights.ActiveNodes)
           {
             Light light = lightNode.Item;
-            if (light.Type != Light.LightType.Fixed)
+            if (light.Type != LightType.Spot)
             {
               if (!light.Destroyed)
               {
@@ -990,7 +990,7 @@ namespace Dungeon
             foreach (XNPool<Light>.Node lightNode in area.Lights.ActiveNodes)
             {
               Light light = lightNode.Item;
-              if (light.Type != Light.LightType.Fixed)
+              if (light.Type != LightType.Spot)
               {
                 if (!light.Destroyed)
                 {
