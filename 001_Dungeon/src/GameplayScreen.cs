@@ -294,7 +294,7 @@ namespace Dungeon
 
             // Player has been disconnected?
             bool disconnected = false;
-            if (Player.PlayerOne.State != Player.PlayerState.GameOver)
+            if (Player.PlayerOne.State != Player.PlayerState.Dead)
             {
                 disconnected = !gamePadState.IsConnected && input.GamePadWasConnected[(int)Player.PlayerOne.PlayerIndex];
                 if (disconnected)

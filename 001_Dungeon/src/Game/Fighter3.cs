@@ -183,7 +183,7 @@ namespace Dungeon
             foreach (XNPool<Container>.Node n in Area.Containers.ActiveNodes)
             {
                 Container container = n.Item;
-                if (container.State == Container.ContainerState.Intact && XNMath.CirclesIntersect(container.BoundingCircle(), swordCircle))
+                if (container.State == Container.ContainerState.Closed && XNMath.CirclesIntersect(container.BoundingCircle(), swordCircle))
                     container.Hit(1, XNMath.GetDirection(this.Position, container.Position), false);
             }
 
@@ -212,7 +212,7 @@ namespace Dungeon
             {
                 result = base.Hit(damage, direction, force, effects);
             }
-            if (result == XN.HitResult.Success && damage > 0)
+            if (result == HitResult.Hit && damage > 0)
                 hitSoundI = XNSound.PlayIfFinished(hitSoundI, "humanhit", 1, XNMath.RandomBetween(0.1f, 0.2f), this.Position, Area.Camera.Position);
             return result;
         }

@@ -2869,7 +2869,7 @@ namespace Dungeon
 
         public void HandleInput(XNInput input)
         {
-            if ((!TransitionIn) && (!TransitionOut) && (!lookAtPoint) && (player.State != Player.PlayerState.Warping))
+            if ((!TransitionIn) && (!TransitionOut) && (!lookAtPoint) && (player.State != Player.PlayerState.Inactive))
                 player.HandleInput(input);
         }
 
@@ -2922,7 +2922,7 @@ namespace Dungeon
 
             if (FinalArea)
             {
-                if (GoldChest.State == GoldChest.ChestState.Closed)
+                if (GoldChest.State == GoldChest.ChestState.Locked)
                     lightMask.Colour = Color.FromNonPremultiplied(255, 255, 255, 100);
                 lightMask.Position = GoldChest.Position;
                 lightMask.Draw(batch);

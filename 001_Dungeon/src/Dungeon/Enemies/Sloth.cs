@@ -171,7 +171,7 @@ namespace Dungeon
                 {
                     foreach (XNPool<Container>.Node c in Area.Containers.ActiveNodes)
                     {
-                        if (c.Item.State == Container.ContainerState.Unlocked)
+                        if (c.Item.State == Container.ContainerState.Closed)
                         {
                             RectangleF r = BaseRectangle();
                             if (r.Intersects(c.Item.BaseRectangle()))

@@ -377,7 +377,7 @@ namespace Dungeon
                 {
                     Container c = n.Item;
 
-                    if(c.State == Container.ContainerState.Available)
+                    if(c.State == Container.ContainerState.Closed)
                     {
                         Vector2 diff2 = XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), c.BaseRectangle());
 

@@ -162,7 +162,7 @@ namespace Dungeon
             foreach (XNPool<Container>.Node node in Area.Containers.ActiveNodes)
             {
                 Container container = node.Item;
-                if (container.State == Collidable.CollidableState.Solid && XNMath.CirclesIntersect(container.BoundingCircle(), circle))
+                if (container.State == Container.ContainerState.Closed && XNMath.CirclesIntersect(container.BoundingCircle(), circle))
                 {
                     container.Hit(10, XNMath.GetDirection(Position, container.Position), false);
                 }

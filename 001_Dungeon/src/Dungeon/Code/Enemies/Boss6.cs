@@ -551,7 +551,7 @@ namespace Dungeon
             {
                 Container container = node.Item;
 
-                if (container.State == ContainerState.Idle &&
+                if (container.State == Container.ContainerState.Closed &&
                     XNMath.CirclesIntersect(container.BoundingCircle(), cir))
                 {
                     container.Hit(1, XNMath.GetDirection(Position, container.Position), false);

@@ -122,7 +122,7 @@ namespace Dungeon
             foreach (XNPool<Container>.Node node in area.Containers.ActiveNodes)
             {
                 Container container = node.Item;
-                if (container.State == Collidable.CollidableState.Solid && 
+                if (container.State == Container.ContainerState.Closed && 
                     XNMath.CirclesIntersect(container.BoundingCircle(), BoundingCircle()))
                 {
                     container.Hit(1, direction, false);

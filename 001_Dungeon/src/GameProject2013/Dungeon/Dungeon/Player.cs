@@ -645,7 +645,7 @@ namespace Dungeon
           for (int i = 0; i < Enemy.AllEnemies.Count; i++)
           {
             Enemy enemy = Enemy.AllEnemies[i];
-            if (enemy.Type == Enemy.EnemyType.Wizard)
+            if (enemy.Type == Enemy.EnemyType.Normal)
             {
               if (enemy.State != Enemy.EnemyState.Dead)
               {
@@ -783,7 +783,7 @@ namespace Dungeon
         foreach (XNPool<Container>.Node containerNode in area.Containers.ActiveNodes)
         {
           Container container = containerNode.Item;
-          if (container.State == Container.ContainerState.Active)
+          if (container.State == Container.ContainerState.Closed)
           {
             if (XNMath.CirclesIntersect(container.BoundingCircle(), SwordCollisionCircle))
             {
@@ -857,7 +857,7 @@ namespace Dungeon
           foreach (XNPool<Container>.Node containerNode in area.Containers.ActiveNodes)
           {
             Container container = containerNode.Item;
-            if (container.State == Container.ContainerState.Active)
+            if (container.State == Container.ContainerState.Closed)
             {
               if (XNMath.CirclesIntersect(container.BoundingCircle(), shotExplosionCircle))
               {
@@ -921,7 +921,7 @@ namespace Dungeon
             {
               if (XNMath.CirclesIntersect(enemy.BoundingCircle(), projectile.BoundingCircle()))
               {
-                if (projectile.State == Projectile.ProjectileState.Travelling)
+                if (projectile.State == Projectile.ProjectileState.Active)
                 {
                   int addedBounceForce = (projectile.Type == Projectile.ProjectileType.Timed ? 20 : 10);
                   if (Rage)
@@ -966,7 +966,7 @@ namespace Dungeon
             foreach (XNPool<Container>.Node containerNode in area.Containers.ActiveNodes)
             {
               Container container = containerNode.Item;
-              if (container.State == Container.ContainerState.Active)
+              if (container.State == Container.ContainerState.Closed)
               {
                 if (XNMath.CirclesIntersect(container.BoundingCircle(), projectile.BoundingCircle()))
                 {

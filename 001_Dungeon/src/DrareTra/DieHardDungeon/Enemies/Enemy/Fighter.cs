@@ -341,7 +341,7 @@ namespace Dungeon
             {
                 Container container = n.Item;
                 
-                if (container.State == ContainerState.Closed && XNMath.CirclesIntersect(container.BoundingCircle(), attackCircle))
+                if (container.State == Container.ContainerState.Closed && XNMath.CirclesIntersect(container.BoundingCircle(), attackCircle))
                 {
                     container.Hit(1, XNMath.GetDirection(Position, container.Position), false);
                 }

@@ -650,7 +650,7 @@ namespace Dungeon
             foreach (XNPool<Container>.Node node in Area.Containers.ActiveNodes)
             {
                 Container container = node.Item;
-                if (container.State == ContainerState.Active && XNMath.CirclesIntersect(container.BoundingCircle(), attackArea))
+                if (container.State == Container.ContainerState.Closed && XNMath.CirclesIntersect(container.BoundingCircle(), attackArea))
                 {
                     container.Hit(2, XNMath.GetDirection(Position, container.Position), false);
                 }

@@ -212,7 +212,7 @@ namespace Dungeon
 
             this.particles.Add(this.Position, Color.White, Color.LightGreen, 0f, MathHelper.TwoPi);
 
-            if ((area.Type == Area.AreaType.Normal) && (XNMath.Random.Next(2) == 1))
+            if ((area.Type == Area.AreaType.Random) && (XNMath.Random.Next(2) == 1))
             {
                 area.SpawnMages();
             }
