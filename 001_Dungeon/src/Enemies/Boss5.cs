@@ -352,11 +352,11 @@ namespace Dungeon
             XNMusic.Instance.Stop(true);
         }
 
-        protected override void OnCollision(Enemy.CollisionType type)
+        protected override void OnCollision(CollisionType type)
         {
             base.OnCollision(type);
 
-            if (type == Enemy.CollisionType.Enemy)
+            if (type == CollisionType.Enemy)
             {
                 for (int i = 0; i < Enemy.AllEnemies.Count; i++)
                 {

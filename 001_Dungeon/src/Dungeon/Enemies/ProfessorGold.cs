@@ -45,7 +45,7 @@ namespace Dungeon
             Scale = new Vector2(2f);
             speed = 0.15f;
             Health = 2;
-            SetGibType(Enemy.GibType.Red, 1f, 3f, false);
+            SetGibType(GibType.Red, 1f, 3f, false);
             ImmuneEffects = new StatusEffects(true, true, true);
             DoesDamageOnContact = false;
             Play(true);

@@ -50,7 +50,7 @@ namespace Dungeon
             SetView(SpriteView.Front);
             SetAnimation(0);
             Play(true);
-            SetGibType(Enemy.GibType.Red, 2f, 4f, true);
+            SetGibType(GibType.Red, 2f, 4f, true);
             ImmuneEffects = new StatusEffects(true, true, true);
             Scale = new Vector2(2.5f);
             hitTime = TimeSpan.Zero;
@@ -182,7 +182,7 @@ namespace Dungeon
                 SetView(SpriteView.Front);
                 SetAnimation(0);
                 Play(true);
-                SetGibType(Enemy.GibType.Red, 2f, 8f, true);
+                SetGibType(GibType.Red, 2f, 8f, true);
                 ImmuneEffects = new StatusEffects(true, true, true);
                 Scale = new Vector2(2.5f);
                 Collidable = false;
@@ -199,7 +199,7 @@ namespace Dungeon
                 SetView(SpriteView.Front);
                 SetAnimation(0);
                 Play(true);
-                SetGibType(Enemy.GibType.Red, 2f, 8f, true);
+                SetGibType(GibType.Red, 2f, 8f, true);
                 ImmuneEffects = new StatusEffects(true, true, true);
                 Scale = new Vector2(2.5f);
                 Collidable = false;

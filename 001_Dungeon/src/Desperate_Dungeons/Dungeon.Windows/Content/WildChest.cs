@@ -197,7 +197,7 @@ namespace Dungeon
                         }
 
 
-                        if (Player.PlayerOne.Chest.UpgradeLevel != ChestUpgradeLevel.None)
+                        if (Player.PlayerOne.Chest.UpgradeLevel != PlayerChest.Upgrade.None)
                         {
                             stompTime += elapsed;
                             if (stompTime.TotalSeconds >= 1)

@@ -331,7 +331,7 @@ namespace Dungeon
                     break;
             }
             
-            if (Player.PlayerOne.State != PlayerState.Dead && XNMath.CirclesIntersect(Player.PlayerOne.CollisionCircle, attackCircle))
+            if (Player.PlayerOne.State != Player.PlayerState.Dead && XNMath.CirclesIntersect(Player.PlayerOne.CollisionCircle, attackCircle))
             {
                 Player.PlayerOne.Hit(15, XNMath.GetDirection(Position, Player.PlayerOne.Position), true);
             }
