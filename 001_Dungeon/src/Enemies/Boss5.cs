@@ -74,29 +74,29 @@ namespace Dungeon
             SetAnimation(0);
 
             trail = new ParticleTrail(Content.Load<Texture2D>("Particles/trail"), 50);
-            trail.SortLevel = DrawPriorityAssist.Above;
+            trail.SortLevel = 6;
 
             charge = new ParticleBoost(Content.Load<Texture2D>("Particles/brokentrail2"), 50);
-            charge.SortLevel = DrawPriorityAssist.Above;
+            charge.SortLevel = 6;
 
             explosion = new ParticleDynamite(Content.Load<Texture2D>("Particles/explosion"), 5);
-            explosion.SortLevel = DrawPriorityAssist.Below;
+            explosion.SortLevel = 2;
 
             projectileTrails = new ParticleBoss1ProjectileTrail(Content.Load<Texture2D>("Particles/trail2"), 100);
-            projectileTrails.SortLevel = DrawPriorityAssist.Above;
+            projectileTrails.SortLevel = 6;
 
             stompParticles = new ParticleShockwave(Content.Load<Texture2D>("Particles/explosion"), 5);
-            stompParticles.SortLevel = DrawPriorityAssist.Above;
+            stompParticles.SortLevel = 6;
 
             projectiles = new XNPool<Projectile>(9);
 
             foreach (XNPool<Projectile>.Node projectile in projectiles.AllNodes)
-                projectile.Item.SortLevel = DrawPriorityAssist.Below;
+                projectile.Item.SortLevel = 2;
 
             projectileTexture = Content.Load<Texture2D>("Enemies/Textures/magecluster");
             impactTexture = Content.Load<Texture2D>("Enemies/Textures/projectileimpact");
 
-            SortLevel = DrawPriorityAssist.Priority;
+            SortLevel = 5;
             DepthSort = true;
             SetShadowProperties(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
 

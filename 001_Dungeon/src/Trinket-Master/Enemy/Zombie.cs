@@ -50,7 +50,7 @@ namespace Dungeon
             trail = new ParticleZombieTrail(Content.Load<Texture2D>("Particles/trail"), 50);
             trail.SortLevel = 6;
             explosion = new ParticleDynamite(Content.Load<Texture2D>("Particles/explosion"), 5);
-            explosion.SortLevel = (int)XNMain.SortLevel.Instance - 1;
+            explosion.SortLevel = (int)3 - 1;
 
             // Set shadow size and offset
             SetShadowProperties(new Vector2(Width / 20, Width / 20), new Vector2(0, 52));

@@ -29,10 +29,10 @@ namespace Dungeon
         public SpinningBlade() : base ()
         {
             trailParticles = new ParticleBladeTrail(particleTexture, 50);
-            trailParticles.SortLevel = (int)XNMain.SortLevel.Instance + 1;
+            trailParticles.SortLevel = (int)3 + 1;
             impactParticles = new ParticleBlood(impactTexture, 50);
-            impactParticles.SortLevel = (int)XNMain.SortLevel.Instance - 1;
-            SortLevel = (int)XNMain.SortLevel.Instance;
+            impactParticles.SortLevel = (int)3 - 1;
+            SortLevel = (int)3;
         }
 
         /// <summary>

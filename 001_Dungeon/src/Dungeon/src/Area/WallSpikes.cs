@@ -25,7 +25,7 @@ namespace Dungeon
         public WallSpikes() : base()
         {
             AddAnimation(new XNAnimation());
-            SortLevel = (int)XNMain.SortLevel.Instance;
+            SortLevel = (int)3;
             floorSwitch = new FloorSwitch();
         }
 

@@ -92,7 +92,7 @@ namespace Dungeon
         /// </summary>
         public Pickup()
         {
-            SortLevel = SpriteLayer.Items;
+            SortLevel = 7;
         }
 
         /// <summary>
