@@ -53,7 +53,7 @@ namespace Dungeon
             time=TimeSpan.Zero;
         }
 
-        public virtual void Initialise(Texture2D texture, bool autoClose)
+        public virtual void Initialise(Texture2D texture, bool autoClose = false)
         {
             sprite.Initialise(texture);
             this.autoClose=autoClose;

@@ -563,7 +563,7 @@ namespace Dungeon
             }
         }
 
-        protected void SetGibType(GibType type, float minScale, float maxScale, bool organic)
+        protected void SetGibType(GibType type, float minScale, float maxScale, bool organic = true)
         {
             Color color;
 
@@ -621,7 +621,7 @@ namespace Dungeon
             
         }
 
-        public virtual HitResult Hit(int damage, Vector2 direction, float force, StatusEffects effects)
+        public virtual HitResult Hit(int damage, Vector2 direction, float force = 10f, StatusEffects effects = default)
         {
             if(State == EnemyState.Active)
             {

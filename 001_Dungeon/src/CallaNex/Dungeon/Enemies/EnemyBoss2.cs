@@ -133,7 +133,7 @@ namespace Dungeon
             explosion.Update(elapsed);
         }
 
-        public override HitResult Hit(int damage, Vector2 direction, float force, StatusEffects effects)
+        public override HitResult Hit(int damage, Vector2 direction, float force = 10f, StatusEffects effects = default)
         {
             // Body vulnerable if head is detached
             if (Head.Detached)

@@ -412,7 +412,7 @@ namespace Dungeon
         /// <param name="damage"></param>
         /// <param name="direction"></param>
         /// <param name="ignite"></param>
-        public void Hit(int damage, Vector2 direction, bool ignite)
+        public void Hit(int damage, Vector2 direction, bool ignite = false)
         {
             // If hitting with fire, set to on fire!
             if (!onFire && Type != ContainerType.Organic)
