@@ -62,11 +62,11 @@ namespace Dungeon
             Type = Enemy.EnemyType.Boss;
 
             // Load animations
-            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5side"), new Vector2(43, 48), "f", 0.1f, XNAnimationFrameDirection.Horizontal, true));
-            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5front"), new Vector2(46, 40), "l", 0.1f, XNAnimationFrameDirection.Horizontal, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5side"), new Vector2(43, 48), "f", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5front"), new Vector2(46, 40), "l", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
-            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5side"), new Vector2(43, 48), "b", 0.1f, XNAnimationFrameDirection.Horizontal, true));
-            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5front"), new Vector2(46, 40), "r", 0.1f, XNAnimationFrameDirection.Horizontal, true));
+            AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5side"), new Vector2(43, 48), "b", 0.1f, XNAnimationFrameDirection.RIGHT, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/boss5front"), new Vector2(46, 40), "r", 0.1f, XNAnimationFrameDirection.RIGHT, true));
 
             GetAnimation(SpriteView.Back, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
@@ -74,29 +74,29 @@ namespace Dungeon
             SetAnimation(0);
 
             trail = new ParticleTrail(Content.Load<Texture2D>("Particles/trail"), 50);
-            trail.SortLevel = DrawPriorityAssist.Above;
+            trail.SortLevel = 6;
 
             charge = new ParticleBoost(Content.Load<Texture2D>("Particles/brokentrail2"), 50);
-            charge.SortLevel = DrawPriorityAssist.Above;
+            charge.SortLevel = 6;
 
             explosion = new ParticleDynamite(Content.Load<Texture2D>("Particles/explosion"), 5);
-            explosion.SortLevel = DrawPriorityAssist.Below;
+            explosion.SortLevel = 2;
 
             projectileTrails = new ParticleBoss1ProjectileTrail(Content.Load<Texture2D>("Particles/trail2"), 100);
-            projectileTrails.SortLevel = DrawPriorityAssist.Above;
+            projectileTrails.SortLevel = 6;
 
             stompParticles = new ParticleShockwave(Content.Load<Texture2D>("Particles/explosion"), 5);
-            stompParticles.SortLevel = DrawPriorityAssist.Above;
+            stompParticles.SortLevel = 6;
 
             projectiles = new XNPool<Projectile>(9);
 
             foreach (XNPool<Projectile>.Node projectile in projectiles.AllNodes)
-                projectile.Item.SortLevel = DrawPriorityAssist.Below;
+                projectile.Item.SortLevel = 2;
 
             projectileTexture = Content.Load<Texture2D>("Enemies/Textures/magecluster");
             impactTexture = Content.Load<Texture2D>("Enemies/Textures/projectileimpact");
 
-            SortLevel = DrawPriorityAssist.Priority;
+            SortLevel = 5;
             DepthSort = true;
             SetShadowProperties(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
 
@@ -338,7 +338,7 @@ namespace Dungeon
             Circle explosionRadius = new Circle(Position, 500);
 
             foreach (XNPool<Light>.Node light in Area.Lights.ActiveNodes)
-                if (light.Item.Type != Light.LightType.Foreground && !light.Item.Destroyed)
+                if (light.Item.Type != LightType.Spot && !light.Item.Destroyed)
                     if (XNMath.CirclesIntersect(light.Item.BoundingCircle(), explosionRadius))
                         light.Item.Hit(XNMath.GetDirection(Position, light.Item.Position));
 
@@ -352,11 +352,11 @@ namespace Dungeon
             XNMusic.Instance.Stop(true);
         }
 
-        protected override void OnCollision(Enemy.CollisionType type)
+        protected override void OnCollision(CollisionType type)
         {
             base.OnCollision(type);
 
-            if (type == Enemy.CollisionType.Enemy)
+            if (type == CollisionType.Enemy)
             {
                 for (int i = 0; i < Enemy.AllEnemies.Count; i++)
                 {

@@ -73,7 +73,7 @@ namespace Dungeon
 
             // Init the player
             player.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49),
-                "walk", 0.05f, XNAnimationFrameDirection.Right, true);
+                "walk", 0.05f, XNAnimationFrameDirection.RIGHT, true);
             player.Scale = new Vector2(5);
             player.Position = new Vector2(-player.Width, 360);
 
@@ -120,14 +120,14 @@ namespace Dungeon
                 if (direction < -0.5f)
                 {
                     // Head upwards
-                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Castle : Area.AreaEnvironment.Dungeon2;
+                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Chambers : Area.AreaEnvironment.Temple;
                     this.direction = 1;
                     allowSelection = false;
                 }
                 else if (direction > 0.5f)
                 {
                     // Head downwards
-                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Forest : Area.AreaEnvironment.Volcano;
+                    SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Underground : Area.AreaEnvironment.Infested;
                     this.direction = -1;
                     allowSelection = false;
                 }

@@ -115,7 +115,7 @@ namespace Dungeon
         public override void Initialise()
         {
             back = new XNTextE("[B] Back", new Vector2(0), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
-            copyright = new XNTextE("(C)2012 valvonia. All rights reserved.", new Vector2(0), new Vector2(0.5f), Color.Gray, XNTextAlignment.Center);
+            copyright = new XNTextE("(C)2012 valvonia. All rights reserved.", new Vector2(0), new Vector2(0.5f), Color.Gray, XNTextAlignment.Centered);
             MenuEntriesStartPosition = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 30);
 
             MenuEntry playMenuEntry = new MenuEntry("PLAY", this);
@@ -178,9 +178,9 @@ namespace Dungeon
             foreach (var node in blobs.AllNodes)
             {
                 if (XNMath.Random.Next(2) == 1)
-                    node.Item.CurrentAnimation.Initialise(content.Load<Texture2D>("Enemies/Textures/blob"), new Vector2(51, 55), "blob", 0.1f, XNAnimationFrameDirection.Right, true);
+                    node.Item.CurrentAnimation.Initialise(content.Load<Texture2D>("Enemies/Textures/blob"), new Vector2(51, 55), "blob", 0.1f, XNAnimationFrameDirection.RIGHT, true);
                 else
-                    node.Item.CurrentAnimation.Initialise(content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63), "blob", 0.1f, XNAnimationFrameDirection.Right, true);
+                    node.Item.CurrentAnimation.Initialise(content.Load<Texture2D>("Enemies/Textures/blob2"), new Vector2(59, 63), "blob", 0.1f, XNAnimationFrameDirection.RIGHT, true);
 
                 node.Item.Colour = Color.SkyBlue;
             }

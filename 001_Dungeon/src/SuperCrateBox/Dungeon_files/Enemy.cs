@@ -377,7 +377,7 @@ namespace Dungeon
                 {
                     Container c = n.Item;
 
-                    if(c.State == Container.ContainerState.Available)
+                    if(c.State == Container.ContainerState.Closed)
                     {
                         Vector2 diff2 = XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), c.BaseRectangle());
 
@@ -463,7 +463,7 @@ namespace Dungeon
         {
             if(angle < 45 || angle > 315)
             {
-                SetView(SpriteView.Up);
+                SetView(SpriteView.Back);
             }
             else if(angle < 135)
             {
@@ -471,7 +471,7 @@ namespace Dungeon
             }
             else if(angle < 225)
             {
-                SetView(SpriteView.Down);
+                SetView(SpriteView.Front);
             }
             else
             {
@@ -563,7 +563,7 @@ namespace Dungeon
             }
         }
 
-        protected void SetGibType(GibType type, float minScale, float maxScale, bool organic)
+        protected void SetGibType(GibType type, float minScale, float maxScale, bool organic = true)
         {
             Color color;
 
@@ -621,7 +621,7 @@ namespace Dungeon
             
         }
 
-        public virtual HitResult Hit(int damage, Vector2 direction, float force, StatusEffects effects)
+        public virtual HitResult Hit(int damage, Vector2 direction, float force = 10f, StatusEffects effects = default)
         {
             if(State == EnemyState.Active)
             {

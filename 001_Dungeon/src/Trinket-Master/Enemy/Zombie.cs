@@ -23,23 +23,23 @@ namespace Dungeon
         {
             // Add sprites
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiefront"), 
-                new Vector2(35, 55), "f", 0.3f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(35, 55), "f", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombieright"), 
-                new Vector2(34, 52), "l", 0.3f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(34, 52), "l", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombieback"),
-                new Vector2(33, 52), "b", 0.3f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(33, 52), "b", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombieright"), 
-                new Vector2(34, 52), "r", 0.3f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(34, 52), "r", 0.3f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
             AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiepulsefront"),
-                new Vector2(35, 55), "fp", 0.05f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(35, 55), "fp", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiepulseright"),
-                new Vector2(34, 52), "lp", 0.05f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(34, 52), "lp", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiepulseback"),
-                new Vector2(33, 52), "bp", 0.05f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(33, 52), "bp", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Enemies/Textures/zombiepulseright"),
-                new Vector2(34, 52), "rp", 0.05f, XNAnimationFrameDirection.Forward, true));
+                new Vector2(34, 52), "rp", 0.05f, XNAnimationFrameDirection.RIGHT, true));
             GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
             
             // Set initial view/animation
@@ -50,7 +50,7 @@ namespace Dungeon
             trail = new ParticleZombieTrail(Content.Load<Texture2D>("Particles/trail"), 50);
             trail.SortLevel = 6;
             explosion = new ParticleDynamite(Content.Load<Texture2D>("Particles/explosion"), 5);
-            explosion.SortLevel = (int)XNMain.SortLevel.Instance - 1;
+            explosion.SortLevel = (int)3 - 1;
 
             // Set shadow size and offset
             SetShadowProperties(new Vector2(Width / 20, Width / 20), new Vector2(0, 52));
@@ -162,7 +162,7 @@ namespace Dungeon
             foreach (XNPool<Container>.Node node in Area.Containers.ActiveNodes)
             {
                 Container container = node.Item;
-                if (container.State == Collidable.CollidableState.Solid && XNMath.CirclesIntersect(container.BoundingCircle(), circle))
+                if (container.State == Container.ContainerState.Closed && XNMath.CirclesIntersect(container.BoundingCircle(), circle))
                 {
                     container.Hit(10, XNMath.GetDirection(Position, container.Position), false);
                 }
@@ -171,7 +171,7 @@ namespace Dungeon
             foreach (XNPool<Light>.Node node in Area.Lights.ActiveNodes)
             {
                 Light light = node.Item;
-                if (light.Type != LightType.Inactive && !light.Destroyed && XNMath.CirclesIntersect(
+                if (light.Type != LightType.Spot && !light.Destroyed && XNMath.CirclesIntersect(
                     light.BoundingCircle(), circle))
                     light.Hit(XNMath.GetDirection(light.BoundingCircle().Center, circle.Center));
             }

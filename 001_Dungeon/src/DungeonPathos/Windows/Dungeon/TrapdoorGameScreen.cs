@@ -105,10 +105,10 @@ namespace Dungeon
             ability = new XNSprite();
 
             SpriteFont font = content.Load<SpriteFont>("Fonts/PixelSpriteFont");
-            countdownText = new XNTextE(font, "", new Vector2(640, 360), 0, new Vector2(5), Color.White, XNTextAlignment.Center);
-            firesRemainingText = new XNTextE(" Fires Remaining", new Vector2(700, 75), new Vector2(1), Color.White, XNTextAlignment.Center);
-            remainingText = new XNTextE("", new Vector2(450, 75), new Vector2(2), Color.Orange, XNTextAlignment.Center);
-            getText = new XNTextE("Get the ability!", new Vector2(640, 75), new Vector2(1.5f), Color.White, XNTextAlignment.Center);
+            countdownText = new XNTextE(font, "", new Vector2(640, 360), 0, new Vector2(5), Color.White, XNTextAlignment.Centered);
+            firesRemainingText = new XNTextE(" Fires Remaining", new Vector2(700, 75), new Vector2(1), Color.White, XNTextAlignment.Centered);
+            remainingText = new XNTextE("", new Vector2(450, 75), new Vector2(2), Color.Orange, XNTextAlignment.Centered);
+            getText = new XNTextE("Get the ability!", new Vector2(640, 75), new Vector2(1.5f), Color.White, XNTextAlignment.Centered);
 
             countdownSound = content.Load<SoundEffect>("Sounds/countdown");
             extinguishSound = content.Load<SoundEffect>("Sounds/fire");
@@ -418,7 +418,7 @@ namespace Dungeon
             public TrapdoorEnemy(ContentManager content)
             {
                 CurrentAnimation.Initialise(content.Load<Texture2D>("Trapdoor/enemy"), new Vector2(46, 40),
-                    "idle", 0.1f, XNAnimationFrameDirection.Horizontal, true);
+                    "idle", 0.1f, XNAnimationFrameDirection.RIGHT, true);
                 Scale = new Vector2(1.2f);
 
                 trail = new ParticleTrapdoorTrail(content.Load<Texture2D>("Particles/trail"), 50);
@@ -558,7 +558,7 @@ namespace Dungeon
             public TrapdoorFire(ContentManager content)
             {
                 CurrentAnimation.Initialise(content.Load<Texture2D>("Area/fire"), new Vector2(9, 14),
-                        "idle", XNMath.RandomBetween(0.1f, 0.2f), XNAnimationFrameDirection.Horizontal, true);
+                        "idle", XNMath.RandomBetween(0.1f, 0.2f), XNAnimationFrameDirection.RIGHT, true);
 
                 particles = new ParticleTrapdoorBlood(content.Load<Texture2D>("Particles/trail"), 1);
             }
