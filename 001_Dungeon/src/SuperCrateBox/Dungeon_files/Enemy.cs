@@ -467,7 +467,7 @@ namespace Dungeon
             }
             else if(angle < 135)
             {
-                SetView(SpriteView.Left);
+                SetView(SpriteView.Right);
             }
             else if(angle < 225)
             {
@@ -475,7 +475,7 @@ namespace Dungeon
             }
             else
             {
-                SetView(SpriteView.Right);
+                SetView(SpriteView.Left);
             }
         }
 
