@@ -59,6 +59,51 @@ namespace Dungeon
             this.autoClose=autoClose;
         }
 
+        /// <summary>
+        /// Announces the splash (it pulses between min and max for a second), then shows "[A] OK",
+        /// or closes by itself a moment later when it auto-closes.
+        /// </summary>
+        public override void Update(GameTime gameTime, bool screenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(gameTime, screenHasFocus, coveredByOtherScreen);
+
+            time+=gameTime.ElapsedGameTime;
+
+            if(announce)
+            {
+                amount+=direction*4.0f*(float)gameTime.ElapsedGameTime.TotalSeconds;
+
+                if(amount>=1.0f)
+                {
+                    amount=1.0f;
+                    direction=-1.0f;
+                }
+                else if(amount<=0.0f)
+                {
+                    amount=0.0f;
+                    direction=1.0f;
+                }
+
+                sprite.Scale=new Vector2(MathHelper.SmoothStep(min, max, amount));
+
+                if(time.TotalSeconds>=1.0)
+                {
+                    announce=false;
+                    sprite.Scale=Vector2.One;
+                    time=TimeSpan.Zero;
+                }
+            }
+            else if(autoClose)
+            {
+                if(time.TotalSeconds>=1.5)
+                {
+                    ExitScreen();
+                }
+            }
+
+            close.Position=new Vector2(ScreenManager.SafeArea.Right-205, ScreenManager.SafeArea.Bottom-65);
+        }
+
         public override void HandleInput(XNInput input)
         {
             PlayerIndex index;

@@ -102,6 +102,99 @@ namespace Dungeon
             
             base.LoadContent();
         }
+
+        /// <summary>
+        /// Starts the screen again each time it is shown: the player walks in from the left with the chest
+        /// following, and the two routes of this Level are named above and below.
+        /// </summary>
+        public void Reset()
+        {
+            player.Position = new Vector2(-player.Width, 360);
+
+            chest.Initialise(chestTextures[(int)Player.PlayerOne.Chest.UpgradeLevel]);
+            chest.Scale = new Vector2(5);
+            chest.Position = new Vector2(player.Position.X - player.Width, player.Position.Y);
+
+            upText.Initialise((Level == 0 ? Area.AreaEnvironment.Chambers : Area.AreaEnvironment.Temple).ToString(),
+                new Vector2(640, 100), 0, Vector2.One, Color.White, XNTextAlignment.Centered);
+            downText.Initialise((Level == 0 ? Area.AreaEnvironment.Underground : Area.AreaEnvironment.Infested).ToString(),
+                new Vector2(640, 620), 0, Vector2.One, Color.White, XNTextAlignment.Centered);
+
+            particles.Clear();
+
+            approach = true;
+            direction = 0;
+            allowSelection = false;
+            time = TimeSpan.Zero;
+
+            footstepsSoundInstance.IsLooped = true;
+            footstepsSoundInstance.Play();
+        }
+        #endregion
+
+        #region Update
+        /// <summary>
+        /// Walks the player in to the middle, waits half a second, then lets the stick choose the route;
+        /// once chosen the player walks off that way and the screen exits.
+        /// </summary>
+        public override void Update(GameTime gameTime, bool screenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(gameTime, screenHasFocus, coveredByOtherScreen);
+
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+            if (approach)
+            {
+                player.Position = new Vector2(MathHelper.Min(player.Position.X + 500 * elapsed, 640), player.Position.Y);
+
+                if (player.Position.X == 640)
+                {
+                    approach = false;
+                    footstepsSoundInstance.Stop();
+                }
+            }
+            else if (direction == 0)
+            {
+                if (!allowSelection)
+                {
+                    time += gameTime.ElapsedGameTime;
+                    if (time.TotalSeconds >= 0.5)
+                        allowSelection = true;
+                }
+
+                // Bob the arrows, away from the player and back
+                float bob = 10 * (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 8);
+                upArrow.Position = new Vector2(640, 360 - player.Height / 2 - 20 - upArrow.Height - arrowDirection1 * bob);
+                downArrow.Position = new Vector2(640, 360 + player.Height / 2 + 20 + downArrow.Height - arrowDirection2 * bob);
+            }
+            else
+            {
+                if (footstepsSoundInstance.State != SoundState.Playing)
+                    footstepsSoundInstance.Play();
+
+                player.Position = new Vector2(player.Position.X, player.Position.Y - direction * 500 * elapsed);
+
+                if (player.Position.Y < -player.Height || player.Position.Y > 720 + player.Height)
+                {
+                    footstepsSoundInstance.Stop();
+                    ExitScreen();
+                    return;
+                }
+            }
+
+            // The chest follows the player at arm's length
+            Vector2 offset = chest.Position - player.Position;
+            if (offset.Length() > player.Width)
+            {
+                offset.Normalize();
+                chest.Position = player.Position + offset * player.Width;
+            }
+
+            // Dust at the player's feet while walking
+            if (approach || direction != 0)
+                particles.Add(new Vector2(player.Position.X, player.Position.Y + player.Height / 2));
+            particles.Update(gameTime.ElapsedGameTime);
+        }
         #endregion
 
         #region Handle Input

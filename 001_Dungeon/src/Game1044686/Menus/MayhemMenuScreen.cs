@@ -247,6 +247,151 @@ namespace Dungeon
                 base.HandleInput(input);
         }
 
+        public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+
+            TimeSpan elapsed = gameTime.ElapsedGameTime;
+            float seconds = (float)elapsed.TotalSeconds;
+
+            sky.Update(gameTime, 50, -1);
+
+            // The title appears: the spikes rise, the logo drops, the chest slides in
+            if (appear)
+            {
+                appearTime += elapsed;
+
+                if (appearTime.TotalSeconds >= 0.5)
+                {
+                    if (spikesTween < 1)
+                    {
+                        if (Advance(ref spikesTween, 3 * seconds))
+                        {
+                            slamSound.Play();
+                            Shake(0.2f, 10);
+                        }
+                        spikes.Position = Vector2.SmoothStep(spikesStart, spikesEnd, spikesTween);
+                    }
+                    else if (logoTween < 1)
+                    {
+                        if (Advance(ref logoTween, 3 * seconds))
+                        {
+                            slamSound.Play();
+                            Shake(0.2f, 10);
+                        }
+                        logo.Position = Vector2.SmoothStep(logoStart, logoEnd, logoTween);
+                    }
+                    else if (chestTween < 1)
+                    {
+                        if (Advance(ref chestTween, 3 * seconds))
+                        {
+                            shingSound.Play();
+                        }
+                        chest.Position = Vector2.SmoothStep(chestStart, chestEnd, chestTween);
+                    }
+                    else
+                    {
+                        appear = false;
+                        XNMusic.Instance.Play("menumayhem");
+                    }
+                }
+            }
+
+            // Blobs fall through the sky until PLAY bursts them
+            if (!play)
+            {
+                addBlobTime -= elapsed;
+                if (addBlobTime.TotalSeconds <= 0 && blobs.AvailableCount > 0)
+                {
+                    blobs.Get().Item.Position = new Vector2(XNMath.RandomBetween(0, 1280), -60);
+                    addBlobTime = TimeSpan.FromSeconds(0.3);
+                }
+            }
+            else if (!gibsAdded)
+            {
+                foreach (var node in blobs.ActiveNodes)
+                {
+                    for (int i = 0; i < 3 && gibs.AvailableCount > 0; i++)
+                    {
+                        gibs.Get().Item.Initialise(gibTextures[XNMath.Random.Next(gibTextures.Count)], node.Item.Position, 0, MathHelper.TwoPi);
+                    }
+                }
+                blobs.Clear();
+                hitSound.Play();
+                gibsAdded = true;
+            }
+
+            foreach (var node in blobs.ActiveNodes)
+            {
+                node.Item.Position = new Vector2(node.Item.Position.X, node.Item.Position.Y + 150 * seconds);
+                if (node.Item.Position.Y > 780)
+                {
+                    blobs.FlagForReturn(node);
+                }
+            }
+            blobs.ReturnAllFlagged();
+
+            foreach (var node in gibs.ActiveNodes)
+            {
+                node.Item.Update(elapsed);
+                if (node.Item.Stopped)
+                {
+                    gibs.FlagForReturn(node);
+                }
+            }
+            gibs.ReturnAllFlagged();
+
+            if (shake)
+            {
+                shakeTime -= elapsed;
+                if (shakeTime.TotalSeconds <= 0)
+                {
+                    shake = false;
+                }
+            }
+
+            if (flash)
+            {
+                flashAmount += 4 * seconds;
+                flashColour = Color.Lerp(Color.White, Color.Transparent, flashAmount);
+                if (flashAmount >= 1)
+                {
+                    flash = false;
+                    flashAmount = 0;
+                }
+            }
+
+            // After PLAY the camera closes in on the spiked chest, then the Mayhem game is loaded
+            if (play)
+            {
+                zoom += 0.2f * seconds;
+                camera.Zoom = 1 + zoom;
+                camera.Position = Vector2.Lerp(camera.Position, chestSpikes.Position, 2 * seconds);
+
+                fadeTime += elapsed;
+                if (fadeTime.TotalSeconds >= 2)
+                {
+                    LoadingScreen.Load(ScreenManager, playerIndex, new GameplayScreen(true));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves a tween towards 1; true on the step that reaches it.
+        /// </summary>
+        static bool Advance(ref float tween, float step)
+        {
+            tween = MathHelper.Min(tween + step, 1);
+            return tween == 1;
+        }
+
+        void Shake(float seconds, float amount)
+        {
+            shake = true;
+            shakeTime = TimeSpan.FromSeconds(seconds);
+            shakeAmount = amount;
+        }
+
         public override void Draw(GameTime gameTime)
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;

@@ -117,6 +117,167 @@ namespace Dungeon
             particles = new ParticleTrapdoorBlood(content.Load<Texture2D>("Particles/trail"), 1);
         }
 
+        /// <summary>
+        /// Starts a new game on the 9 x 5 board: a wall on every odd tile of every odd row, a fire on each
+        /// of the other 37 tiles, the player in the middle and one enemy per difficulty level in the corners.
+        /// </summary>
+        public void Initialise(int difficulty)
+        {
+            this.difficulty = difficulty;
+
+            const float tileSize = 120;
+
+            for (int x = 0; x < 9; x++)
+            {
+                for (int y = 0; y < 5; y++)
+                {
+                    grid[x, y] = (x % 2 == 1 && y % 2 == 1) ? 0 : 1;
+
+                    tiles[x, y].Initialise(grid[x, y] == 1 ? tileTexture : wallTexture);
+                    tiles[x, y].Scale = new Vector2(tileSize / tiles[x, y].Width);
+                    tiles[x, y].Position = new Vector2(640 + (x - 4) * tileSize, 400 + (y - 2) * tileSize);
+                }
+            }
+
+            camera.Position = new Vector2(640, 360);
+
+            player.Initialise(new Point(4, 2));
+
+            Point[] corners = { new Point(0, 0), new Point(8, 4), new Point(8, 0) };
+            for (int i = 0; i < difficulty; i++)
+            {
+                enemies[i].Initialise(corners[i]);
+            }
+
+            int n = 0;
+            for (int x = 0; x < 9; x++)
+            {
+                for (int y = 0; y < 5; y++)
+                {
+                    if (grid[x, y] == 1)
+                    {
+                        fires[n].Position = tiles[x, y].Position;
+                        fires[n].Reset(XNMath.RandomBetween(0, 1));
+                        n++;
+                    }
+                }
+            }
+            TrapdoorFire.Respawn = true;
+
+            remaining = n;
+            remainingText.Text = remaining.ToString();
+            countdownText.Text = "3";
+
+            ability.Initialise(abilityTextures[difficulty - 1]);
+            ability.Position = tiles[4, 2].Position;
+            ability.Colour = Color.White;
+            getText.Colour = Color.White;
+
+            particles.Clear();
+
+            startTime = TimeSpan.Zero;
+            countDownTime = TimeSpan.FromSeconds(3);
+
+            starting = true;
+            startShake = true;
+            countdown = false;
+            success = false;
+            finished = false;
+            shake = false;
+        }
+
+        /// <summary>
+        /// The board slams in, a 3 second countdown runs, then the player puts out fires while the enemies
+        /// chase; a second after the game is won or lost (and the failed splash is closed) the screen exits.
+        /// The game stands still while the pause menu or the splash is over it.
+        /// </summary>
+        public override void Update(GameTime gameTime, bool screenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(gameTime, screenHasFocus, false);
+
+            TimeSpan elapsed = gameTime.ElapsedGameTime;
+
+            if (shake)
+            {
+                shakeTime -= elapsed;
+                if (shakeTime.TotalSeconds <= 0)
+                {
+                    shake = false;
+                }
+            }
+
+            particles.Update(elapsed);
+
+            if (!IsActive)
+            {
+                return;
+            }
+
+            foreach (TrapdoorFire fire in fires)
+            {
+                fire.Update(elapsed);
+            }
+
+            if (starting)
+            {
+                if (startShake)
+                {
+                    slamSound.Play();
+                    shake = true;
+                    shakeTime = TimeSpan.FromSeconds(0.3);
+                    shakeAmount = 10;
+                    startShake = false;
+                }
+
+                startTime += elapsed;
+                if (startTime.TotalSeconds >= 1)
+                {
+                    starting = false;
+                    countdown = true;
+                    countdownSound.Play();
+                }
+            }
+            else if (countdown)
+            {
+                int second = (int)Math.Ceiling(countDownTime.TotalSeconds);
+                countDownTime -= elapsed;
+
+                if (countDownTime.TotalSeconds <= 0)
+                {
+                    countdown = false;
+                }
+                else if ((int)Math.Ceiling(countDownTime.TotalSeconds) != second)
+                {
+                    countdownText.Text = ((int)Math.Ceiling(countDownTime.TotalSeconds)).ToString();
+                    countdownSound.Play();
+                }
+            }
+            else if (finished)
+            {
+                startTime += elapsed;
+                if (startTime.TotalSeconds >= 1)
+                {
+                    ExitScreen();
+                }
+            }
+            else
+            {
+                player.Update(elapsed);
+
+                for (int i = 0; i < difficulty; i++)
+                {
+                    enemies[i].Update(elapsed);
+                }
+
+                HandleCollisions();
+
+                if (finished)
+                {
+                    startTime = TimeSpan.Zero;
+                }
+            }
+        }
+
         void HandleCollisions()
         {
                 for (int i = 0; i < difficulty; i++)

@@ -91,6 +91,54 @@ namespace Dungeon
         }
 
         /// <summary>
+        /// Reset: the player starts off the left edge, the chest (at its current upgrade) behind,
+        /// and the footsteps start.
+        /// </summary>
+        public void Reset()
+        {
+            player.Position = new Vector2(-player.Width, 360);
+
+            chest.Initialise(chestTextures[(int)Player.PlayerOne.Chest.UpgradeLevel]);
+            chest.Scale = new Vector2(5);
+            chest.Position = new Vector2(player.Position.X - player.Width, player.Position.Y);
+
+            particles.Clear();
+
+            footstepsSoundInstance.IsLooped = true;
+            footstepsSoundInstance.Play();
+        }
+
+        /// <summary>
+        /// Update: the player walks across the screen with the chest following; once both are off the
+        /// right edge the screen exits.
+        /// </summary>
+        /// <param name="gameTime">Game Time.</param>
+        /// <param name="screenHasFocus">Screen has Focus.</param>
+        /// <param name="coveredByOtherScreen">Covered by Other Screen.</param>
+        public override void Update(GameTime gameTime, bool screenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(gameTime, screenHasFocus, coveredByOtherScreen);
+
+            player.Position = new Vector2(player.Position.X + 500 * (float)gameTime.ElapsedGameTime.TotalSeconds, player.Position.Y);
+
+            // The chest follows at arm's length.
+            if (player.Position.X - chest.Position.X > player.Width)
+            {
+                chest.Position = new Vector2(player.Position.X - player.Width, chest.Position.Y);
+            }
+
+            // Dust at the player's feet.
+            particles.Add(new Vector2(player.Position.X, player.Position.Y + player.Height / 2));
+            particles.Update(gameTime.ElapsedGameTime);
+
+            if (chest.Position.X > ScreenManager.GraphicsDevice.Viewport.Width + chest.Width)
+            {
+                footstepsSoundInstance.Stop();
+                ExitScreen();
+            }
+        }
+
+        /// <summary>
         /// Draw.
         /// </summary>
         /// <param name="gameTime">Game Time.</param>

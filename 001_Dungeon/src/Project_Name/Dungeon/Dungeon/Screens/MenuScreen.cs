@@ -328,6 +328,66 @@ namespace Dungeon
             base.Initialise();
         }
 
+        public override void LoadContent()
+        {
+            ContentManager content = ScreenManager.Game.Content;
+
+            sky = new XNScrollingLayer(ScreenManager.GraphicsDevice.Viewport);
+            sky.AddSprite(new XNSprite(content.Load<Texture2D>("Menu/sky")));
+            sky.AddSprite(new XNSprite(content.Load<Texture2D>("Menu/sky")));
+            sky.Initialise(XNScrollingLayer.ScrollDirection.Down, true);
+
+            spikesStart = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 500);
+            spikesEnd = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y);
+            spikes = new XNSprite(content.Load<Texture2D>("Menu/bg2"), spikesStart);
+
+            logoStart = new Vector2(ScreenManager.SafeArea.Center.X, -150);
+            logoEnd = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Top + 135);
+            logo = new XNSprite(content.Load<Texture2D>("Logos/title"));
+            logo.Position = logoStart;
+
+            // The player: a torso (three poses), an arm with the gun and a head, layered on one spot
+            playerStart = new Vector2(-700, 550);
+            playerEnd = new Vector2(200, 550);
+            torso = new XNSprite(content.Load<Texture2D>("Menu/torso"));
+            torsoFlinch = new XNSprite(content.Load<Texture2D>("Menu/torsoflinch"));
+            torsoHit = new XNSprite(content.Load<Texture2D>("Menu/torsohit"));
+            armGun = new XNSprite(content.Load<Texture2D>("Menu/armgun"));
+            head = new XNSprite(content.Load<Texture2D>("Menu/head"));
+            arrow = new XNSprite(content.Load<Texture2D>("Menu/arrow"));
+            blast = new XNSprite(content.Load<Texture2D>("Menu/blast"));
+            foreach (XNSprite sprite in new XNSprite[] { torso, torsoFlinch, torsoHit, armGun, head, arrow, blast })
+            {
+                sprite.Position = playerStart;
+                sprite.Scale = new Vector2(8);
+            }
+            blast.Colour = Color.Transparent;
+
+            // The gun rests on the player and kicks back when it fires
+            defaultGun = playerEnd;
+            shootGun = playerEnd + new Vector2(-30, -15);
+
+            gibTextures = new List<Texture2D>();
+            for (int i = 1; i < 5; i++)
+            {
+                gibTextures.Add(content.Load<Texture2D>("Gibs/Red/red" + i.ToString()));
+            }
+            gibs = new XNPool<Gib>(100);
+
+            blood = new ParticleMenuBlood(content.Load<Texture2D>("Particles/trail"), 100);
+
+            blank = content.Load<Texture2D>("blank");
+
+            gunshotSound = content.Load<SoundEffect>("Player/Sounds/gunshot");
+            slamSound = content.Load<SoundEffect>("Sounds/slam");
+            shingSound = content.Load<SoundEffect>("Sounds/shing");
+            shotSound = content.Load<SoundEffect>("Sounds/menushot");
+
+            shootPause = TimeSpan.FromSeconds(0.6);
+
+            base.LoadContent();
+        }
+
         /// <summary>
         /// Event handler for when the Play Game menu entry is selected.
         /// </summary>
@@ -380,6 +440,184 @@ namespace Dungeon
             delayPlay = true;
             shingSound.Play(1, -0.5f, -1);
             XNMusic.Instance.Stop(true);
+        }
+        /// <summary>
+        /// The title appears (spikes, logo and player slide in), then the menu waits. After PLAY the player
+        /// fires the gun, is hit (head, arrow, blood and gibs fly) and the story game is loaded.
+        /// </summary>
+        public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+
+            TimeSpan elapsed = gameTime.ElapsedGameTime;
+            float seconds = (float)elapsed.TotalSeconds;
+
+            sky.Update(gameTime, 50, -1);
+
+            if (appear)
+            {
+                appearTime += elapsed;
+
+                if (appearTime.TotalSeconds >= 0.5)
+                {
+                    if (spikesTween < 1)
+                    {
+                        if (Advance(ref spikesTween, 3 * seconds))
+                        {
+                            slamSound.Play();
+                            Shake(0.2f, 10);
+                        }
+                        spikes.Position = Vector2.SmoothStep(spikesStart, spikesEnd, spikesTween);
+                    }
+                    else if (logoTween < 1)
+                    {
+                        if (Advance(ref logoTween, 3 * seconds))
+                        {
+                            slamSound.Play();
+                            Shake(0.2f, 10);
+                        }
+                        logo.Position = Vector2.SmoothStep(logoStart, logoEnd, logoTween);
+                    }
+                    else if (playerTween < 1)
+                    {
+                        if (Advance(ref playerTween, 3 * seconds))
+                        {
+                            shingSound.Play();
+                        }
+                        Vector2 position = Vector2.SmoothStep(playerStart, playerEnd, playerTween);
+                        torso.Position = torsoFlinch.Position = torsoHit.Position = armGun.Position = head.Position = position;
+                    }
+                    else
+                    {
+                        appear = false;
+                        XNMusic.Instance.Play("menu");
+                    }
+                }
+            }
+            else if (delayPlay)
+            {
+                if (!shoot)
+                {
+                    // A moment after PLAY, the gun fires
+                    delayTime += elapsed;
+                    if (delayTime.TotalSeconds >= 0.5)
+                    {
+                        shoot = true;
+                        shot = true;
+                        shootTime = TimeSpan.Zero;
+                        gunshotSound.Play();
+                        armGun.Position = shootGun;
+                        blastAmount = 1;
+                        Shake(0.3f, 10);
+                        flash = true;
+                        flashAmount = 0;
+                        XNInput.Rumble(playerIndex, TimeSpan.FromSeconds(0.3), 1);
+                    }
+                }
+                else
+                {
+                    // Then the player is hit
+                    shootTime += elapsed;
+                    if (shootTime >= shootPause)
+                    {
+                        delayPlay = false;
+                        play = true;
+                        shotSound.Play();
+                        Shake(0.5f, 15);
+                        XNInput.Rumble(playerIndex, TimeSpan.FromSeconds(0.5), 1);
+
+                        fromPoint = torso.Position;
+                        toPoint = torso.Position + new Vector2(-300, -700);
+                        amount = 0;
+
+                        for (int i = 0; i < 30 && gibs.AvailableCount > 0; i++)
+                        {
+                            gibs.Get().Item.Initialise(gibTextures[XNMath.Random.Next(gibTextures.Count)], fromPoint, -MathHelper.PiOver2, MathHelper.PiOver2);
+                        }
+                    }
+                }
+            }
+            else if (play)
+            {
+                // The head flies off with the arrow in it, the neck bleeds and the camera closes in
+                amount = MathHelper.Min(amount + 1.5f * seconds, 1);
+                head.Position = Vector2.Lerp(fromPoint, toPoint, amount);
+                head.Rotation -= 10 * seconds;
+                arrow.Position = head.Position;
+                arrow.Rotation = head.Rotation;
+
+                if (amount < 1)
+                {
+                    blood.Add(fromPoint, -MathHelper.PiOver4, MathHelper.PiOver4);
+                }
+
+                zoom += 0.2f * seconds;
+                camera.Zoom = 1 + zoom;
+                camera.Position = Vector2.Lerp(camera.Position, torso.Position, 2 * seconds);
+
+                fadeTime += elapsed;
+                if (fadeTime.TotalSeconds >= 2.5)
+                {
+                    LoadingScreen.Load(ScreenManager, playerIndex, new GameplayScreen(false));
+                    return;
+                }
+            }
+
+            // The gun settles back after its kick, and the blast fades
+            if (!appear)
+            {
+                armGun.Position = Vector2.Lerp(armGun.Position, defaultGun, MathHelper.Min(10 * seconds, 1));
+            }
+            blastAmount = MathHelper.Max(blastAmount - 4 * seconds, 0);
+            blast.Colour = Color.White * blastAmount;
+            blast.Position = new Vector2(armGun.Position.X + armGun.Width / 2, armGun.Position.Y);
+
+            if (shake)
+            {
+                shakeTime -= elapsed;
+                if (shakeTime.TotalSeconds <= 0)
+                {
+                    shake = false;
+                }
+            }
+
+            if (flash)
+            {
+                flashAmount += 4 * seconds;
+                flashColour = Color.Lerp(Color.White, Color.Transparent, flashAmount);
+                if (flashAmount >= 1)
+                {
+                    flash = false;
+                }
+            }
+
+            foreach (XNPool<Gib>.Node node in gibs.ActiveNodes)
+            {
+                node.Item.Update(elapsed);
+                if (node.Item.Stopped)
+                {
+                    gibs.FlagForReturn(node);
+                }
+            }
+            gibs.ReturnAllFlagged();
+
+            blood.Update(elapsed);
+        }
+
+        /// <summary>
+        /// Moves a tween towards 1; true on the step that reaches it.
+        /// </summary>
+        static bool Advance(ref float tween, float step)
+        {
+            tween = MathHelper.Min(tween + step, 1);
+            return tween == 1;
+        }
+
+        void Shake(float seconds, float amount)
+        {
+            shake = true;
+            shakeTime = TimeSpan.FromSeconds(seconds);
+            shakeAmount = amount;
         }
         public override void UnloadContent()
         {
