@@ -180,12 +180,12 @@ namespace Dungeon
                         }
 
                         // Wander around
-                        direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(direction) + XNMath.RandomBetween(-0.1f, 0.1f));
-                        Move(direction * speed * elapsed.Milliseconds);
+                        a = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(a) + XNMath.RandomBetween(-0.1f, 0.1f));
+                        Move(a * speed * elapsed.Milliseconds);
                         changeDirectionTime += elapsed;
                         if (changeDirectionTime.TotalSeconds > 2)
                         {
-                            direction = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                            a = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
                             changeDirectionTime = TimeSpan.Zero;
                         }
 
