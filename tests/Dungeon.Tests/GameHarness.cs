@@ -35,6 +35,7 @@ namespace Dungeon.Tests
         public static readonly TimeSpan Frame = TimeSpan.FromSeconds(1.0 / 30);
 
         readonly MethodInfo pumpEvents;
+        readonly MethodInfo runUiThreadWork;
         readonly object platform;
         IntPtr pad;
         TimeSpan total;
@@ -43,6 +44,8 @@ namespace Dungeon.Tests
         {
             platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+            // what the platform's own loop does each frame: graphics work queued by loading threads runs here
+            runUiThreadWork = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
             RunOneFrame();
             pad = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, SdlButtons.Length, 0));
             SDL_JoystickSetVirtualAxis(pad, 4, short.MinValue);
@@ -74,6 +77,7 @@ namespace Dungeon.Tests
         public void Step(TimeSpan elapsed)
         {
             pumpEvents.Invoke(platform, null);
+            runUiThreadWork.Invoke(null, null);
             total += elapsed;
             GameTime gameTime = new GameTime(total, elapsed);
             Update(gameTime);

@@ -79,11 +79,8 @@ namespace Dungeon.Tests
         [Fact]
         public void MusicDoesNotRestartThePlayingSongAndFadesOut()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "music" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string wav = Path.Combine(folder, "s.wav"), ogg = Path.Combine(folder, "s.ogg");
-            Process.Start("sox", new[] { "-n", "-r", "22050", "-c", "1", "-b", "16", wav, "trim", "0", "1" }).WaitForExit();
-            Process.Start("oggenc", new[] { "-Q", "-q", "-1", "-o", ogg, wav }).WaitForExit();
+            // the silent song the game's placeholder content ships
+            string ogg = Path.Combine(AppContext.BaseDirectory, "Content", "Music", "menu.ogg");
 
             var music = new XNMusic(game);
             Song song = Song.FromUri("quiet", new Uri(ogg));
@@ -109,7 +106,6 @@ namespace Dungeon.Tests
             finally
             {
                 MediaPlayer.Stop();
-                Directory.Delete(folder, true);
             }
         }
     }

@@ -1,0 +1,49 @@
+// TEMPORARY, integration only: empty placeholders for the members other branches are writing now, so that
+// the game compiles while they land. Each branch deletes the placeholders it implements; this file goes
+// when it is empty. It is not part of the game.
+using System;
+using Microsoft.Xna.Framework;
+
+namespace Dungeon
+{
+    public partial class Area
+    {
+        // areagen (issue 12)
+        void CreateRandom() { }
+        void CreateCorridor() { }
+        void CreateSingleWalls() { }
+        void CreateConvexWalls() { }
+        void CreateStraightWithCorner2Walls() { }
+        void CreateStraightWithCornerWalls() { }
+        void CreateDoubleStraightWalls() { }
+        void CreateConvexCornerWithCornerWalls() { }
+        void CreateConvexCornerWalls() { }
+        void CreateStraightWalls() { }
+        void CreateCorner4Walls() { }
+        void CreateCorner3Walls() { }
+        void CreateCorner2OppositeWalls() { }
+        void CreateCorner2Walls() { }
+        void CreateCornerWalls() { }
+
+        // play (issue 13)
+        public void Update(TimeSpan elapsed) { }
+    }
+
+    public partial class Player
+    {
+        // play (issue 13)
+        public void Collect(TreasureItem.ItemRarity rarity, int amount) { }
+        public void CollectSurplus(int amount) { }
+        public void ExitChest() { }
+        public void Move(Vector2 amount) { }
+        public void SetArea(Area area, bool inChest) { }
+    }
+
+    static class PendingScreens
+    {
+        // popups (issue 14)
+        public static void Initialise(this TrapdoorGameScreen screen, int difficulty) { }
+        public static void Reset(this AreaTransitionScreen screen) { }
+        public static void Reset(this BossTransitionScreen screen) { }
+    }
+}
