@@ -7,6 +7,9 @@ using Microsoft.Xna.Framework.Input;
 using XN;
 using Xunit;
 
+// The game's state is static (DataManager, Player.PlayerOne, the trial answer): no two tests at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Dungeon.Tests
 {
     /// <summary>Tests that run a MonoGame Game share one display and one SDL: never in parallel.</summary>
