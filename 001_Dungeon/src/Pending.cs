@@ -38,12 +38,4 @@ namespace Dungeon
         public void Move(Vector2 amount) { }
         public void SetArea(Area area, bool inChest) { }
     }
-
-    static class PendingScreens
-    {
-        // popups (issue 14)
-        public static void Initialise(this TrapdoorGameScreen screen, int difficulty) { }
-        public static void Reset(this AreaTransitionScreen screen) { }
-        public static void Reset(this BossTransitionScreen screen) { }
-    }
 }
