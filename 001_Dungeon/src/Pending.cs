@@ -8,23 +8,6 @@ namespace Dungeon
 {
     public partial class Area
     {
-        // areagen (issue 12)
-        void CreateRandom() { }
-        void CreateCorridor() { }
-        void CreateSingleWalls() { }
-        void CreateConvexWalls() { }
-        void CreateStraightWithCorner2Walls() { }
-        void CreateStraightWithCornerWalls() { }
-        void CreateDoubleStraightWalls() { }
-        void CreateConvexCornerWithCornerWalls() { }
-        void CreateConvexCornerWalls() { }
-        void CreateStraightWalls() { }
-        void CreateCorner4Walls() { }
-        void CreateCorner3Walls() { }
-        void CreateCorner2OppositeWalls() { }
-        void CreateCorner2Walls() { }
-        void CreateCornerWalls() { }
-
         // play (issue 13)
         public void Update(TimeSpan elapsed) { }
     }

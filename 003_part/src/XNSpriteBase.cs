@@ -21,7 +21,6 @@ namespace XN
         public static void Initialise()
         {
             sortedDrawing = false;
-            depthSortBounds = Rectangle.Empty;
         }
 
         public static void SetDepthSortBounds(Rectangle bounds)

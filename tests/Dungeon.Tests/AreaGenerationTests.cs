@@ -31,12 +31,10 @@ namespace Dungeon.Tests
                 Area area;
 
                 // Story: every type but Mayhem, in every environment the route screen can choose; the random ones several times
-                XNScreen story = LoadGameplay(manager, false, out area);
-                object routeScreen = story.GetType().GetField("AreaTransitionScreen").GetValue(story);
-                FieldInfo selectedEnvironment = routeScreen.GetType().GetField("SelectedEnvironment");
+                GameplayScreen story = LoadGameplay(manager, false, out area);
                 foreach (Area.AreaEnvironment environment in Enum.GetValues(typeof(Area.AreaEnvironment)))
                 {
-                    selectedEnvironment.SetValue(routeScreen, environment);
+                    story.AreaTransitionScreen.SelectedEnvironment = environment;
                     foreach (Area.AreaType type in Enum.GetValues(typeof(Area.AreaType)))
                     {
                         if (type == Area.AreaType.Mayhem)
@@ -65,15 +63,14 @@ namespace Dungeon.Tests
         }
 
         /// <summary>A GameplayScreen set up as LoadingScreen does; its LoadContent makes the Player and the Area, and the first area.</summary>
-        static XNScreen LoadGameplay(XNScreenManager manager, bool mayhem, out Area area)
+        static GameplayScreen LoadGameplay(XNScreenManager manager, bool mayhem, out Area area)
         {
-            Type gameplayType = typeof(Area).Assembly.GetType("Dungeon.GameplayScreen");
-            XNScreen screen = (XNScreen)Activator.CreateInstance(gameplayType, mayhem);
+            GameplayScreen screen = new GameplayScreen(mayhem);
             screen.ControllingPlayer = PlayerIndex.One;
             screen.ScreenManager = manager;
             screen.Initialise();
             screen.LoadContent();
-            area = (Area)gameplayType.GetField("area", Private).GetValue(screen);
+            area = (Area)typeof(GameplayScreen).GetField("area", Private).GetValue(screen);
             return screen;
         }
 
