@@ -161,8 +161,8 @@ namespace XN
         }
 
         /// <summary>
-        /// Removes a screen at once (ExitScreen transitions it off first) and unloads its content. Added
-        /// again later, it is initialised and loaded anew.
+        /// Removes a screen at once (ExitScreen transitions it off first) and unloads its content; it is
+        /// Inactive until it is added again, when it is initialised and loaded anew.
         /// </summary>
         public void RemoveScreen(XNScreen screen)
         {
@@ -171,6 +171,7 @@ namespace XN
 
             screen.Initialised = false;
             screen.ContentLoaded = false;
+            screen.ScreenState = XNScreenState.Inactive;
 
             screens.Remove(screen);
             screensToUpdate.Remove(screen);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -81,6 +82,9 @@ namespace Dungeon.Tests
         {
             pumpEvents.Invoke(platform, null);
             runUiThreadWork.Invoke(null, null);
+            // a loading thread gets one piece of graphics work done a frame: give it a few milliseconds more
+            for (Stopwatch wait = Stopwatch.StartNew(); wait.ElapsedMilliseconds < 5 && Screen<LoadingScreen>() != null; )
+                runUiThreadWork.Invoke(null, null);
             total += elapsed;
             GameTime gameTime = new GameTime(total, elapsed);
             Update(gameTime);

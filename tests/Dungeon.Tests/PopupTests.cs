@@ -102,12 +102,12 @@ namespace Dungeon.Tests
                 GameplayScreen gameplay = Gameplay(game);
 
                 gameplay.ShowAreaTransitionScreen(0);
-                game.LeftStick(new Vector2(0, -1));
+                game.LeftStick(new Vector2(0, 1));
                 game.StepUntil(() => game.Screen<AreaTransitionScreen>() == null, 10);
                 Assert.Equal(Area.AreaEnvironment.Chambers, gameplay.AreaTransitionScreen.SelectedEnvironment);
 
                 gameplay.ShowAreaTransitionScreen(1);
-                game.LeftStick(new Vector2(0, 1));
+                game.LeftStick(new Vector2(0, -1));
                 game.StepUntil(() => game.Screen<AreaTransitionScreen>() == null, 10);
                 Assert.Equal(Area.AreaEnvironment.Infested, gameplay.AreaTransitionScreen.SelectedEnvironment);
                 game.LeftStick(Vector2.Zero);

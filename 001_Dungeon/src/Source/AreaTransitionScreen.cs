@@ -209,7 +209,7 @@ namespace Dungeon
             // If the transition has finished, wait for player input
             if (allowSelection)
             {
-                float direction = input.CurrentGamePadStates[(int)Player.PlayerOne.PlayerIndex].ThumbSticks.Left.Y;
+                float direction = -input.CurrentGamePadStates[(int)Player.PlayerOne.PlayerIndex].ThumbSticks.Left.Y;
                 if (direction < -0.5f)
                 {
                     // Head upwards
