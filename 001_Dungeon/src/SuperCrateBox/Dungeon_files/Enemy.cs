@@ -233,6 +233,41 @@ namespace Dungeon
             dustParticles.Update(elapsed);
         }
 
+        public override void Update(TimeSpan elapsed)
+        {
+            elapsedGameTime = elapsed;
+
+            if(State == EnemyState.Active)
+            {
+                HandleCollisions();
+
+                if(Effects.Fire)
+                {
+                    fireTime -= elapsed;
+                    fire.Add(Position);
+                    Move(a * (0.2f * elapsed.Milliseconds));
+
+                    if(fireTime.TotalSeconds <= 0)
+                    {
+                        Kill(a);
+                    }
+                }
+                else if(hit)
+                {
+                    Move(a * (force * 0.05f * elapsed.Milliseconds));
+                    force -= 0.05f * elapsed.Milliseconds;
+                    hit = force > 0;
+                    HasControl = !hit;
+                }
+            }
+            else if(State == EnemyState.Dead)
+            {
+                Finished = true;
+            }
+
+            fire.Update(elapsed);
+        }
+
         protected void Wander(TimeSpan elapsed)
         {
             changeDirectionTime -= elapsed;
