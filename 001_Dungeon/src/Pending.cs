@@ -24,19 +24,6 @@ namespace Dungeon
         void CreateCorner2OppositeWalls() { }
         void CreateCorner2Walls() { }
         void CreateCornerWalls() { }
-
-        // play (issue 13)
-        public void Update(TimeSpan elapsed) { }
-    }
-
-    public partial class Player
-    {
-        // play (issue 13)
-        public void Collect(TreasureItem.ItemRarity rarity, int amount) { }
-        public void CollectSurplus(int amount) { }
-        public void ExitChest() { }
-        public void Move(Vector2 amount) { }
-        public void SetArea(Area area, bool inChest) { }
     }
 
     static class PendingScreens
