@@ -213,6 +213,7 @@ namespace Dungeon
         else if (startKO.AnimationController.IsFinished)
         {
           Starting = false;
+          delay = TimeSpan.Zero;
           Pickup.Add(PickupType.Key, Position, 0.0f, MathHelper.TwoPi, area, Section);
         }
       }
@@ -396,27 +397,26 @@ namespace Dungeon
         onTrapdoor = area.Type == Area.AreaType.TrapdoorRoom && !area.TrapDoor.Used && BaseRectangle().Intersects(area.TrapDoor.BoundingRectangle());
         onChest = area.HasChest && area.Chest.State == Dungeon.Chest.ChestState.Locked && XNMath.CirclesIntersect(CollisionCircle, area.Chest.BoundingCircle());
         onGoldChest = area.FinalArea && area.GoldChest.State == GoldChest.ChestState.Locked && XNMath.CirclesIntersect(CollisionCircle, area.GoldChest.BoundingCircle());
-
-        if (Lives == 1 && !mayhem)
-        {
-          if (lowlifeSoundInstance.State != SoundState.Playing)
-          {
-            lowlifeSoundInstance.Play();
-          }
-        }
-        else if (lowlifeSoundInstance.State == SoundState.Playing)
-        {
-          lowlifeSoundInstance.Stop();
-        }
       }
-      else if (State == PlayerState.Dead)
+      else if (State == PlayerState.Dead && delay.TotalSeconds < 2.0)
       {
-        lowlifeSoundInstance.Stop();
         delay += elapsed;
-        if (delay.TotalSeconds >= 2.0 && (delay - elapsed).TotalSeconds < 2.0)
+        if (delay.TotalSeconds >= 2.0)
         {
           GameplayScreen.Instance.ShowGameOverScreen(HasChest);
         }
+      }
+
+      if (State == PlayerState.Active && Lives == 1 && !mayhem)
+      {
+        if (lowlifeSoundInstance.State != SoundState.Playing)
+        {
+          lowlifeSoundInstance.Play();
+        }
+      }
+      else if (lowlifeSoundInstance.State == SoundState.Playing)
+      {
+        lowlifeSoundInstance.Stop();
       }
 
       if (damaged)
