@@ -6,26 +6,6 @@ using Microsoft.Xna.Framework;
 
 namespace Dungeon
 {
-    public partial class Area
-    {
-        // areagen (issue 12)
-        void CreateRandom() { }
-        void CreateCorridor() { }
-        void CreateSingleWalls() { }
-        void CreateConvexWalls() { }
-        void CreateStraightWithCorner2Walls() { }
-        void CreateStraightWithCornerWalls() { }
-        void CreateDoubleStraightWalls() { }
-        void CreateConvexCornerWithCornerWalls() { }
-        void CreateConvexCornerWalls() { }
-        void CreateStraightWalls() { }
-        void CreateCorner4Walls() { }
-        void CreateCorner3Walls() { }
-        void CreateCorner2OppositeWalls() { }
-        void CreateCorner2Walls() { }
-        void CreateCornerWalls() { }
-    }
-
     static class PendingScreens
     {
         // popups (issue 14)
