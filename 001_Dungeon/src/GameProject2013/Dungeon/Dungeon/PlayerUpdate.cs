@@ -118,7 +118,7 @@ namespace Dungeon
     }
 
     /// <summary>
-    /// Moves the player through the area (Area.Move keeps it off the walls), against containers and chests.
+    /// Moves the player through the area (Area.Move keeps it off the walls), against containers and the chest.
     /// Walking into the open exit takes it: the player walks out and the area goes on to the next.
     /// </summary>
     public void Move(Vector2 amount)
@@ -152,10 +152,6 @@ namespace Dungeon
         if (area.HasChest && area.Chest.Section == Section)
         {
           Position += XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), area.Chest.BaseRectangle());
-        }
-        if (area.FinalArea)
-        {
-          Position += XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), area.GoldChest.BaseRectangle());
         }
 
         if (Section.Surface == SurfaceType.Water)
