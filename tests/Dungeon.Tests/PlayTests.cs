@@ -91,6 +91,7 @@ namespace Dungeon.Tests
             using (GameHarness game = new GameHarness())
             {
                 Area area = Play(game, false);
+                // Retry is offered to a player who has won the chest (the retry room comes after the chest room)
                 Player.PlayerOne.HasChest = true;
                 Player.PlayerOne.Lives = 1;
                 Player.PlayerOne.Hit(3, Vector2.UnitX, true);
@@ -112,6 +113,7 @@ namespace Dungeon.Tests
             using (GameHarness game = new GameHarness())
             {
                 Area area = Play(game, false);
+                // Ten gold keys make the final exit good; the final area is built here rather than played to
                 Player.PlayerOne.GoldKeys = 10;
                 typeof(Area).GetMethod("CreateArea", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(area, new object[] { Area.AreaType.Final });
                 Assert.True(area.FinalArea && area.ExitOpen);
