@@ -113,10 +113,12 @@ namespace Dungeon.Tests
             using (GameHarness game = new GameHarness())
             {
                 Area area = Play(game, false);
-                // Ten gold keys make the final exit good; the final area is built here rather than played to
+                // Ten gold keys make the final exit good; the area after the thirtieth is the final one
                 Player.PlayerOne.GoldKeys = 10;
-                typeof(Area).GetMethod("CreateArea", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(area, new object[] { Area.AreaType.Final });
-                Assert.True(area.FinalArea && area.ExitOpen);
+                typeof(Area).GetField("areaCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(area, 30);
+                area.Next();
+                Wait(game, () => area.FinalArea && !area.TransitionIn, 5);
+                Assert.True(area.ExitOpen);
 
                 WalkOut(game, area);
                 game.StepUntilScreen<EndingScreen2>(60);

@@ -6,6 +6,9 @@ namespace Dungeon
 {
 	public partial class Area
 	{
+        // The final exit's door, good or bad as CreateWalls chose it when the final area was created
+        private bool goodExit;
+
         #region Update
 
         /// <summary>
@@ -59,7 +62,7 @@ namespace Dungeon
                     {
                         if (player.MasterDefeated)
                             GameplayScreen.Instance.ShowEndingScreen(3);
-                        else if (player.GoldKeys == 10 || player.Champion)
+                        else if (goodExit)
                             GameplayScreen.Instance.ShowEndingScreen(2);
                         else
                             GameplayScreen.Instance.ShowEndingScreen(1);
@@ -172,6 +175,8 @@ namespace Dungeon
             TransitionOut = false;
             TransitionIn = true;
             CreateArea(nextType);
+            if (FinalArea)
+                goodExit = player.GoldKeys == 10 || player.Champion || player.MasterDefeated;
             transitionMask.Scale = new Vector2(0f);
             transitionMask.Position = entrance.Position;
             transitionMask.Rotation = entrance.Rotation;
