@@ -157,6 +157,21 @@ namespace Dungeon
             particles.Add(position);
         }
 
+        public static void Update(TimeSpan elapsed)
+        {
+            float seconds=(float)elapsed.TotalSeconds;
+            foreach(XNPool<Ripple>.Node node in AllRipples.ActiveNodes)
+            {
+                Ripple ripple=node.Item;
+                ripple.amount+=seconds*2;
+                ripple.Scale+=ripple.Scale*seconds;
+                ripple.Colour=Color.White*(1-ripple.amount);
+                if(ripple.amount>=1) AllRipples.FlagForReturn(node);
+            }
+            AllRipples.ReturnAllFlagged();
+            particles.Update(elapsed);
+        }
+
         public static void Clear()
         {
             AllRipples.Clear();

@@ -95,12 +95,13 @@ namespace Dungeon
                     Enemy.AllEnemies[i].Update(elapsed);
             }
 
-            // Containers, pickups, treasure, gibs, fire and projectiles
+            // Containers, pickups, treasure, gibs, ripples, fire and projectiles
             foreach (var node in Containers.ActiveNodes)
                 node.Item.Update(elapsed);
             Pickup.UpdateAll(elapsed);
             Treasure.UpdateAll(elapsed);
             Gibs.Update(elapsed);
+            Ripples.Update(elapsed);
             Fires.Update(elapsed);
             WallShooter.UpdateAllProjectiles(elapsed);
 

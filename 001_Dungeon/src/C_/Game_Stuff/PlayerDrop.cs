@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using XN;
@@ -86,6 +87,45 @@ namespace Dungeon
             this.Stopped = true;
 
             this.showArrow = false;
+        }
+        /// <summary>
+        /// Moves a thrown drop on until it slows to a stop, where it can be picked up again; a stopped drop
+        /// that was thrown pulsates, with its arrow bobbing over it.
+        /// </summary>
+        /// <param name="elapsed">Time since the last frame.</param>
+        public override void Update(TimeSpan elapsed)
+        {
+            if (!this.Stopped && this.velocity > 0)
+            {
+                area.Move(ref this.Section, ref this.position, ref this.direction, this.velocity);
+                this.Rotation += this.velocity * 0.05f;
+                this.Position = this.position;
+                this.velocity = MathHelper.Max(this.velocity - 0.01f * elapsed.Milliseconds, 0);
+                this.Stopped = this.velocity <= 0;
+            }
+            else if (this.Stopped && this.showArrow)
+            {
+                this.pulsateAmount += this.pulsateDirection * (float)elapsed.TotalSeconds;
+                if (this.pulsateAmount <= 0)
+                {
+                    this.pulsateAmount = 0;
+                    this.pulsateDirection = 1;
+                }
+                else if (this.pulsateAmount >= 1)
+                {
+                    this.pulsateAmount = 1;
+                    this.pulsateDirection = -1;
+                }
+                this.Scale = new Vector2(MathHelper.SmoothStep(0.8f, 1.2f, this.pulsateAmount));
+
+                // The arrow bobs between 10 and 30 pixels over the drop
+                float top = this.Position.Y - this.Height / 2f;
+                this.arrow.Position = new Vector2(this.Position.X, MathHelper.Clamp(this.arrow.Position.Y + this.arrowDirection * 0.05f * elapsed.Milliseconds, top - 30, top - 10));
+                if (this.arrow.Position.Y <= top - 30 || this.arrow.Position.Y >= top - 10)
+                {
+                    this.arrowDirection = -this.arrowDirection;
+                }
+            }
         }
         public override void Draw(SpriteBatch batch)
         {

@@ -95,6 +95,67 @@ namespace Dungeon
             chargeParticles.Clear();
         }
 
+        public override void Update(TimeSpan elapsed)
+        {
+            base.Update(elapsed);
+
+            float seconds = (float)elapsed.TotalSeconds;
+
+            if (upgrade)
+            {
+                // The chest swells once, then shows its next level
+                Scale = new Vector2(1.5f + 0.5f * (float)Math.Sin(sinAngle));
+                sinAngle += seconds * 10;
+                if (sinAngle >= MathHelper.Pi)
+                {
+                    upgrade = false;
+                    UpgradeLevel++;
+                    SetAnimation((int)UpgradeLevel + (spikesActive ? 4 : 0));
+                    upgradeSound.Play();
+                    if (!shownUpgradeSplash)
+                    {
+                        GameplayScreen.Instance.ShowChestUpgradedScreen();
+                        shownUpgradeSplash = true;
+                    }
+                }
+            }
+            else
+            {
+                // The chest bobs, stretching up and settling back with a puff of dust
+                amount += scaleDirection * 4 * seconds;
+                if (amount <= 0)
+                {
+                    amount = 0;
+                    scaleDirection = 1;
+                    dustParticles.Add(new Vector2(Position.X, Position.Y + 23));
+                }
+                else if (amount >= 1)
+                {
+                    amount = 1;
+                    scaleDirection = -1;
+                }
+                Scale = new Vector2(1.5f, MathHelper.SmoothStep(1.5f, 1.65f, amount));
+            }
+
+            // Close to an upgrade the upgraded chest pulses over it
+            if (aboutToUpgrade)
+            {
+                upgradePulseTime += elapsed;
+                upgradeChest.Position = Position;
+                upgradeChest.Colour = Color.White * (0.5f + 0.5f * (float)Math.Sin(upgradePulseTime.TotalSeconds * 6));
+            }
+
+            if (Charging)
+            {
+                trailParticles.Add(Position);
+                chargeParticles.Add(Position);
+            }
+
+            dustParticles.Update(elapsed);
+            trailParticles.Update(elapsed);
+            chargeParticles.Update(elapsed);
+        }
+
         public override void Draw(TimeSpan elapsed, SpriteBatch batch)
         {
             dustParticles.Draw(batch);
