@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -43,9 +44,16 @@ namespace Dungeon.Tests
         readonly object platform;
         IntPtr pad;
         TimeSpan total;
+        readonly string saveFolder = Path.Combine(Path.GetTempPath(), "dungeon-saves-" + Guid.NewGuid().ToString("N"));
+        readonly string oldSaveFolder = Environment.GetEnvironmentVariable("DUNGEON_SAVE_DIR");
 
         public GameHarness()
         {
+            // As when the program starts: no save device chosen, nobody playing; saves go to a folder of this game's own
+            Environment.SetEnvironmentVariable("DUNGEON_SAVE_DIR", saveFolder);
+            DataManager.SaveDevice = null;
+            DataManager.ActiveGamer = null;
+
             platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
             // what the platform's own loop does each frame: graphics work queued by loading threads runs here
@@ -70,6 +78,12 @@ namespace Dungeon.Tests
         public T Screen<T>() where T : XNScreen
         {
             return Screens.OfType<T>().LastOrDefault();
+        }
+
+        /// <summary>True once the game has called Exit.</summary>
+        public bool Exited
+        {
+            get { return (bool)typeof(Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this); }
         }
 
         public TimeSpan Time
@@ -143,6 +157,9 @@ namespace Dungeon.Tests
         {
             Hold(Buttons.A, false);
             base.Dispose(disposing);
+            Environment.SetEnvironmentVariable("DUNGEON_SAVE_DIR", oldSaveFolder);
+            if (Directory.Exists(saveFolder))
+                Directory.Delete(saveFolder, true);
         }
     }
 }

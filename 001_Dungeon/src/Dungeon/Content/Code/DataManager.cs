@@ -88,8 +88,7 @@ namespace Dungeon
 				LiveManager.stop(delegate()
 				{
 					// If we are leaving the game, we need to do it here even if error
-					if (screenManager != null)
-						screenManager.Game.Exit();
+					LiveManager.Game.Exit();
 				}, true);
 
 			}
