@@ -62,7 +62,7 @@ namespace Dungeon.Tests
         {
             using (GameHarness game = StartAt(new MainMenuScreen()))
             {
-                game.StepUntil(() => game.Screen<MainMenuScreen>().IsActive);
+                game.Step(75); // the title slides in first
                 game.Press(Buttons.DPadUp);
                 game.Press(Buttons.A);
                 game.StepUntilScreen<Credits1Screen>(1);
@@ -81,7 +81,7 @@ namespace Dungeon.Tests
         {
             using (GameHarness game = StartAt(new MainMenuScreen()))
             {
-                game.StepUntil(() => game.Screen<MainMenuScreen>().IsActive);
+                game.Step(75); // the title slides in first
                 game.Press(Buttons.Y);
                 game.StepUntilScreen<BuyScreen1>();
             }
