@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
 using XN;
@@ -111,6 +115,9 @@ namespace Dungeon.Tests
         [Fact]
         public void StopLiveManagerExitsTheGame()
         {
+            // Games that tests stepped without Run left their GL contexts queued for deletion by a platform loop; their
+            // SDL has quit since, and Run's loop would crash deleting them
+            ((List<IntPtr>)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             using (ExitTestGame game = new ExitTestGame())
             {
                 game.Run();
