@@ -115,17 +115,13 @@ namespace Dungeon.Tests
                 Step(Frame);
         }
 
-        /// <summary>
-        /// Steps until the condition holds; fails after the given game time, and as long in real time (loading
-        /// screens load on a thread, in real time).
-        /// </summary>
+        /// <summary>Steps until the condition holds; fails after the given game time.</summary>
         public void StepUntil(Func<bool> condition, double seconds = 30)
         {
             TimeSpan end = total + TimeSpan.FromSeconds(seconds);
-            Stopwatch clock = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(total < end || clock.Elapsed.TotalSeconds < seconds, "timed out after " + seconds + " s; screens: " +
+                Assert.True(total < end, "timed out after " + seconds + " s of game time; screens: " +
                     string.Join(", ", Screens.Select(s => s.GetType().Name)));
                 Step(Frame);
             }

@@ -7,12 +7,10 @@ using Xunit;
 
 namespace Dungeon.Tests
 {
-    /// <summary>The menu and information screens (jobs 3, 15 to 18 of jobs.md), played with the pad.</summary>
+    /// <summary>The menu and information screens (jobs 3 and 14 to 18 of jobs.md), played with the pad.</summary>
     [Collection("Game")]
     public class MenuJobTests
     {
-        const string NeedsMainMenu = "needs MainMenuScreen.Update (popups branch)";
-
         /// <summary>Starts the game and goes to the screen the way the program does, through a loading screen.</summary>
         static GameHarness StartAt<T>(T screen) where T : XNScreen
         {
@@ -27,7 +25,7 @@ namespace Dungeon.Tests
             return (T)screen.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
         }
 
-        [Fact(Skip = NeedsMainMenu)]
+        [Fact]
         public void PressStartChoosesASaveDeviceOffersSignInAndBGoesOnToTheMainMenu()
         {
             using (GameHarness game = StartAt(new PressStartMenuScreen()))
@@ -56,12 +54,12 @@ namespace Dungeon.Tests
             }
         }
 
-        [Fact(Skip = NeedsMainMenu)]
+        [Fact]
         public void InfoShowsTheCreditsTheDlcPageAndTheExtraCreditsThenTheMainMenu()
         {
             using (GameHarness game = StartAt(new MainMenuScreen()))
             {
-                game.Step(75); // the title slides in first
+                game.Step(60); // the title slides in first
                 game.Press(Buttons.DPadUp);
                 game.Press(Buttons.A);
                 game.StepUntilScreen<Credits1Screen>(1);
@@ -75,12 +73,12 @@ namespace Dungeon.Tests
             }
         }
 
-        [Fact(Skip = NeedsMainMenu)]
+        [Fact]
         public void YOnTheMainMenuInTheTrialOffersToBuy()
         {
             using (GameHarness game = StartAt(new MainMenuScreen()))
             {
-                game.Step(75); // the title slides in first
+                game.Step(60); // the title slides in first
                 game.Press(Buttons.Y);
                 game.StepUntilScreen<BuyScreen1>();
             }
@@ -118,7 +116,9 @@ namespace Dungeon.Tests
                 DataManager.StartLiveManager(game.ScreenManager);
                 for (int i = 1; i <= 15; i++)
                     DataManager.Scores.addEntry(1, new TopScoreEntry("Gamer" + i, i * 100), null);
-                game.ScreenManager.AddScreen(new HighScoresMenuScreen(), PlayerIndex.One);
+                game.Step(60); // the title slides in first
+                game.Press(Buttons.DPadDown);
+                game.Press(Buttons.A);
                 game.StepUntilScreen<HighScoresMenuScreen>(1);
                 HighScoresMenuScreen scores = game.Screen<HighScoresMenuScreen>();
                 TopScoreEntry[] page = Field<TopScoreEntry[]>(scores, "page");
@@ -144,7 +144,9 @@ namespace Dungeon.Tests
         {
             using (GameHarness game = StartAt(new MayhemMenuScreen()))
             {
-                game.ScreenManager.AddScreen(new MayhemHelpMenuScreen(), PlayerIndex.One);
+                game.Step(60); // the title slides in first
+                game.Press(Buttons.DPadUp);
+                game.Press(Buttons.A);
                 game.StepUntilScreen<MayhemHelpMenuScreen>(1);
                 Assert.Equal(XNScreenState.Hidden, game.Screen<MayhemMenuScreen>().ScreenState);
 
