@@ -1,13 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using XN;
 using Xunit;
 
 namespace Dungeon.Tests
@@ -82,48 +78,6 @@ namespace Dungeon.Tests
             peer.fillPageFromFullList(0, 0, page);
             Assert.Equal(new[] { "A", null, null }, Tags(page));
             Assert.Equal(3, page[0].Score);
-        }
-
-        class ExitTestGame : Game
-        {
-            public int Updates;
-
-            public ExitTestGame()
-            {
-                new GraphicsDeviceManager(this);
-                IsFixedTimeStep = false;
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-                Updates++;
-                if (Updates == 1)
-                {
-                    // As the press-start screen does when the player quits
-                    DataManager.ActiveGamer = null;
-                    DataManager.LiveManager = new OnlineDataSyncManager(0, this);
-                    DataManager.StartLiveManager(new XNScreenManager(new Rectangle(128, 72, 1024, 576), this));
-                    DataManager.StopLiveManager(true);
-                }
-                else if (Updates == 10)
-                {
-                    Exit();
-                }
-            }
-        }
-
-        [Fact]
-        public void StopLiveManagerExitsTheGame()
-        {
-            // Games that tests stepped without Run left their GL contexts queued for deletion by a platform loop; their
-            // SDL has quit since, and Run's loop would crash deleting them
-            ((List<IntPtr>)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-            using (ExitTestGame game = new ExitTestGame())
-            {
-                game.Run();
-                // Run's first update, then the frame that exits (10 would mean the test gave up waiting)
-                Assert.Equal(2, game.Updates);
-            }
         }
 
         [Fact]

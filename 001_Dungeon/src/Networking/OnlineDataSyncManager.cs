@@ -38,8 +38,8 @@ namespace Dungeon
         }
 
         /// <summary>
-        /// Leaves the session if one is running, then calls the callback (in which the game exits when exitGame is
-        /// set). Leaving is immediate either way.
+        /// Leaves the session if one is running, then calls the callback; with exitGame the game then exits.
+        /// Leaving is immediate either way.
         /// </summary>
         public void stop(Action callback, bool exitGame)
         {
@@ -54,6 +54,11 @@ namespace Dungeon
 
             if (callback != null)
                 callback();
+
+            // Leaving the game: the callback can't always do it (DataManager only knows the screen manager
+            // once the live manager has been started)
+            if (exitGame)
+                Game.Exit();
         }
 
         /// <summary>

@@ -88,7 +88,8 @@ namespace Dungeon
 				LiveManager.stop(delegate()
 				{
 					// If we are leaving the game, we need to do it here even if error
-					LiveManager.Game.Exit();
+					if (screenManager != null)
+						screenManager.Game.Exit();
 				}, true);
 
 			}
