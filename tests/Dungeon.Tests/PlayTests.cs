@@ -12,7 +12,7 @@ namespace Dungeon.Tests
     public class PlayTests
     {
         /// <summary>Starts a game as the menus do, and steps until its first area has opened (and, in story, the player is up).</summary>
-        static Area Play(GameHarness game, bool mayhem)
+        internal static Area Play(GameHarness game, bool mayhem)
         {
             LoadingScreen.Load(game.ScreenManager, PlayerIndex.One, new GameplayScreen(mayhem));
             game.StepUntil(() => game.Screen<GameplayScreen>() != null, 120);
@@ -22,7 +22,7 @@ namespace Dungeon.Tests
         }
 
         /// <summary>Steps in tenths of a second until the condition holds.</summary>
-        static void Wait(GameHarness game, Func<bool> until, double seconds)
+        internal static void Wait(GameHarness game, Func<bool> until, double seconds)
         {
             TimeSpan end = game.Time + TimeSpan.FromSeconds(seconds);
             while (!until())
@@ -33,7 +33,7 @@ namespace Dungeon.Tests
         }
 
         /// <summary>Holds the left stick towards the target until the condition holds, stepping round what is in the way.</summary>
-        static void Walk(GameHarness game, Func<Vector2> target, Func<bool> until)
+        internal static void Walk(GameHarness game, Func<Vector2> target, Func<bool> until)
         {
             Vector2 last = new Vector2(float.MaxValue);
             int sideways = 0;
