@@ -49,10 +49,11 @@ namespace Dungeon.Tests
 
         public GameHarness()
         {
-            // As when the program starts: no save device chosen, nobody playing; saves go to a folder of this game's own
+            // As when the program starts: no save device chosen, nobody playing, no LIVE sharing; saves go to a folder of this game's own
             Environment.SetEnvironmentVariable("DUNGEON_SAVE_DIR", saveFolder);
             DataManager.SaveDevice = null;
             DataManager.ActiveGamer = null;
+            DataManager.AllowLiveSharing = false;
 
             platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
