@@ -40,12 +40,17 @@ namespace Dungeon.Tests
                         if (type == Area.AreaType.Mayhem)
                             continue;
                         int times = (type == Area.AreaType.Random || type == Area.AreaType.Corridor) ? 10 : 1;
+                        int enemies = 0;
                         for (int i = 0; i < times; i++)
                         {
                             CreateArea(area, type);
                             Assert.Equal(environment, area.Environment);
                             CheckArea(area, type);
+                            enemies += Enemy.AliveCount;
                         }
+                        // The ordinary rooms are populated as their environment says
+                        if (type == Area.AreaType.Random)
+                            Assert.True(enemies > 0);
                     }
                 }
 
