@@ -30,21 +30,7 @@ namespace Dungeon
             int size = XNMath.Random.Next(6, 17); // 6 .. 16 sections
 
             // No section is ever further than size - 1 from the first, in the middle: the grid keeps a border for the walls
-            Grid = new int[size * 2 + 1, size * 2 + 1];
-            for (int x = 0; x < size * 2 + 1; x++)
-            {
-                for (int y = 0; y < size * 2 + 1; y++)
-                {
-                    Grid[x, y] = -1;
-                }
-            }
-            SurfaceType surface;
-            if (Environment == AreaEnvironment.Dungeon)
-                surface = SurfaceType.Normal;
-            else if (Environment == AreaEnvironment.Temple)
-                surface = SurfaceType.Dust;
-            else
-                surface = SurfaceType.Water;
+            SurfaceType surface = StartGrid(size);
 
             Point gridPosition = new Point(size, size);
             Grid[gridPosition.X, gridPosition.Y] = 0;
@@ -94,21 +80,7 @@ namespace Dungeon
             int length = XNMath.Random.Next(5, 11); // 5 .. 10 sections
 
             // No section is ever further than length - 1 from the first, in the middle: the grid keeps a border for the walls
-            Grid = new int[length * 2 + 1, length * 2 + 1];
-            for (int x = 0; x < length * 2 + 1; x++)
-            {
-                for (int y = 0; y < length * 2 + 1; y++)
-                {
-                    Grid[x, y] = -1;
-                }
-            }
-            SurfaceType surface;
-            if (Environment == AreaEnvironment.Dungeon)
-                surface = SurfaceType.Normal;
-            else if (Environment == AreaEnvironment.Temple)
-                surface = SurfaceType.Dust;
-            else
-                surface = SurfaceType.Water;
+            SurfaceType surface = StartGrid(length);
 
             // Directions are the even neighbours, clockwise from up, in the order of Direction
             Point forward = wallNeighbours[(int)ExitDirection * 2];
@@ -139,6 +111,27 @@ namespace Dungeon
             }
             exitCriteria = (ExitCriteria)XNMath.Random.Next(4);
             ExitOpen = exitCriteria == ExitCriteria.None;
+        }
+
+        /// <summary>
+        /// An empty grid that reaches size - 1 cells every way from the middle, with a border for the walls;
+        /// returns the floor of the environment, as the other rooms choose it.
+        /// </summary>
+        private SurfaceType StartGrid(int size)
+        {
+            Grid = new int[size * 2 + 1, size * 2 + 1];
+            for (int x = 0; x < size * 2 + 1; x++)
+            {
+                for (int y = 0; y < size * 2 + 1; y++)
+                {
+                    Grid[x, y] = -1;
+                }
+            }
+            if (Environment == AreaEnvironment.Dungeon)
+                return SurfaceType.Normal;
+            else if (Environment == AreaEnvironment.Temple)
+                return SurfaceType.Dust;
+            return SurfaceType.Water;
         }
 
         #endregion
