@@ -9,7 +9,7 @@ namespace ContentBuilder
 {
     /// <summary>
     /// Makes the game's placeholder content from the manifest (one asset a line: type, name, and WxH for textures):
-    /// blank white textures, silent sound effects, a sprite font of plain boxes, all packed into content.pak with
+    /// textures of a flat colour from their name with a black border (blank stays white), silent sound effects, a sprite font of plain boxes, all packed into content.pak with
     /// EasyPak, and the songs as loose Music/name.xnb files with a silent name.ogg beside each.
     /// Usage: ContentBuilder path/to/assets.txt outputFolder (silence.ogg is read from beside the manifest).
     /// </summary>
@@ -53,7 +53,7 @@ namespace ContentBuilder
                         string[] size = parts[2].Split('x');
                         int width = int.Parse(size[0]), height = int.Parse(size[1]);
                         WriteXnb(Path.Combine(xnbFolder, xnb), new[] { "Texture2DReader" },
-                            w => WriteTexture(w, width, height, Blank(width * height * 4)));
+                            w => WriteTexture(w, width, height, Placeholder(name, width, height)));
                         packed.Add(xnb);
                         break;
                     case "SoundEffect":
@@ -135,6 +135,26 @@ namespace ContentBuilder
         {
             byte[] pixels = new byte[length];
             Array.Fill(pixels, (byte)255);
+            return pixels;
+        }
+
+        /// <summary>
+        /// A flat mid-tone colour from a hash of the asset name inside a 2-pixel black border, so placeholders can be
+        /// told apart; blank stays plain white (the game tints it for flashes, fades and bars).
+        /// </summary>
+        static byte[] Placeholder(string name, int width, int height)
+        {
+            byte[] pixels = Blank(width * height * 4);
+            byte[] hash = System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(name));
+            for (int i = 0; name != "blank" && i < width * height; i++)
+            {
+                int x = i % width, y = i / width;
+                bool border = x < 2 || y < 2 || x >= width - 2 || y >= height - 2;
+                for (int c = 0; c < 3; c++)
+                {
+                    pixels[i * 4 + c] = border ? (byte)0 : (byte)(64 + hash[c] % 128);
+                }
+            }
             return pixels;
         }
 
