@@ -9,8 +9,9 @@ namespace ContentBuilder
 {
     /// <summary>
     /// Makes the game's placeholder content from the manifest (one asset a line: type, name, and WxH for textures):
-    /// textures of a flat colour from their name with a black border (blank stays white), silent sound effects, a sprite font of plain boxes, all packed into content.pak with
-    /// EasyPak, and the songs as loose Music/name.xnb files with a silent name.ogg beside each.
+    /// textures of a flat colour from their name with a black border (blank stays white), silent sound effects, a
+    /// sprite font of plain boxes, all packed into content.pak with EasyPak, and the songs as loose Music/name.xnb
+    /// files with a silent name.ogg beside each.
     /// Usage: ContentBuilder path/to/assets.txt outputFolder (silence.ogg is read from beside the manifest).
     /// </summary>
     public static class Program
@@ -145,8 +146,12 @@ namespace ContentBuilder
         static byte[] Placeholder(string name, int width, int height)
         {
             byte[] pixels = Blank(width * height * 4);
+            if (name == "blank")
+            {
+                return pixels;
+            }
             byte[] hash = System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(name));
-            for (int i = 0; name != "blank" && i < width * height; i++)
+            for (int i = 0; i < width * height; i++)
             {
                 int x = i % width, y = i / width;
                 bool border = x < 2 || y < 2 || x >= width - 2 || y >= height - 2;
