@@ -254,6 +254,12 @@ namespace Dungeon
         {
             DataManager.SaveLiveEntries();
             MediaPlayer.Stop();
+
+            lightMaskTarget.Dispose();
+            transitionMaskTarget.Dispose();
+            scanMaskTarget.Dispose();
+            hiddenMaskTarget.Dispose();
+            hiddenBatch.Dispose();
         }
 
 
@@ -736,7 +742,8 @@ namespace Dungeon
                             Color colour = Color.Red;
                             if (Player.PlayerOne.Lives == 1)
                             {
-                                heartScale += heartPulse * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                                if (i == 0)
+                                    heartScale += heartPulse * (float)gameTime.ElapsedGameTime.TotalSeconds;
                                 if (heartScale >= 2.5f)
                                 {
                                     heartPulse = -5;
@@ -807,7 +814,7 @@ namespace Dungeon
                     }
                     else
                     {
-                        mayhemScore.Text = Player.PlayerOne.Chest.Score.ToString("#,#", System.Globalization.CultureInfo.InvariantCulture);
+                        mayhemScore.Text = Player.PlayerOne.Chest.Score.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
                         mayhemScore.Draw(spriteBatch);
                         mayhemLevelText.Draw(spriteBatch);
                         levelText.Text = (area.MayhemLevel + 1).ToString();

@@ -22,9 +22,12 @@ namespace XN
 
         #region Initialisation
 
-        /// <summary>Empties the pools.</summary>
+        /// <summary>Empties the pools, disposing their instances.</summary>
         public static void Initialise()
         {
+            foreach (SoundEffectInstance[] pool in instances.Values)
+                foreach (SoundEffectInstance instance in pool)
+                    instance.Dispose();
             instances = new Dictionary<string, SoundEffectInstance[]>();
         }
 

@@ -61,7 +61,9 @@ namespace Dungeon.Tests
                 PakFile pak = new PakFile(Path.Combine(AppContext.BaseDirectory, pakName));
                 pak.AddFile("Menu/Logo.xnb");
                 pak.AddFile("blip.xnb");
-                pak.Save();
+                // A source open elsewhere (here read by another stream) is read all the same
+                using (File.OpenRead("blip.xnb"))
+                    pak.Save();
             }
             finally
             {

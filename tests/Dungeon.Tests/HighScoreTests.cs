@@ -44,7 +44,9 @@ namespace Dungeon.Tests
         [Fact]
         public void ListsSurviveSavingAndMergeFromAPeer()
         {
-            TopScoreListContainer scores = new TopScoreListContainer(2, 10);
+            // (a third list, which the peer doesn't keep: its entries are passed over)
+            TopScoreListContainer scores = new TopScoreListContainer(3, 10);
+            scores.addEntry(2, new TopScoreEntry("D", 5), null);
             scores.addEntry(0, new TopScoreEntry("A", 3), null);
             scores.addEntry(1, new TopScoreEntry("A", 500), null);
             scores.addEntry(1, new TopScoreEntry("B", 700), null);

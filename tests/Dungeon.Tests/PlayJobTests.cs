@@ -87,11 +87,11 @@ namespace Dungeon.Tests
                     ChestSlotScreen slot = game.Screen<ChestSlotScreen>();
                     Assert.NotNull(slot);
 
-                    // A stops the chances going round, at one
-                    game.StepUntil(() => Field<bool>(slot, "selectSpins") && Field<int>(slot, "spins") == 2, 2);
+                    // A stops the chances going round, at two
+                    game.StepUntil(() => Field<bool>(slot, "selectSpins") && Field<int>(slot, "spins") == 3, 2);
                     game.Press(Buttons.A);
                     game.Step(10);
-                    Assert.Equal(1, Field<int>(slot, "spins"));
+                    Assert.Equal(2, Field<int>(slot, "spins"));
 
                     // The reels spin, stop on three gold and pay 25
                     ChestSlotReel[] reels = { Field<ChestSlotReel>(slot, "reel1"), Field<ChestSlotReel>(slot, "reel2"), Field<ChestSlotReel>(slot, "reel3") };
@@ -100,7 +100,13 @@ namespace Dungeon.Tests
                     Assert.All(reels, reel => Assert.Equal(ChestSlotIcon.Gold, reel.Icon));
                     Assert.Equal(score + 25, Player.PlayerOne.Chest.Score);
 
-                    // The chance used, the slots close
+                    // The second chance spins at the ordinary odds: with this seed the second reel doesn't follow the first
+                    game.StepUntil(() => Field<int>(slot, "spins") == 1, 5);
+                    XNMath.Random = new Random(1);
+                    game.StepUntil(() => reels[2].StoppedNoWobble, 5);
+                    Assert.NotEqual(reels[0].Icon, reels[1].Icon);
+
+                    // The chances used, the slots close
                     game.StepUntil(() => game.Screen<ChestSlotScreen>() == null, 10);
                     Assert.True(GameplayScreen.Instance.IsActive);
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using XN;
 using Xunit;
@@ -125,6 +126,66 @@ namespace Dungeon.Tests
             }
         }
 
+        /// <summary>A Random whose every choice is the first one.</summary>
+        sealed class FirstChoice : Random
+        {
+            public override int Next(int maxValue) { return 0; }
+        }
+
+        [Fact]
+        public void ADeadZombieLeavesItsBloodWhereItFellAndTheSealBossBlocksStrikesOnTheSideHeFaces()
+        {
+            Random random = XNMath.Random;
+            try
+            {
+                using (GameHarness game = new GameHarness())
+                {
+                    Area area = Play(game, false);
+
+                    // A zombie killed away from the origin leaves its pool of blood where it fell
+                    Zombie zombie = area.Zombies.Get().Item;
+                    zombie.Initialise(area, area.Sections[area.ActiveSections - 1]);
+                    Vector2 fell = zombie.Position;
+                    Assert.NotEqual(Vector2.Zero, fell);
+                    zombie.Kill(Vector2.UnitX);
+                    Wait(game, () => zombie.Finished, 2);
+                    XNSprite pool = (XNSprite)typeof(Enemy).GetField("bloodPool", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(zombie);
+                    Assert.Equal(fell, pool.Position);
+
+                    // Two bouncing shots each draw the shadow under themselves
+                    Texture2D texture = game.Content.Load<Texture2D>("blank");
+                    Projectile[] shots = { new Projectile(), new Projectile() };
+                    shots[0].InitialiseTimed(area, area.Sections[0], texture, texture, 1, area.Sections[0].Position, Vector2.UnitX, 0.9f, 0, TimeSpan.FromSeconds(1));
+                    shots[1].InitialiseTimed(area, zombie.Section, texture, texture, 1, fell, Vector2.UnitX, 0.9f, 0, TimeSpan.FromSeconds(1));
+                    FieldInfo shadow = typeof(Projectile).GetField("shadow", BindingFlags.NonPublic | BindingFlags.Static);
+                    SpriteBatch batch = new SpriteBatch(game.GraphicsDevice);
+                    batch.Begin();
+                    foreach (Projectile shot in shots)
+                        shot.Update(GameHarness.Frame);
+                    foreach (Projectile shot in shots)
+                    {
+                        shot.Draw(batch);
+                        Assert.InRange(Vector2.Distance(shot.Position, ((XNSprite)shadow.GetValue(null)).Position), 0, 80);
+                    }
+                    batch.End();
+
+                    // The boss, facing down, blocks the strike of a player below him and takes one from above
+                    XNMath.Random = new FirstChoice();
+                    Boss6 boss = area.Boss6.Get().Item;
+                    boss.Initialise(area, area.Sections[0]);
+                    boss.SetView(XN4DirectionSprite.SpriteView.Front);
+                    Assert.Equal(HitResult.Blocked, boss.Hit(10, new Vector2(0, -1), 10, new StatusEffects()));
+                    Assert.Equal(100, boss.Health);
+                    Assert.Equal(HitResult.Hit, boss.Hit(10, new Vector2(0, 1), 10, new StatusEffects()));
+                    Assert.Equal(90, boss.Health);
+                }
+            }
+            finally
+            {
+                XNMath.Random = random;
+            }
+        }
+
         [Fact]
         public void AMayhemGameRunsItsThreeMinutesToTheScoreScreen()
         {
@@ -137,6 +198,8 @@ namespace Dungeon.Tests
                     Area area = Play(game, true);
                     Assert.Equal(Area.AreaType.Mayhem, area.Type);
                     Assert.True(Player.PlayerOne.InChest);
+                    // The lit arena has its torches on the walls
+                    Assert.Contains(area.Lights.ActiveNodes, node => node.Item.Type == LightType.Torch);
                     game.StepUntilScreen<UrgentMessageScreen>(1);
                     Assert.True(GameplayScreen.Instance.TimeActive);
 

@@ -72,7 +72,7 @@ namespace Dungeon
             music.Add("chest", content.Load<Song>("Music/chest"));
             music.Add("trapdoor", content.Load<Song>("Music/trapdoor"));
             music.Add("environment0", content.Load<Song>("Music/environment0"));
-            music.Add("environment1", content.Load<Song>("Music/environment2"));
+            music.Add("environment1", content.Load<Song>("Music/environment1"));
             music.Add("environment2", content.Load<Song>("Music/environment2"));
             music.Add("environment3", content.Load<Song>("Music/environment3"));
             music.Add("environment4", content.Load<Song>("Music/environment4"));

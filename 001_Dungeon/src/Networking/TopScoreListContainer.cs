@@ -204,7 +204,7 @@ namespace Dungeon
         }
 
         /// <summary>
-        /// Reads a peer's entry and merges it as addEntry does; false when the packet holds no more
+        /// Reads a peer's entry and merges it as addEntry does (one for a list not held here is skipped); false when the packet holds no more
         /// </summary>
         public bool readTransferRecord(PacketReader reader)
         {
@@ -212,7 +212,8 @@ namespace Dungeon
                 return false;
 
             int listIndex = reader.ReadInt32();
-            if (merge(listIndex, new TopScoreEntry(reader.ReadString(), reader.ReadInt32())))
+            TopScoreEntry entry = new TopScoreEntry(reader.ReadString(), reader.ReadInt32());
+            if (listIndex >= 0 && listIndex < lists.Length && merge(listIndex, entry))
                 changedBySync = true;
             return true;
         }

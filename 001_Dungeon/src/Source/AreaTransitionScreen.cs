@@ -99,6 +99,7 @@ namespace Dungeon
             // Sounds
             var soundEffect = content.Load<SoundEffect>("Player/Sounds/footsteps");
             footstepsSoundInstance = soundEffect.CreateInstance();
+            footstepsSoundInstance.IsLooped = true;
             
             base.LoadContent();
         }
@@ -127,7 +128,6 @@ namespace Dungeon
             allowSelection = false;
             time = TimeSpan.Zero;
 
-            footstepsSoundInstance.IsLooped = true;
             footstepsSoundInstance.Play();
         }
         #endregion

@@ -1564,6 +1564,7 @@ namespace Dungeon
                         #endregion
                         break;
                 }
+            }
 
                 // Torches
                 if ((IsLit) && (!FinalArea))
@@ -1709,7 +1710,6 @@ namespace Dungeon
                     exit.Position = exitWall.Position - XNMath.DirectionFromAngle(exitWall.Rotation) * 57;
                     exit.Rotation = exitWall.Rotation;
                 }
-            }
         }
 
         private void PopulateDungeon(List<int> freeSections, List<int> freeWalls)

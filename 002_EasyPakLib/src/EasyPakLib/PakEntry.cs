@@ -191,7 +191,7 @@ namespace EasyPak
             byte[] buffer = new byte[4096];
             int bytesRead;
 
-            Stream tmp = File.Open( _sourceFile ?? _FileName, FileMode.Open );
+            using Stream tmp = File.Open( _sourceFile ?? _FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite );
             _size = tmp.Length;
 
             WriteHeader(s, buffer);

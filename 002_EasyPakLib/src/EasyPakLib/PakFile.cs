@@ -56,7 +56,7 @@ namespace EasyPak
 
         public void Save()
         {
-            Stream outStream = File.OpenWrite(_pakFileName);
+            using Stream outStream = File.OpenWrite(_pakFileName);
             foreach (PakEntry entry in _entries.Values)
             {
                 entry.Write(outStream);

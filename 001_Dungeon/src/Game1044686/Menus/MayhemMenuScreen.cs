@@ -398,13 +398,13 @@ namespace Dungeon
 
             if (shake)
             {
-                Matrix translate = Matrix.CreateTranslation(new Vector3((float)(XNMath.Random.NextDouble() * shakeAmount * 2 - 5)
-                , (float)(XNMath.Random.NextDouble() * shakeAmount * 2 - 5), 0));
+                Matrix translate = Matrix.CreateTranslation(new Vector3((float)(XNMath.Random.NextDouble() * shakeAmount * 2 - shakeAmount)
+                , (float)(XNMath.Random.NextDouble() * shakeAmount * 2 - shakeAmount), 0));
                 spriteBatch.Begin(SpriteSortMode.Immediate,
                 BlendState.AlphaBlend,
                 SamplerState.PointClamp, DepthStencilState.None,
                 RasterizerState.CullNone, null, camera.GetTransformation(
-                    ScreenManager.GraphicsDevice) + translate);
+                    ScreenManager.GraphicsDevice) * translate);
             }
             else
             {

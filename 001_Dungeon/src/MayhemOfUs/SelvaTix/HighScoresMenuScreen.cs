@@ -242,7 +242,7 @@ namespace Dungeon
                     tag.Text = page[i].Gamertag;
                     tag.Position = new Vector2(rank.Position.X + 80, rank.Position.Y);
 
-                    score.Text = page[i].Score.ToString("#,#", CultureInfo.InvariantCulture);
+                    score.Text = page[i].Score.ToString("#,0", CultureInfo.InvariantCulture);
                     score.Position = new Vector2(tag.Position.X + 500, rank.Position.Y);
 
                     if (rpos == 0)

@@ -39,6 +39,9 @@ namespace Dungeon
             sprite.Position = new Vector2(640, 1000);
             start = sprite.Position;
             end = new Vector2(640, 800);
+            amount = 0.0f;
+            paused = false;
+            pause = TimeSpan.Zero;
         }
 
         public override void Update(GameTime gameTime, bool screenHasFocus, bool coveredByOtherScreen)

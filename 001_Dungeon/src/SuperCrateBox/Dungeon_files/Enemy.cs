@@ -263,6 +263,7 @@ namespace Dungeon
             else if(State == EnemyState.Dead)
             {
                 Finished = true;
+                bloodPool.Position = Position;
             }
 
             fire.Update(elapsed);

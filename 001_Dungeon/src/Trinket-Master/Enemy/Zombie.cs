@@ -101,7 +101,7 @@ namespace Dungeon
                     else if (Vector2.Distance(Player.PlayerOne.Position, Position) <= 200f)
                     {
                         direction = Player.GetDirection(Position);
-                        Move(direction * (speed * elapsed.Milliseconds));
+                        Move(direction * (speed * (float)elapsed.TotalMilliseconds));
                     }
                     else
                     {

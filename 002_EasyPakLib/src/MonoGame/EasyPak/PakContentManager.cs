@@ -83,7 +83,7 @@ namespace EasyPak
                 {
                     fileString += pieces[x] + "/";
                 }
-                if (fileString == directory)
+                if (fileString == directory.ToLower())
                 {
                     rv.Add(s);
                 }

@@ -475,12 +475,12 @@ namespace Dungeon
                     Scale = oldScale;
 
                     if (parts.AvailableCount > 0)
-                        parts.Get().Item.Initialise(containerTopTextures[(int)Type][XNMath.Random.Next(containerTopTextures[(int)Type].Count - 1)], Position, Scale, angle - 1, angle + 1, area, Section);
+                        parts.Get().Item.Initialise(containerTopTextures[(int)Type][XNMath.Random.Next(containerTopTextures[(int)Type].Count)], Position, Scale, angle - 1, angle + 1, area, Section);
 
                     for (int i = 0; i < 2; i++)
                     {
                         if (parts.AvailableCount > 0)
-                            parts.Get().Item.Initialise(containerPartTextures[(int)Type][XNMath.Random.Next(containerPartTextures[(int)Type].Count - 1)], Position, Scale, angle - 1, angle + 1, area, Section);
+                            parts.Get().Item.Initialise(containerPartTextures[(int)Type][XNMath.Random.Next(containerPartTextures[(int)Type].Count)], Position, Scale, angle - 1, angle + 1, area, Section);
                     }
 
                     GameplayScreen.Instance.Shake(Player.PlayerOne.PlayerIndex, 5f, TimeSpan.FromMilliseconds(50));
@@ -502,7 +502,7 @@ namespace Dungeon
                     for (int i = 0; i < 2; i++)
                     {
                         if (parts.AvailableCount > 0)
-                            parts.Get().Item.Initialise(containerPartTextures[(int)Type][XNMath.Random.Next(containerPartTextures[(int)Type].Count - 1)], Position, Scale, angle - 1, angle + 1, area, Section);
+                            parts.Get().Item.Initialise(containerPartTextures[(int)Type][XNMath.Random.Next(containerPartTextures[(int)Type].Count)], Position, Scale, angle - 1, angle + 1, area, Section);
                     }
 
                     GameplayScreen.Instance.Shake(Player.PlayerOne.PlayerIndex, 5f, TimeSpan.FromMilliseconds(50));
@@ -555,14 +555,14 @@ namespace Dungeon
             pickupItems.Clear();
 
             if (stage < 2 && parts.AvailableCount > 0)
-                parts.Get().Item.Initialise(containerTopTextures[(int)Type][XNMath.Random.Next(containerTopTextures[(int)Type].Count - 1)], Position, Scale, minAngle, maxAngle, area, Section);
+                parts.Get().Item.Initialise(containerTopTextures[(int)Type][XNMath.Random.Next(containerTopTextures[(int)Type].Count)], Position, Scale, minAngle, maxAngle, area, Section);
 
             if (parts.AvailableCount > 0)
-                parts.Get().Item.Initialise(containerBaseTextures[(int)Type][XNMath.Random.Next(containerBaseTextures[(int)Type].Count - 1)], Position, Scale, minAngle, maxAngle, area, Section);
+                parts.Get().Item.Initialise(containerBaseTextures[(int)Type][XNMath.Random.Next(containerBaseTextures[(int)Type].Count)], Position, Scale, minAngle, maxAngle, area, Section);
 
-            for (int i = 0; i < parts.AvailableCount; i++)
+            for (int i = parts.AvailableCount; i > 0; i--)
             {
-                parts.Get().Item.Initialise(containerPartTextures[(int)Type][XNMath.Random.Next(containerPartTextures[(int)Type].Count - 1)], Position, Scale, minAngle, maxAngle, area, Section);
+                parts.Get().Item.Initialise(containerPartTextures[(int)Type][XNMath.Random.Next(containerPartTextures[(int)Type].Count)], Position, Scale, minAngle, maxAngle, area, Section);
             }
             if (fromFire)
             {

@@ -461,9 +461,9 @@ namespace Dungeon
                 }
 
                 // Check hit
-                if (result == HitResult.Blocked)
+                if (result == HitResult.Hit)
                 {
-                    base.Hit(damage, direction, force, effects);
+                    result = base.Hit(damage, direction, force, effects);
                 }
                 else
                 {
@@ -508,7 +508,7 @@ namespace Dungeon
             }
 
             // Play on impact
-            if (result == HitResult.Blocked &&
+            if (result == HitResult.Hit &&
                 damage > 0)
             {
                 hitSoundI = XNSound.PlayIfFinished(hitSoundI, "humanhit", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Area.Camera.Position);

@@ -33,7 +33,7 @@ namespace Dungeon
         public void Initialise(int score)
         {
             this.score = score;
-            scoreText.Text = score.ToString("#,#", System.Globalization.CultureInfo.InvariantCulture);
+            scoreText.Text = score.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
             DataManager.AddLiveEntry(MultiplayerModeType.Mayhem, score);
         }
 

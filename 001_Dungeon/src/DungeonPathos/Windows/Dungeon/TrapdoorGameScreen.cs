@@ -375,12 +375,12 @@ namespace Dungeon
             if (shake)
             {
                 Matrix shakeMatrix = Matrix.CreateTranslation(new Vector3(
-                    (float)(XNMath.Random.NextDouble() * shakeAmount * 2 - 5),
-                    (float)(XNMath.Random.NextDouble() * shakeAmount * 2 - 5),
+                    (float)(XNMath.Random.NextDouble() * shakeAmount * 2 - shakeAmount),
+                    (float)(XNMath.Random.NextDouble() * shakeAmount * 2 - shakeAmount),
                     0));
 
                 batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone,
-                    null, camera.GetTransformation(ScreenManager.GraphicsDevice) + shakeMatrix);
+                    null, camera.GetTransformation(ScreenManager.GraphicsDevice) * shakeMatrix);
             }
             else
             {

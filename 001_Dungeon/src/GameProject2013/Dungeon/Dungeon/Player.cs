@@ -1460,7 +1460,7 @@ namespace Dungeon
             flee = true;
             fleeTime = TimeSpan.FromSeconds(2.0);
             fireTime = TimeSpan.FromSeconds(2.0);
-            direction = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+            this.direction = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
             DropCurrentPlayerDrop(0.0f, MathHelper.TwoPi);
           }
         }

@@ -26,6 +26,7 @@ namespace Dungeon
         private TimeSpan lifeTime;
         private float rotation;
         private static XNSprite shadow;
+        private Vector2 shadowPosition;
 
         private float y;
         private float yCap;
@@ -86,7 +87,7 @@ namespace Dungeon
 
             yCap = 6f;
             y = -yCap;
-            shadow.Position = new Vector2(Position.X, Position.Y + ((yCap - y) * 4f));
+            shadowPosition = new Vector2(Position.X, Position.Y + ((yCap - y) * 4f));
         }
 
         public virtual void Update(TimeSpan elapsed)
@@ -113,7 +114,7 @@ namespace Dungeon
                     }
 
                     Rotation = XNMath.AngleFromDirection(Direction);
-                    shadow.Position = new Vector2(Position.X, Position.Y + ((yCap - y) * 4f));
+                    shadowPosition = new Vector2(Position.X, Position.Y + ((yCap - y) * 4f));
 
                     Speed = MathHelper.Max(Speed - (float)elapsed.TotalSeconds, 0f);
 
@@ -321,6 +322,7 @@ namespace Dungeon
 
             if (Type == ProjectileType.Timed)
             {
+                shadow.Position = shadowPosition;
                 shadow.Draw(batch);
             }
         }

@@ -241,7 +241,7 @@ namespace Dungeon
 
                     // Decellerate.
                     float slowDown = 0.01f;
-                    velocity = MathHelper.Max(velocity - slowDown * (float)(elapsed.Milliseconds), 0);
+                    velocity = MathHelper.Max(velocity - slowDown * (float)(elapsed.TotalMilliseconds), 0);
                 }
                 else
                 {

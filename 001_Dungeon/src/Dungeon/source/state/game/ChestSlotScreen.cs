@@ -358,6 +358,7 @@ namespace Dungeon
                                 --spins;
                                 if (spins > 0)
                                 {
+                                    firstSpin = false;
                                     this.SpinReels();
                                     this.splashShown = false;
                                 }

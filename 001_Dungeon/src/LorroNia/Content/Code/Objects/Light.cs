@@ -73,6 +73,8 @@ namespace Dungeon
         public void InitialiseSpot(Vector2 position)
         {
             Type = LightType.Spot;
+            Position = position;
+            mask.Position = position;
 
             maskColour = new Color(255, 255, 255);
 
@@ -260,6 +262,7 @@ namespace Dungeon
                 {
                     mask.Scale = new Vector2(2f + (AnimationController.FrameIndex * 0.1f));
                 }
+                mask.Colour = maskColour;
                 mask.Draw(batch);
             }
         }

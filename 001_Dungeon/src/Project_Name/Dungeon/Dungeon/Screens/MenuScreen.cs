@@ -631,8 +631,8 @@ namespace Dungeon
 
             if (shake)
             {
-                Matrix m = Matrix.CreateTranslation(new Vector3((float)(XNMath.Random.NextDouble() * shakeAmount * 2 - 5), (float)(XNMath.Random.NextDouble() * shakeAmount * 2 - 5), 0));
-                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, camera.GetTransformation(ScreenManager.GraphicsDevice) + m);
+                Matrix m = Matrix.CreateTranslation(new Vector3((float)(XNMath.Random.NextDouble() * shakeAmount * 2 - shakeAmount), (float)(XNMath.Random.NextDouble() * shakeAmount * 2 - shakeAmount), 0));
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, camera.GetTransformation(ScreenManager.GraphicsDevice) * m);
             }
             else
             {
