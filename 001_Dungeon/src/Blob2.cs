@@ -90,8 +90,8 @@ namespace Dungeon
 
 
             //set inital position
-            Vector2 appearance = new Vector2(XNMath.Random.Next((int)-section.Width / 3, (int)section.Width / 3), XNMath.Random.Next((int)-section.Height / 3, (int)section.Height / 3));
-            Position = section.Position + appearance;
+            Vector2 offset = new Vector2(XNMath.Random.Next(-section.Width / 3, section.Width / 3), XNMath.Random.Next(-section.Height / 3, section.Height / 3));
+            Position = section.Position + offset;
 
             //set attributes
             speed = 0.15f;

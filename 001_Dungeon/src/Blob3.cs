@@ -61,8 +61,8 @@ namespace Dungeon
         {
             base.Initialise(area, section);
 
-            Vector2 position = new Vector2(XNMath.Random.Next((int)(-section.Width) / 3, (int)section.Width / 3), XNMath.Random.Next((int)(-section.Height) / 3, (int)section.Height / 3));
-            Position = section.Position + position;
+            Vector2 offset = new Vector2(XNMath.Random.Next(-section.Width / 3, section.Width / 3), XNMath.Random.Next(-section.Height / 3, section.Height / 3));
+            Position = section.Position + offset;
 
             speed = 0.05f;
             Health = 20;
@@ -89,7 +89,7 @@ namespace Dungeon
             if (State == EnemyState.Active && HasControl)
             {
                 direction = Player.GetDirection(Position);
-                Move(direction * (speed * (float)elapsed.Milliseconds));
+                Move(direction * (speed * elapsed.Milliseconds));
             }
         }
     }

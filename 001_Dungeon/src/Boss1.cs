@@ -208,7 +208,7 @@ namespace Dungeon
             {
                 Area.AddFlash(Position, new Vector2(Scale.X), Color.White);
                 Section = s;
-                Vector2 offset = new Vector2(XNMath.Random.Next((int)-s.Width / 3, (int)s.Width / 3), XNMath.Random.Next((int)-s.Height / 3, (int)s.Height / 3));
+                Vector2 offset = new Vector2(XNMath.Random.Next(-s.Width / 3, s.Width / 3), XNMath.Random.Next(-s.Height / 3, s.Height / 3));
                 Position = s.Position + offset;
                 Area.AddFlash(Position, new Vector2(Scale.X), Color.White);
             }
@@ -216,28 +216,28 @@ namespace Dungeon
 
         public override HitResult Hit(int damage, Vector2 direction, float force, StatusEffects effects)
         {
-            HitResult r = base.Hit(damage, direction, force, effects);
+            HitResult result = base.Hit(damage, direction, force, effects);
             Scale = new Vector2(1.0f + 0.04f * Health);
             SetShadowProperties(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
             flee = true;
-            return r;
+            return result;
         }
 
         public override void Kill(Vector2 direction)
         {
             base.Kill(direction);
             explosionParticles.Add(Position);
-            Circle area = new Circle(Position, 500f);
-            foreach (XNPool<Light>.Node l in Area.Lights.ActiveNodes)
+            Circle circle = new Circle(Position, 500f);
+            foreach (XNPool<Light>.Node node in Area.Lights.ActiveNodes)
             {
-                Light l2 = l.Item;
-                if (l2.Type != LightType.Spot)
+                Light light = node.Item;
+                if (light.Type != LightType.Spot)
                 {
-                    if (!l2.Destroyed)
+                    if (!light.Destroyed)
                     {
-                        if (XNMath.CirclesIntersect(l2.BoundingCircle(), area))
+                        if (XNMath.CirclesIntersect(light.BoundingCircle(), circle))
                         {
-                           l2.Hit(XNMath.GetDirection(Position, l2.Position));
+                           light.Hit(XNMath.GetDirection(Position, light.Position));
                         }
                     }
                 }

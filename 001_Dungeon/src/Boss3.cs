@@ -165,7 +165,7 @@ namespace Dungeon
 
               //evade
                 direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(direction) + evadeAmount);
-                Move(direction * speed * 3f * (float)elapsed.Milliseconds);
+                Move(direction * speed * 3f * elapsed.Milliseconds);
 
                 changeDirectionTime += elapsed;
 
@@ -187,9 +187,9 @@ namespace Dungeon
 
                         if (shotDelay.TotalSeconds >= 0.3f && projectiles.AvailableCount > 2)
                         {
-                            float claw = XNMath.AngleFromDirection(XNMath.GetDirection(Position, Player.PlayerOne.Position));
+                            float angle = XNMath.AngleFromDirection(XNMath.GetDirection(Position, Player.PlayerOne.Position));
 
-                            for (int i = 0; i < 3; i++) projectiles.Get().Item.Initialise(Area, Section, projectileTexture, impactTexture, 1, Position, XNMath.DirectionFromAngle(claw - MathHelper.PiOver4 + i * MathHelper.PiOver4), 0.2f, 10f);
+                            for (int i = 0; i < 3; i++) projectiles.Get().Item.Initialise(Area, Section, projectileTexture, impactTexture, 1, Position, XNMath.DirectionFromAngle(angle - MathHelper.PiOver4 + i * MathHelper.PiOver4), 0.2f, 10f);
                             shotDelay = TimeSpan.Zero;
                         }
 

@@ -138,8 +138,7 @@ namespace Dungeon
 				}
 
 				// Particles
-				Vector2 where = new Vector2(Position.X, Position.Y - 10);
-				spoutParticles.Add(where, Color.Black, Color.Black, -0.5f, 0.5f);
+				spoutParticles.Add(new Vector2(Position.X, Position.Y - 10), Color.Black, Color.Black, -0.5f, 0.5f);
 			}
 
 			// Particles

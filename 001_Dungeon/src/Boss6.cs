@@ -417,7 +417,7 @@ namespace Dungeon
         public override HitResult Hit(int damage, Vector2 direction, float force, StatusEffects effects)
         {
             HitResult result = HitResult.Blocked;
-            bool knockback = false;
+            bool counterAttack = false;
 
             // Always hit during spin
             if (spin)
@@ -487,7 +487,7 @@ namespace Dungeon
                         else
                         {
                             base.Hit(0, direction, force, effects);
-                            knockback = true;
+                            counterAttack = true;
                         }
                     }
 
@@ -495,7 +495,7 @@ namespace Dungeon
                 }
             }
 
-            if (knockback)
+            if (counterAttack)
             {
                 attack = true;
                 lunge = true;

@@ -44,8 +44,8 @@ namespace Dungeon
         {
             base.Initialise(area, section);
 
-            Vector2 randomPos = new Vector2(XNMath.Random.Next(-(int)section.Width / 3, (int)section.Width / 3),
-                XNMath.Random.Next(-(int)section.Height / 3, (int)section.Height / 3));
+            Vector2 randomPos = new Vector2(XNMath.Random.Next(-section.Width / 3, section.Width / 3),
+                XNMath.Random.Next(-section.Height / 3, section.Height / 3));
 
             Position = section.Position + randomPos;
 

@@ -34,7 +34,7 @@ namespace Dungeon
         public Area Area;
         public Section Section;
 
-        private static Texture2D pixelTexture;
+        private static Texture2D fireTexture;
         private static Texture2D streakTexture;
         private static Texture2D[] bloodTextures;
 
@@ -61,7 +61,7 @@ namespace Dungeon
         TimeSpan fireTime;
         private TimeSpan changeDirectionTime;
 
-        protected Vector2 a;
+        protected Vector2 moveDirection;
         private float rotation;
         private float force;
 
@@ -110,7 +110,7 @@ namespace Dungeon
             bloodPool.Rotation = XNMath.RandomBetween(0, MathHelper.TwoPi);
             bloodPool.SortLevel = 9;
 
-            fire = new ParticleFireTrail(pixelTexture, 50);
+            fire = new ParticleFireTrail(fireTexture, 50);
             fire.SortLevel = 2;
 
             pickups = new List<PickupType>();
@@ -127,7 +127,7 @@ namespace Dungeon
         {
             Content = content;
             
-            pixelTexture = content.Load<Texture2D>("Particles/fire");
+            fireTexture = content.Load<Texture2D>("Particles/fire");
             streakTexture = content.Load<Texture2D>("Enemies/Textures/streak");
 
             bloodTextures = new Texture2D[3];
@@ -245,16 +245,16 @@ namespace Dungeon
                 {
                     fireTime -= elapsed;
                     fire.Add(Position);
-                    Move(a * (0.2f * elapsed.Milliseconds));
+                    Move(moveDirection * (0.2f * elapsed.Milliseconds));
 
                     if(fireTime.TotalSeconds <= 0)
                     {
-                        Kill(a);
+                        Kill(moveDirection);
                     }
                 }
                 else if(hit)
                 {
-                    Move(a * (force * 0.05f * elapsed.Milliseconds));
+                    Move(moveDirection * (force * 0.05f * elapsed.Milliseconds));
                     force -= 0.05f * elapsed.Milliseconds;
                     hit = force > 0;
                     HasControl = !hit;
@@ -275,11 +275,11 @@ namespace Dungeon
 
             if(changeDirectionTime.TotalSeconds <= 0)
             {
-                a = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                moveDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
                 changeDirectionTime = TimeSpan.FromSeconds(3);
             }
 
-            Move(a * (0.05f * elapsed.Milliseconds));
+            Move(moveDirection * (0.05f * elapsed.Milliseconds));
         }
 
         public void Move(Vector2 amount)
@@ -305,7 +305,7 @@ namespace Dungeon
 
                         if(flee)
                         {
-                            a.Y = -a.Y;
+                            moveDirection.Y = -moveDirection.Y;
                         }
 
                         OnCollision(CollisionType.Wall);
@@ -325,7 +325,7 @@ namespace Dungeon
 
                         if(flee)
                         {
-                            a.Y = -a.Y;
+                            moveDirection.Y = -moveDirection.Y;
                         }
 
                         OnCollision(CollisionType.Wall);
@@ -346,7 +346,7 @@ namespace Dungeon
 
                         if(flee)
                         {
-                            a.X = -a.X;
+                            moveDirection.X = -moveDirection.X;
                         }
 
                         OnCollision(CollisionType.Wall);
@@ -366,7 +366,7 @@ namespace Dungeon
 
                         if(flee)
                         {
-                            a.X = -a.X;
+                            moveDirection.X = -moveDirection.X;
                         }
 
                         OnCollision(CollisionType.Wall);
@@ -415,15 +415,15 @@ namespace Dungeon
 
                     if(c.State == Container.ContainerState.Closed)
                     {
-                        Vector2 diff2 = XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), c.BaseRectangle());
+                        Vector2 depth = XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), c.BaseRectangle());
 
-                        if(diff2 != Vector2.Zero)
+                        if(depth != Vector2.Zero)
                         {
-                            Position += diff2;
+                            Position += depth;
 
                             if(Effects.Fire)
                             {
-                                c.Hit(0, a, true);
+                                c.Hit(0, moveDirection, true);
                             }
 
                             OnCollision(CollisionType.Container);
@@ -433,11 +433,11 @@ namespace Dungeon
 
                 if(Area.HasChest && Area.Chest.Section == Section)
                 {
-                    Vector2 diff2 = XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), Area.Chest.BaseRectangle());
+                    Vector2 depth = XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), Area.Chest.BaseRectangle());
 
-                    if(diff2 != Vector2.Zero)
+                    if(depth != Vector2.Zero)
                     {
-                        Position += diff2;
+                        Position += depth;
 
                         OnCollision(CollisionType.Chest);
                     }
@@ -451,11 +451,11 @@ namespace Dungeon
 
                         if(e != this && e.State != EnemyState.Dead && e.Collidable)
                         {
-                            Vector2 diff2 = XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), e.BaseRectangle());
+                            Vector2 depth = XNMath.GetIntersectionDepthSingleAxis(BaseRectangle(), e.BaseRectangle());
 
-                            if(diff2 != Vector2.Zero)
+                            if(depth != Vector2.Zero)
                             {
-                                Position += diff2;
+                                Position += depth;
 
                                 SetStatusEffects(e.Effects, false);
                                 e.SetStatusEffects(Effects, false);
@@ -490,7 +490,7 @@ namespace Dungeon
 
                 if(flee)
                 {
-                    rotation = XNMath.AngleFromDirection(a);
+                    rotation = XNMath.AngleFromDirection(moveDirection);
                 }
             }
         }
@@ -711,7 +711,7 @@ namespace Dungeon
 
                     if(!flee && State == EnemyState.Active)
                     {
-                        a = direction;
+                        moveDirection = direction;
                         hit = true;
                     }
                 }
@@ -733,7 +733,7 @@ namespace Dungeon
             float maxGibAngle = angle + 0.5f;
 
             Gibbed = true;
-            a = direction;
+            moveDirection = direction;
 
             if(direction != Vector2.Zero)
             {
@@ -831,7 +831,7 @@ namespace Dungeon
                     fireTime = TimeSpan.FromSeconds(3);
                 }
 
-                a = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                moveDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
 
                 Health = 1;
 

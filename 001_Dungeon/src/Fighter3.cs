@@ -121,13 +121,13 @@ namespace Dungeon
             {
                 if (spin)
                 {
-                    a = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(a) + XNMath.RandomBetween(-0.1f, 0.1f));
-                    Move(a * moveSpeed * elapsed.Milliseconds);
+                    moveDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(moveDirection) + XNMath.RandomBetween(-0.1f, 0.1f));
+                    Move(moveDirection * moveSpeed * elapsed.Milliseconds);
                     changeDirectionTime += elapsed;
 
                     if (changeDirectionTime.TotalSeconds > 1)
                     {
-                        a = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                        moveDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
                         changeDirectionTime = TimeSpan.Zero;
                     }
 

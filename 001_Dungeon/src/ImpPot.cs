@@ -116,7 +116,7 @@ namespace Dungeon
             base.Initialise(area, section);
 
             // Set our position
-            Vector2 sectionOff = new Vector2(XNMath.Random.Next((int)-section.Width / 3, (int)section.Width / 3), XNMath.Random.Next((int)-section.Height / 3, (int)section.Height / 3));
+            Vector2 sectionOff = new Vector2(XNMath.Random.Next(-section.Width / 3, section.Width / 3), XNMath.Random.Next(-section.Height / 3, section.Height / 3));
             Position = section.Position + sectionOff;
 
             // Set the default animation
@@ -304,7 +304,7 @@ namespace Dungeon
                     // Move the part and update our velocity
                     area.Move(ref section, ref Position, ref direction, velocity);
                     Rotation = Rotation + (velocity * 0.1f);
-                    velocity -= 0.05f * (float)elapsed.Milliseconds;
+                    velocity -= 0.05f * elapsed.Milliseconds;
                     // Mark ourselves as stopped if we've run out of velocity
                     if (velocity <= 0)
                         stopped = true;

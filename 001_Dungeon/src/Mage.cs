@@ -94,8 +94,7 @@ namespace Dungeon
                         {
                             Area.AddFlash(Position, new Vector2(Scale.X), Color.White);
                             Section = s;
-                            Vector2 position = new Vector2(XNMath.Random.Next((Int32)(-s.Width) / 3, (Int32)s.Width / 3), XNMath.Random.Next((Int32)(-s.Height) / 3, (Int32)s.Height / 3));
-                            Position = s.Position + position;
+                            Position = s.Position + new Vector2(XNMath.Random.Next(-s.Width / 3, s.Width / 3), XNMath.Random.Next(-s.Height / 3, s.Height / 3));
                             Area.AddFlash(Position, new Vector2(Scale.X), Color.White);
                         }
                         fleeTime = TimeSpan.Zero;

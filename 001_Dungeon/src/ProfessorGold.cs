@@ -41,7 +41,7 @@ namespace Dungeon
         public override void Initialise(Area area, Section section)
         {
             base.Initialise(area, section);
-            Position = section.Position + new Vector2(XNMath.Random.Next((int)-section.Width / 3, (int)section.Width / 3), XNMath.Random.Next((int)-section.Height / 3, (int)section.Height / 3));
+            Position = section.Position + new Vector2(XNMath.Random.Next(-section.Width / 3, section.Width / 3), XNMath.Random.Next(-section.Height / 3, section.Height / 3));
             Scale = new Vector2(2f);
             speed = 0.15f;
             Health = 2;
@@ -129,7 +129,7 @@ namespace Dungeon
                 {
                     Area.AddFlash(Position, new Vector2(Scale.X/2), Color.White);
                     Section = section;
-                    Position = section.Position + new Vector2(XNMath.Random.Next((int)-section.Width / 3, (int)section.Width / 3), XNMath.Random.Next((int)-section.Height / 3, (int)section.Height / 3));
+                    Position = section.Position + new Vector2(XNMath.Random.Next(-section.Width / 3, section.Width / 3), XNMath.Random.Next(-section.Height / 3, section.Height / 3));
                     Area.AddFlash(Position, new Vector2(Scale.X/2), Color.White);
                 }
             }

@@ -24,7 +24,7 @@ namespace Dungeon
         public bool Deflected;
 
         private TimeSpan lifeTime;
-        private float rotation;
+        private float rotationSpeed;
         private static XNSprite shadow;
         private Vector2 shadowPosition;
 
@@ -47,7 +47,7 @@ namespace Dungeon
         }
 
         public virtual void Initialise(Area area, Section section, Texture2D texture,
-            Texture2D impact, int strength, Vector2 position, Vector2 direction, float speed, float rotation)
+            Texture2D impact, int strength, Vector2 position, Vector2 direction, float speed, float rotationSpeed)
         {
             base.Initialise(texture);
 
@@ -58,7 +58,7 @@ namespace Dungeon
             Strength = strength;
             Direction = direction;
             Speed = speed;
-            this.rotation = rotation;
+            this.rotationSpeed = rotationSpeed;
             Deflectable = true;
             Deflected = false;
 
@@ -76,9 +76,9 @@ namespace Dungeon
         }
 
         public virtual void InitialiseTimed(Area area, Section section, Texture2D texture,
-            Texture2D impact, int strength, Vector2 position, Vector2 direction, float speed, float rotation, TimeSpan lifeTime)
+            Texture2D impact, int strength, Vector2 position, Vector2 direction, float speed, float rotationSpeed, TimeSpan lifeTime)
         {
-            this.Initialise(area, section, texture, impact, strength, position, direction, speed, rotation);
+            this.Initialise(area, section, texture, impact, strength, position, direction, speed, rotationSpeed);
             Deflectable = false;
             Deflected = false;
 
@@ -126,7 +126,7 @@ namespace Dungeon
                     }
                 }
                 Move(Direction * (Speed * elapsed.Milliseconds));
-                Rotation += rotation * (float)elapsed.TotalSeconds;
+                Rotation += rotationSpeed * (float)elapsed.TotalSeconds;
             }
         }
 

@@ -160,8 +160,7 @@ namespace Dungeon
                 {
                     if (Player.PlayerOne.State != Player.PlayerState.Dead)
                     {
-                        RectangleF r = BaseRectangle();
-                        if (r.Intersects(Player.PlayerOne.BaseRectangle()))
+                        if (BaseRectangle().Intersects(Player.PlayerOne.BaseRectangle()))
                         {
                             Player.PlayerOne.Hit(15, XNMath.GetDirection(Position, Player.PlayerOne.Position), true);
                         }
@@ -173,8 +172,7 @@ namespace Dungeon
                     {
                         if (c.Item.State == Container.ContainerState.Closed)
                         {
-                            RectangleF r = BaseRectangle();
-                            if (r.Intersects(c.Item.BaseRectangle()))
+                            if (BaseRectangle().Intersects(c.Item.BaseRectangle()))
                             {
                                 c.Item.Hit(10, XNMath.GetDirection(Position, c.Item.Position));
                             }

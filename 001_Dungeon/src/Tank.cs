@@ -595,11 +595,11 @@ namespace Dungeon
             float angle = XNMath.AngleFromDirection(direction);
 
             //create angle allowed for shield movement
-            float angle1 = angle - 1;
-            float angle2 = angle + 1;
+            float minAngle = angle - 1;
+            float maxAngle = angle + 1;
 
             //get direction from range of angles allowed to move in
-            shieldDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(angle1, angle2));
+            shieldDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(minAngle, maxAngle));
 
             //set shield variables
             shieldVelocity = force;

@@ -171,8 +171,7 @@ namespace Dungeon
                                 {
                                     Area.AddFlash(Position, new Vector2(Scale.X), Color.White);
                                     Section = free;
-                                    var p = new Vector2(XNMath.Random.Next((int)-free.Width / 3, (int)free.Width / 3), XNMath.Random.Next((int)-free.Height / 3, (int)free.Height / 3));
-                                    Position = free.Position + p;
+                                    Position = free.Position + new Vector2(XNMath.Random.Next(-free.Width / 3, free.Width / 3), XNMath.Random.Next(-free.Height / 3, free.Height / 3));
                                     Area.AddFlash(Position, new Vector2(Scale.X), Color.White);
                                 }
                                 teleportTime = TimeSpan.Zero;
@@ -180,12 +179,12 @@ namespace Dungeon
                         }
 
                         // Wander around
-                        a = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(a) + XNMath.RandomBetween(-0.1f, 0.1f));
-                        Move(a * speed * elapsed.Milliseconds);
+                        moveDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(moveDirection) + XNMath.RandomBetween(-0.1f, 0.1f));
+                        Move(moveDirection * speed * elapsed.Milliseconds);
                         changeDirectionTime += elapsed;
                         if (changeDirectionTime.TotalSeconds > 2)
                         {
-                            a = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                            moveDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
                             changeDirectionTime = TimeSpan.Zero;
                         }
 

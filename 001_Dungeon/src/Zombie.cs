@@ -7,7 +7,7 @@ using XN;
 namespace Dungeon
 {
     /// <summary>
-    /// ZOMBIE
+    /// A zombie that chases the player when he gets close, and explodes two seconds after being hit
     /// </summary>
     public class Zombie : Enemy
     {
@@ -50,7 +50,7 @@ namespace Dungeon
             trail = new ParticleZombieTrail(Content.Load<Texture2D>("Particles/trail"), 50);
             trail.SortLevel = 6;
             explosion = new ParticleDynamite(Content.Load<Texture2D>("Particles/explosion"), 5);
-            explosion.SortLevel = (int)3 - 1;
+            explosion.SortLevel = 3 - 1;
 
             // Set shadow size and offset
             SetShadowProperties(new Vector2(Width / 20, Width / 20), new Vector2(0, 52));

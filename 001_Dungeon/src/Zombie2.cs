@@ -90,8 +90,7 @@ namespace Dungeon
         {
             base.Initialise(area, section);
 
-            Vector2 temp = new Vector2(XNMath.Random.Next((int)-section.Width / 3, (int)section.Width / 3), XNMath.Random.Next((int)-section.Height / 3, (int)section.Height / 3));
-            Position = section.Position + temp;
+            Position = section.Position + new Vector2(XNMath.Random.Next(-section.Width / 3, section.Width / 3), XNMath.Random.Next(-section.Height / 3, section.Height / 3));
             Scale = new Vector2(1.2f);
             speed = 0.03f;
             Health = 10;
@@ -188,7 +187,7 @@ namespace Dungeon
                     {
                         groanSoundI = XNSound.PlayVariantIfFinished(groanSoundI, "zombie2groan", 0.5f,
                             XNMath.RandomBetween(0.5f, 0.6f), Position, Area.Camera.Position);
-                        groanTime = groanTime = TimeSpan.FromSeconds(XNMath.RandomBetween(2.0f, 5.0f));
+                        groanTime = TimeSpan.FromSeconds(XNMath.RandomBetween(2.0f, 5.0f));
                     }
 
                     playedAttackSound = false;
@@ -212,8 +211,8 @@ namespace Dungeon
                 if (addParticlesTime.TotalSeconds > 0.1)
                 {
                     Vector2 position = new Vector2();
-                    float minA = 0.0f;
-                    float maxA = 0.0f;
+                    float minAngle = 0.0f;
+                    float maxAngle = 0.0f;
 
                     switch (View)
                     {
@@ -222,25 +221,25 @@ namespace Dungeon
                             if (XNMath.Random.Next(2) == 1)
                             {
                                 position = new Vector2(Position.X - 15.0f, Position.Y + 10.0f);
-                                minA = MathHelper.Pi + MathHelper.PiOver2 - 0.5f;
-                                maxA = MathHelper.Pi + MathHelper.PiOver2 + 0.5f;
+                                minAngle = MathHelper.Pi + MathHelper.PiOver2 - 0.5f;
+                                maxAngle = MathHelper.Pi + MathHelper.PiOver2 + 0.5f;
                             }
                             else
                             {
                                 position = new Vector2(Position.X + 15.0f, Position.Y + 10.0f);
-                                minA = MathHelper.PiOver2 - 0.5f;
-                                maxA = MathHelper.PiOver2 + 0.5f;
+                                minAngle = MathHelper.PiOver2 - 0.5f;
+                                maxAngle = MathHelper.PiOver2 + 0.5f;
                             }
                             break;
                         case SpriteView.Left:
                         case SpriteView.Right:
                             position = new Vector2(Position.X, Position.Y + 5.0f);
-                            minA = MathHelper.Pi - 1.0f;
-                            maxA = MathHelper.Pi + 1.0f;
+                            minAngle = MathHelper.Pi - 1.0f;
+                            maxAngle = MathHelper.Pi + 1.0f;
                             break;
                     }
 
-                    spurt.Add(position, minA, maxA);
+                    spurt.Add(position, minAngle, maxAngle);
                     addParticlesTime = TimeSpan.Zero;
                 }
             }
