@@ -38,7 +38,7 @@ namespace Dungeon
         int direction;
         XNSprite upArrow, downArrow;
         XNTextE upText, downText;
-        int arrowDirection1, arrowDirection2;
+        int upArrowDirection, downArrowDirection;
         public Area.AreaEnvironment SelectedEnvironment;
         public int Level;
         SoundEffectInstance footstepsSoundInstance;
@@ -75,7 +75,7 @@ namespace Dungeon
             player.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49),
                 "walk", 0.05f, XNAnimationFrameDirection.RIGHT, true);
             player.Scale = new Vector2(5);
-            player.Position = new Vector2(-player.Width, 360);
+            player.Position = new Vector2(-player.Width, GlobalVariables.ScreenCentre.Y);
 
             // Init the chest
             chestTextures = new Texture2D[4];
@@ -90,15 +90,14 @@ namespace Dungeon
             upArrow.Origin = new Vector2(upArrow.Origin.X, upArrow.Height);
             upArrow.Rotation = -MathHelper.Pi;
             upArrow.Scale = new Vector2(3.0f);
-            arrowDirection1 = 1;
+            upArrowDirection = 1;
             downArrow.Initialise(content.Load<Texture2D>("Player/arrow"));
             downArrow.Origin = new Vector2(downArrow.Origin.X, downArrow.Height);
             downArrow.Scale = new Vector2(3.0f);
-            arrowDirection2 = -1;
+            downArrowDirection = -1;
 
             // Sounds
-            var soundEffect = content.Load<SoundEffect>("Player/Sounds/footsteps");
-            footstepsSoundInstance = soundEffect.CreateInstance();
+            footstepsSoundInstance = content.Load<SoundEffect>("Player/Sounds/footsteps").CreateInstance();
             footstepsSoundInstance.IsLooped = true;
             
             base.LoadContent();
@@ -110,16 +109,16 @@ namespace Dungeon
         /// </summary>
         public void Reset()
         {
-            player.Position = new Vector2(-player.Width, 360);
+            player.Position = new Vector2(-player.Width, GlobalVariables.ScreenCentre.Y);
 
             chest.Initialise(chestTextures[(int)Player.PlayerOne.Chest.UpgradeLevel]);
             chest.Scale = new Vector2(5);
             chest.Position = new Vector2(player.Position.X - player.Width, player.Position.Y);
 
             upText.Initialise((Level == 0 ? Area.AreaEnvironment.Chambers : Area.AreaEnvironment.Temple).ToString(),
-                new Vector2(640, 100), 0, Vector2.One, Color.White, XNTextAlignment.Centered);
+                new Vector2(GlobalVariables.ScreenCentre.X, 100), 0, Vector2.One, Color.White, XNTextAlignment.Centered);
             downText.Initialise((Level == 0 ? Area.AreaEnvironment.Underground : Area.AreaEnvironment.Infested).ToString(),
-                new Vector2(640, 620), 0, Vector2.One, Color.White, XNTextAlignment.Centered);
+                new Vector2(GlobalVariables.ScreenCentre.X, 620), 0, Vector2.One, Color.White, XNTextAlignment.Centered);
 
             particles.Clear();
 
@@ -145,9 +144,9 @@ namespace Dungeon
 
             if (approach)
             {
-                player.Position = new Vector2(MathHelper.Min(player.Position.X + 500 * elapsed, 640), player.Position.Y);
+                player.Position = new Vector2(MathHelper.Min(player.Position.X + 500 * elapsed, GlobalVariables.ScreenCentre.X), player.Position.Y);
 
-                if (player.Position.X == 640)
+                if (player.Position.X == GlobalVariables.ScreenCentre.X)
                 {
                     approach = false;
                     footstepsSoundInstance.Stop();
@@ -164,8 +163,8 @@ namespace Dungeon
 
                 // Bob the arrows, away from the player and back
                 float bob = 10 * (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 8);
-                upArrow.Position = new Vector2(640, 360 - player.Height / 2 - 20 - upArrow.Height - arrowDirection1 * bob);
-                downArrow.Position = new Vector2(640, 360 + player.Height / 2 + 20 + downArrow.Height - arrowDirection2 * bob);
+                upArrow.Position = new Vector2(GlobalVariables.ScreenCentre.X, GlobalVariables.ScreenCentre.Y - player.Height / 2 - 20 - upArrow.Height - upArrowDirection * bob);
+                downArrow.Position = new Vector2(GlobalVariables.ScreenCentre.X, GlobalVariables.ScreenCentre.Y + player.Height / 2 + 20 + downArrow.Height - downArrowDirection * bob);
             }
             else
             {
@@ -174,7 +173,7 @@ namespace Dungeon
 
                 player.Position = new Vector2(player.Position.X, player.Position.Y - direction * 500 * elapsed);
 
-                if (player.Position.Y < -player.Height || player.Position.Y > 720 + player.Height)
+                if (player.Position.Y < -player.Height || player.Position.Y > GlobalVariables.ScreenHeight + player.Height)
                 {
                     footstepsSoundInstance.Stop();
                     ExitScreen();
@@ -209,15 +208,15 @@ namespace Dungeon
             // If the transition has finished, wait for player input
             if (allowSelection)
             {
-                float direction = -input.CurrentGamePadStates[(int)Player.PlayerOne.PlayerIndex].ThumbSticks.Left.Y;
-                if (direction < -0.5f)
+                float stickDirection = -input.CurrentGamePadStates[(int)Player.PlayerOne.PlayerIndex].ThumbSticks.Left.Y;
+                if (stickDirection < -0.5f)
                 {
                     // Head upwards
                     SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Chambers : Area.AreaEnvironment.Temple;
                     this.direction = 1;
                     allowSelection = false;
                 }
-                else if (direction > 0.5f)
+                else if (stickDirection > 0.5f)
                 {
                     // Head downwards
                     SelectedEnvironment = Level == 0 ? Area.AreaEnvironment.Underground : Area.AreaEnvironment.Infested;
@@ -241,7 +240,7 @@ namespace Dungeon
 
             // Background
             var color = new Color((int)TransitionAlpha, (int)TransitionAlpha, (int)TransitionAlpha, (int)TransitionAlpha);
-            spriteBatch.Draw(bgTexture, new Rectangle(0, 0, 1280, 720), color);
+            spriteBatch.Draw(bgTexture, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), color);
             
             // Player can be drawn over background
             player.Draw(approach || direction != 0 ? gameTime.ElapsedGameTime : TimeSpan.Zero, spriteBatch);

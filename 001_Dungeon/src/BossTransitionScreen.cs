@@ -74,7 +74,7 @@ namespace Dungeon
         {
             player.CurrentAnimation.Initialise(content.Load<Texture2D>("Player/rightwithsword"), new Vector2(58, 49), "walk", 0.05f, XNAnimationFrameDirection.RIGHT, true);
             player.Scale = new Vector2(5);
-            player.Position = new Vector2(-player.Width, 360);
+            player.Position = new Vector2(-player.Width, GlobalVariables.ScreenCentre.Y);
 
             chestTextures = new Texture2D[4];
             for (int i = 0; i < 4; i++)
@@ -96,7 +96,7 @@ namespace Dungeon
         /// </summary>
         public void Reset()
         {
-            player.Position = new Vector2(-player.Width, 360);
+            player.Position = new Vector2(-player.Width, GlobalVariables.ScreenCentre.Y);
 
             chest.Initialise(chestTextures[(int)Player.PlayerOne.Chest.UpgradeLevel]);
             chest.Scale = new Vector2(5);

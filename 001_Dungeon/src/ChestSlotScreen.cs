@@ -86,8 +86,8 @@ namespace Dungeon
             spinText = new XN.XNTextE[4];
             for (int s = 0; s < 4; s++)
             {
-                Color col = s == 0 ? Color.Red : Color.Gray;
-                spinText[s] = new XN.XNTextE(s.ToString(), new Vector2(ScreenManager.SafeArea.Center.X - 150 + (s * 100), ScreenManager.SafeArea.Center.Y), new Vector2(2, 4), col, XN.XNTextAlignment.Centered);
+                Color colour = s == 0 ? Color.Red : Color.Gray;
+                spinText[s] = new XN.XNTextE(s.ToString(), new Vector2(ScreenManager.SafeArea.Center.X - 150 + (s * 100), ScreenManager.SafeArea.Center.Y), new Vector2(2, 4), colour, XN.XNTextAlignment.Centered);
             }
         }
 
@@ -247,9 +247,9 @@ namespace Dungeon
                         reel2Time -= gameTime.ElapsedGameTime;
                         if (reel2Time.TotalMilliseconds <= 0)
                         {
-                            int count = firstSpin ? 1 : XN.XNMath.Random.Next(4);
+                            int roll = firstSpin ? 1 : XN.XNMath.Random.Next(4);
 
-                            if (count == 1)
+                            if (roll == 1)
                             {
                                 reel2.Stop(reel1.Icon);
                             }
@@ -265,9 +265,9 @@ namespace Dungeon
                         reel3Time -= gameTime.ElapsedGameTime;
                         if (reel3Time.TotalMilliseconds <= 0)
                         {
-                            int count = firstSpin ? XN.XNMath.Random.Next(2) : XN.XNMath.Random.Next(4);
+                            int roll = firstSpin ? XN.XNMath.Random.Next(2) : XN.XNMath.Random.Next(4);
 
-                            if (count == 1)
+                            if (roll == 1)
                             {
                                 reel3.Stop(reel1.Icon);
                             }
@@ -398,7 +398,7 @@ namespace Dungeon
 
         public override void Draw(GameTime gameTime)
         {
-            ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min((float)TransitionAlpha, 175f));
+            ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 175f));
 
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);

@@ -60,7 +60,7 @@ namespace Dungeon
             background = content.Load<Texture2D>("blank");
             logo = new XNAnimatedSprite();
             logo.CurrentAnimation.Initialise(content.Load<Texture2D>("Logos/company"), new Vector2(153.0f, 230), "company",0.2f, XNAnimationFrameDirection.RIGHT, false);
-            logo.Position = new Vector2((int)(ScreenManager.GraphicsDevice.Viewport.Width / 2), (int)(ScreenManager.GraphicsDevice.Viewport.Height / 2));
+            logo.Position = new Vector2(ScreenManager.GraphicsDevice.Viewport.Width / 2, ScreenManager.GraphicsDevice.Viewport.Height / 2);
 
             // cheat sounds
             cheatSound = content.Load<SoundEffect>("Sounds/menushot");

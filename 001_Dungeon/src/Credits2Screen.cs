@@ -40,8 +40,8 @@ namespace Dungeon
 
         public override void HandleInput(XNInput input)
         {
-            PlayerIndex i;
-            if (input.IsNewButtonPress(Buttons.A, ControllingPlayer, out i))
+            PlayerIndex playerIndex;
+            if (input.IsNewButtonPress(Buttons.A, ControllingPlayer, out playerIndex))
             {
                 LoadingScreen.Load(ScreenManager, ControllingPlayer, new MainMenuScreen());
             }
@@ -55,7 +55,7 @@ namespace Dungeon
 
             batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend,
                 SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
-            batch.Draw(texture, new Rectangle(0, 0, 1280, 720), Color.White);
+            batch.Draw(texture, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), Color.White);
             exit.Draw(batch);
             batch.End();
         }

@@ -98,7 +98,7 @@ namespace Dungeon
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
             Rectangle rectangle = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
-            ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 200));
+            ScreenManager.FadeBackBufferToBlack(MathHelper.Min(TransitionAlpha, 200));
             
             spriteBatch.Begin();
 

@@ -170,14 +170,13 @@ namespace Dungeon
                 abilityTextures[i] = content.Load<Texture2D>("HUD/ability" + i);
             }
 
-            SpriteFont font = ScreenManager.Fonts["menufont"];
             blank = content.Load<Texture2D>("blank");
 
             // Create Render Target
-            lightMaskTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, 1280, 720);
-            transitionMaskTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, 1280, 720);
-            scanMaskTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, 1280, 720);
-            hiddenMaskTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, 1280, 720);
+            lightMaskTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight);
+            transitionMaskTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight);
+            scanMaskTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight);
+            hiddenMaskTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight);
 
 
             // Splash screens.
@@ -583,9 +582,9 @@ namespace Dungeon
             alertSound.Play();
         }
 
-        public void ShowMessageScreen(string s1, string s2)
+        public void ShowMessageScreen(string msgPart1, string msgPart2)
         {
-            messageScreen.Initialise(s1, s2);
+            messageScreen.Initialise(msgPart1, msgPart2);
             ScreenManager.AddScreen(messageScreen, ControllingPlayer);
         }
 
@@ -679,7 +678,7 @@ namespace Dungeon
                 spriteBatch.Begin(SpriteSortMode.Immediate, scanBlendState, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
 
                 // Draw the scan mask
-                spriteBatch.Draw(scanMaskTarget, new Rectangle(0, 0, 1280, 720), Color.White);
+                spriteBatch.Draw(scanMaskTarget, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), Color.White);
 
                 spriteBatch.End();
             }
@@ -700,8 +699,8 @@ namespace Dungeon
                 matrix.Decompose(out scale, out rot, out trans);
 
                 // Hidden mask
-                float f = scale.X / (scale.X * scale.X);
-                spriteBatch.Draw(hiddenMaskTarget, new Vector2(-trans.X, -trans.Y) * f, null, Color.White, 0, Vector2.Zero, f, SpriteEffects.None, 0.7f);
+                float inverseScale = scale.X / (scale.X * scale.X);
+                spriteBatch.Draw(hiddenMaskTarget, new Vector2(-trans.X, -trans.Y) * inverseScale, null, Color.White, 0, Vector2.Zero, inverseScale, SpriteEffects.None, 0.7f);
             }
 
             XNSpriteBase.EndSortedDrawing();
@@ -716,11 +715,11 @@ namespace Dungeon
             // Draw light masks
             spriteBatch.Begin(SpriteSortMode.Immediate, lightBlendState, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
 
-            spriteBatch.Draw(lightMaskTarget, new Rectangle(0, 0, 1280, 720), Color.White);
+            spriteBatch.Draw(lightMaskTarget, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), Color.White);
 
             if (area.TransitionIn || area.TransitionOut)
             {
-                spriteBatch.Draw(transitionMaskTarget, new Rectangle(0, 0, 1280, 720), Color.White);
+                spriteBatch.Draw(transitionMaskTarget, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), Color.White);
             }
 
             spriteBatch.End();
@@ -827,8 +826,8 @@ namespace Dungeon
                         int n = 0;
                         foreach (Player.PlayerAbilities ability in Player.PlayerOne.Abilities)
                         {
-                            int a = (int)ability;
-                            spriteBatch.Draw(abilityTextures[a], new Vector2(safeArea.Left - 10 + n * 55, safeArea.Bottom + 20 - abilityTextures[a].Height), null, Color.White, 0, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
+                            int abilityIndex = (int)ability;
+                            spriteBatch.Draw(abilityTextures[abilityIndex], new Vector2(safeArea.Left - 10 + n * 55, safeArea.Bottom + 20 - abilityTextures[abilityIndex].Height), null, Color.White, 0, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                             n++;
                         }
 
@@ -842,13 +841,13 @@ namespace Dungeon
                 // Flash
                 if (flash)
                 {
-                    spriteBatch.Draw(blank, new Rectangle(0, 0, 1280, 720), flashColour);
+                    spriteBatch.Draw(blank, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), flashColour);
                 }
             }
             else if (barsVisible)
             {
-                spriteBatch.Draw(blank, new Rectangle(0, 0, 1280, (int)barHeight), Color.Black);
-                spriteBatch.Draw(blank, new Rectangle(0, 720 - (int)barHeight, 1280, (int)barHeight), Color.Black);
+                spriteBatch.Draw(blank, new Rectangle(0, 0, GlobalVariables.ScreenWidth, (int)barHeight), Color.Black);
+                spriteBatch.Draw(blank, new Rectangle(0, GlobalVariables.ScreenHeight - (int)barHeight, GlobalVariables.ScreenWidth, (int)barHeight), Color.Black);
             }
 
             if (Mayhem)

@@ -61,10 +61,10 @@ namespace Dungeon
             TitlePosition = new Vector2(ScreenManager.GraphicsDevice.Viewport.Width / 2, ScreenManager.SafeArea.Top + 20);
 
             page = new TopScoreEntry[10];
-            DataManager.Scores.fillPageFromFullList(1, pageIndex, page);
+            DataManager.Scores.fillPageFromFullList(MultiplayerModeType.Mayhem, pageIndex, page);
 
             if (DataManager.ActiveGamer != null)
-                gamerHasEntry = DataManager.Scores.containsEntryForGamertag(1, DataManager.ActiveGamer.Gamertag);
+                gamerHasEntry = DataManager.Scores.containsEntryForGamertag(MultiplayerModeType.Mayhem, DataManager.ActiveGamer.Gamertag);
 
             base.Initialise();
         }
@@ -116,9 +116,9 @@ namespace Dungeon
             {
                 pageIndex = 0;
                 if (friendsOnly)
-                    DataManager.Scores.fillPageFromFilteredList(1, pageIndex, page, DataManager.ActiveGamer);
+                    DataManager.Scores.fillPageFromFilteredList(MultiplayerModeType.Mayhem, pageIndex, page, DataManager.ActiveGamer);
                 else
-                    DataManager.Scores.fillPageFromFullList(1, pageIndex, page);
+                    DataManager.Scores.fillPageFromFullList(MultiplayerModeType.Mayhem, pageIndex, page);
             }
 
             if (DataManager.ActiveGamer != null)
@@ -127,9 +127,9 @@ namespace Dungeon
                 if (gamerHasEntry && input.IsNewButtonPress(Buttons.X, ControllingPlayer, out playerIndex))
                 {
                     if (friendsOnly)
-                        pageIndex = DataManager.Scores.fillPageThatContainsGamertagFromFilteredList(1, page, DataManager.ActiveGamer);
+                        pageIndex = DataManager.Scores.fillPageThatContainsGamertagFromFilteredList(MultiplayerModeType.Mayhem, page, DataManager.ActiveGamer);
                     else
-                        pageIndex = DataManager.Scores.fillPageThatContainsGamertagFromFullList(1, page, DataManager.ActiveGamer.Gamertag);
+                        pageIndex = DataManager.Scores.fillPageThatContainsGamertagFromFullList(MultiplayerModeType.Mayhem, page, DataManager.ActiveGamer.Gamertag);
                 }
 
                 // [A] allows us to filter on friends only
@@ -139,12 +139,12 @@ namespace Dungeon
                     pageIndex = 0;
                     if (friendsOnly)
                     {
-                        DataManager.Scores.fillPageFromFilteredList(1, pageIndex, page, DataManager.ActiveGamer);
+                        DataManager.Scores.fillPageFromFilteredList(MultiplayerModeType.Mayhem, pageIndex, page, DataManager.ActiveGamer);
                         friends.Text = "[A] All";
                     }
                     else
                     {
-                        DataManager.Scores.fillPageFromFullList(1, pageIndex, page);
+                        DataManager.Scores.fillPageFromFullList(MultiplayerModeType.Mayhem, pageIndex, page);
                         friends.Text = "[A] Friends";
                     }
                 }
@@ -155,17 +155,17 @@ namespace Dungeon
             {
                 pageIndex = (pageIndex > 0 ? pageIndex - 1 : 0);
                 if (friendsOnly)
-                    DataManager.Scores.fillPageFromFilteredList(1, pageIndex, page, DataManager.ActiveGamer);
+                    DataManager.Scores.fillPageFromFilteredList(MultiplayerModeType.Mayhem, pageIndex, page, DataManager.ActiveGamer);
                 else
-                    DataManager.Scores.fillPageFromFullList(1, pageIndex, page);
+                    DataManager.Scores.fillPageFromFullList(MultiplayerModeType.Mayhem, pageIndex, page);
             }
             if (input.IsMenuDown(ControllingPlayer))
             {
                 pageIndex = (pageIndex < 99 ? pageIndex + 1 : 99);
                 if (friendsOnly)
-                    DataManager.Scores.fillPageFromFilteredList(1, pageIndex, page, DataManager.ActiveGamer);
+                    DataManager.Scores.fillPageFromFilteredList(MultiplayerModeType.Mayhem, pageIndex, page, DataManager.ActiveGamer);
                 else
-                    DataManager.Scores.fillPageFromFullList(1, pageIndex, page);
+                    DataManager.Scores.fillPageFromFullList(MultiplayerModeType.Mayhem, pageIndex, page);
             }
 
             // back to menu
@@ -201,14 +201,13 @@ namespace Dungeon
         public override void Draw(GameTime gameTime)
         {
             SpriteBatch batch = ScreenManager.SpriteBatch;
-            Viewport view = ScreenManager.GraphicsDevice.Viewport;
 
             // draw sprites
             batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
 
             sky.Draw(batch);
 
-            batch.Draw(background, new Rectangle(0, 0, 1280, 720), Color.White);
+            batch.Draw(background, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), Color.White);
 
             if (DataManager.ActiveGamer != null)
             {

@@ -36,9 +36,9 @@ namespace Dungeon
         public void Reset()
         {
             duration = TimeSpan.FromSeconds(1.0f);
-            sprite.Position = new Vector2(640, 1000);
+            sprite.Position = new Vector2(GlobalVariables.ScreenCentre.X, 1000);
             start = sprite.Position;
-            end = new Vector2(640, 800);
+            end = new Vector2(GlobalVariables.ScreenCentre.X, 800);
             amount = 0.0f;
             paused = false;
             pause = TimeSpan.Zero;

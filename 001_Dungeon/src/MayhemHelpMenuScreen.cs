@@ -35,11 +35,10 @@ namespace Dungeon
             base.Draw(gameTime);
 
             SpriteBatch batch = ScreenManager.SpriteBatch;
-            Viewport vp = ScreenManager.GraphicsDevice.Viewport;
 
             batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
 
-            batch.Draw(texture, new Rectangle(0, 0, 1280, 720), Color.White);
+            batch.Draw(texture, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), Color.White);
 
             back.Draw(batch);
 

@@ -94,7 +94,7 @@ namespace Dungeon
                     Position += (direction * velocity);
                     direction = new Vector2(direction.X, direction.Y + 2 * (float)elapsed.TotalSeconds);
                     Rotation += velocity * 0.01f;
-                    velocity = MathHelper.Max((velocity - 0.005f * (float)elapsed.Milliseconds), 5);
+                    velocity = MathHelper.Max((velocity - 0.005f * elapsed.Milliseconds), 5);
 
                     if (Position.Y > 750)
                     {
@@ -134,7 +134,7 @@ namespace Dungeon
             copyright.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Bottom - 5);
 
             camera = new XNCamera2D();
-            camera.Position = new Vector2(640, 360);
+            camera.Position = GlobalVariables.ScreenCentre;
             appear = true;
 
             spikesTween = 0;
@@ -303,7 +303,7 @@ namespace Dungeon
                 addBlobTime -= elapsed;
                 if (addBlobTime.TotalSeconds <= 0 && blobs.AvailableCount > 0)
                 {
-                    blobs.Get().Item.Position = new Vector2(XNMath.RandomBetween(0, 1280), -60);
+                    blobs.Get().Item.Position = new Vector2(XNMath.RandomBetween(0, GlobalVariables.ScreenWidth), -60);
                     addBlobTime = TimeSpan.FromSeconds(0.3);
                 }
             }
@@ -463,7 +463,7 @@ namespace Dungeon
                 spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend,
                 SamplerState.PointClamp, DepthStencilState.None,
                 RasterizerState.CullNone);
-                spriteBatch.Draw(blank, new Rectangle(0, 0, 1280, 720), flashColour);
+                spriteBatch.Draw(blank, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), flashColour);
                 spriteBatch.End();
             }
         }

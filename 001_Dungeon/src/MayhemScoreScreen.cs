@@ -61,9 +61,9 @@ namespace Dungeon
         {
             base.HandleInput(input);
 
-            PlayerIndex pi;
+            PlayerIndex playerIndex;
 
-            if (input.IsNewButtonPress(Buttons.A, ControllingPlayer, out pi))
+            if (input.IsNewButtonPress(Buttons.A, ControllingPlayer, out playerIndex))
             {
                 if (continueText.Colour.A > 0)
                 {
@@ -77,7 +77,7 @@ namespace Dungeon
 
         public override void Draw(GameTime gameTime)
         {
-            ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 200));
+            ScreenManager.FadeBackBufferToBlack(MathHelper.Min(TransitionAlpha, 200));
 
             SpriteBatch batch = ScreenManager.SpriteBatch;
 

@@ -194,11 +194,9 @@ namespace Dungeon
 
             float scale = 1f;
 
-            Vector2 position2 = titlePosition;
-
             // Draw the menu title.
 
-            spriteBatch.DrawString(font, menuTitle, position2, colour, 0,
+            spriteBatch.DrawString(font, menuTitle, titlePosition, colour, 0,
                                    origin, scale, SpriteEffects.None, 0);
 
             spriteBatch.End();
@@ -316,7 +314,7 @@ namespace Dungeon
             copyright.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Bottom -5);
 
             camera = new XNCamera2D();
-            camera.Position = new Vector2(640, 360);
+            camera.Position = GlobalVariables.ScreenCentre;
 
             appear = true;
             spikesTween = 0;
@@ -692,7 +690,7 @@ namespace Dungeon
             {
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
 
-                spriteBatch.Draw(blank, new Rectangle(0, 0, 1280, 720), flashColour);
+                spriteBatch.Draw(blank, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), flashColour);
 
                 spriteBatch.End();
             }

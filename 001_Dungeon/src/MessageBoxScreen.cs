@@ -76,12 +76,11 @@ namespace Dungeon
         #region Draw
         public override void Draw(GameTime gameTime)
         {
-            SpriteBatch spriteBatch = ((XNScreenManager)this.ScreenManager).SpriteBatch;
+            SpriteBatch spriteBatch = this.ScreenManager.SpriteBatch;
 
-            ((XNScreenManager)this.ScreenManager).FadeBackBufferToBlack((int)MathHelper.Min((float)((XNScreen)this).TransitionAlpha, 230));
-            Viewport viewport = ((XNScreenManager)this.ScreenManager).GraphicsDevice.Viewport;
-            Vector2 vector21 = new Vector2((float)viewport.Width, (float)viewport.Height);
-            this.message.Position = vector21 / 2f;
+            this.ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min((float)this.TransitionAlpha, 230));
+            Viewport viewport = this.ScreenManager.GraphicsDevice.Viewport;
+            this.message.Position = new Vector2(viewport.Width, viewport.Height) / 2f;
             this.usage.Position = new Vector2(this.message.Position.X, this.message.Position.Y + 100f);
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
             this.message.Draw(spriteBatch);

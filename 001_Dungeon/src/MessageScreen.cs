@@ -16,8 +16,8 @@ namespace Dungeon
     {
         #region Declarations
 
-        private string s1;
-        private string s2;
+        private string msgPart1;
+        private string msgPart2;
 
         XNTextE text1;
         XNTextE text2;
@@ -29,10 +29,10 @@ namespace Dungeon
         float amount;
         float colourAmount;
 
-        Vector2 p1;
-        Vector2 p2;
-        Vector2 p3;
-        Vector2 p4;
+        Vector2 text1Start;
+        Vector2 text2Start;
+        Vector2 text1End;
+        Vector2 text2End;
 
         #endregion
 
@@ -55,12 +55,12 @@ namespace Dungeon
         /// </summary>
         public override void Initialise()
         {
-            p1 = new Vector2(-400.0f, ScreenManager.SafeArea.Center.Y - 50.0f);
-            p2 = new Vector2(1680.0f, ScreenManager.SafeArea.Center.Y);
-            p3 = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 50.0f);
-            p4 = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y);
-            text1.Initialise(s1, p1, 0.0f, Vector2.One, Color.White, XNTextAlignment.Centered);
-            text2.Initialise(s2, p2, 0.0f, Vector2.One, Color.White, XNTextAlignment.Centered);
+            text1Start = new Vector2(-400.0f, ScreenManager.SafeArea.Center.Y - 50.0f);
+            text2Start = new Vector2(1680.0f, ScreenManager.SafeArea.Center.Y);
+            text1End = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 50.0f);
+            text2End = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y);
+            text1.Initialise(msgPart1, text1Start, 0.0f, Vector2.One, Color.White, XNTextAlignment.Centered);
+            text2.Initialise(msgPart2, text2Start, 0.0f, Vector2.One, Color.White, XNTextAlignment.Centered);
 
             announce = true;
 
@@ -73,10 +73,10 @@ namespace Dungeon
         /// <summary>
         /// Passing our variables in.
         /// </summary>
-        public void Initialise(string s1, string s2)
+        public void Initialise(string msgPart1, string msgPart2)
         {
-            this.s1 = s1;
-            this.s2 = s2;
+            this.msgPart1 = msgPart1;
+            this.msgPart2 = msgPart2;
         }        
 
 
@@ -90,8 +90,8 @@ namespace Dungeon
             if (announce)
             {
                 amount += 1.5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
-                text1.Position = Vector2.SmoothStep(p1, p3, amount);
-                text2.Position = Vector2.SmoothStep(p2, p4, amount);
+                text1.Position = Vector2.SmoothStep(text1Start, text1End, amount);
+                text2.Position = Vector2.SmoothStep(text2Start, text2End, amount);
 
                 if (amount >= 1.0f)
                     announce = false;
@@ -103,12 +103,12 @@ namespace Dungeon
 
                 if (time.TotalSeconds >= 1.5f)
                 {
-                    Vector4 tempVec1 = text1.Colour.ToVector4();
-                    Vector4 tempVec2 = text2.Colour.ToVector4();
-                    tempVec1.W = MathHelper.Max(tempVec1.W - 5.0f * (float)gameTime.ElapsedGameTime.TotalSeconds, 0.0f);
-                    tempVec2.W = MathHelper.Max(tempVec2.W - 5.0f * (float)gameTime.ElapsedGameTime.TotalSeconds, 0.0f);
-                    text1.Colour = new Color(tempVec1);
-                    text2.Colour = new Color(tempVec2);
+                    Vector4 text1Colour = text1.Colour.ToVector4();
+                    Vector4 text2Colour = text2.Colour.ToVector4();
+                    text1Colour.W = MathHelper.Max(text1Colour.W - 5.0f * (float)gameTime.ElapsedGameTime.TotalSeconds, 0.0f);
+                    text2Colour.W = MathHelper.Max(text2Colour.W - 5.0f * (float)gameTime.ElapsedGameTime.TotalSeconds, 0.0f);
+                    text1.Colour = new Color(text1Colour);
+                    text2.Colour = new Color(text2Colour);
                     text1.Position = new Vector2(text1.Position.X, text1.Position.Y - (100.0f * (float)gameTime.ElapsedGameTime.TotalSeconds));
                     text2.Position = new Vector2(text2.Position.X, text2.Position.Y + (100.0f * (float)gameTime.ElapsedGameTime.TotalSeconds));
 

@@ -112,8 +112,7 @@ namespace Dungeon
 
             if (input.IsNewButtonPress(Buttons.A, ControllingPlayer, out index))
             {
-                int o = selected == 0 ? 2 : 3;
-                Player.PlayerOne.GoldChestChoice = o;
+                Player.PlayerOne.GoldChestChoice = selected == 0 ? 2 : 3;
 
                 sound.Play();
                 ExitScreen();
@@ -123,7 +122,7 @@ namespace Dungeon
 
         public override void Draw(GameTime gameTime)
         {
-            ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 175));
+            ScreenManager.FadeBackBufferToBlack(MathHelper.Min(TransitionAlpha, 175));
 
             SpriteBatch sBatch = ScreenManager.SpriteBatch;
 

@@ -112,7 +112,7 @@ namespace Dungeon
                     else sprites[index].Effect = SpriteEffects.None;
 
                     // Used to alternate rotation movement
-                    sprites[index].Tag = 1;
+                    sprites[index].RotationDirection = 1;
                 }
             }
 
@@ -146,18 +146,18 @@ namespace Dungeon
             }
 
             // "Shake" the blades of grass slightly.
-            foreach (BladeOfGrass b in sprites)
+            foreach (BladeOfGrass blade in sprites)
             {
-                b.Rotation += b.Tag * speed * 0.2f;
-                if (b.Rotation >= 1.5f)
+                blade.Rotation += blade.RotationDirection * speed * 0.2f;
+                if (blade.Rotation >= 1.5f)
                 {
-                    b.Rotation = 1.5f;
-                    b.Tag = -1;
+                    blade.Rotation = 1.5f;
+                    blade.RotationDirection = -1;
                 }
-                else if (b.Rotation <= -1.5f)
+                else if (blade.Rotation <= -1.5f)
                 {
-                    b.Rotation = -1.5f;
-                    b.Tag = 1;
+                    blade.Rotation = -1.5f;
+                    blade.RotationDirection = 1;
                 }
             }
         }
@@ -173,9 +173,9 @@ namespace Dungeon
                      DepthStencilState.None, RasterizerState.CullNone);
 
             sky.Draw(spriteBatch);
-            foreach (BladeOfGrass b in sprites)
+            foreach (BladeOfGrass blade in sprites)
             {
-                b.Draw(spriteBatch);
+                blade.Draw(spriteBatch);
             }
 
             quit.Draw(spriteBatch);
@@ -194,7 +194,7 @@ namespace Dungeon
         /// </summary>
         class BladeOfGrass : XNSprite
         {
-            public int Tag;
+            public int RotationDirection;
 
             public BladeOfGrass(Texture2D texture)
                 : base(texture)
@@ -232,11 +232,11 @@ namespace Dungeon
             {
                 bool found = false;
 
-                foreach (SignedInGamer sig in Gamer.SignedInGamers)
+                foreach (SignedInGamer gamer in Gamer.SignedInGamers)
                 {
-                    if (sig.PlayerIndex == playerIndex)
+                    if (gamer.PlayerIndex == playerIndex)
                     {
-                        DataManager.ActiveGamer = sig;
+                        DataManager.ActiveGamer = gamer;
                         found = true;
                         break;
                     }
@@ -260,9 +260,9 @@ namespace Dungeon
             }
         }
 
-        void SaveDeviceSelected(object s, EventArgs e)
+        void SaveDeviceSelected(object sender, EventArgs e)
         {
-            DataManager.SaveDevice = (SaveDevice)s;
+            DataManager.SaveDevice = (SaveDevice)sender;
 
             StartMenuEntrySelected(null, new PlayerIndexEventArgs(playerIndex));
         }

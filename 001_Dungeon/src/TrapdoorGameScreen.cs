@@ -105,10 +105,10 @@ namespace Dungeon
             ability = new XNSprite();
 
             SpriteFont font = content.Load<SpriteFont>("Fonts/PixelSpriteFont");
-            countdownText = new XNTextE(font, "", new Vector2(640, 360), 0, new Vector2(5), Color.White, XNTextAlignment.Centered);
+            countdownText = new XNTextE(font, "", GlobalVariables.ScreenCentre, 0, new Vector2(5), Color.White, XNTextAlignment.Centered);
             firesRemainingText = new XNTextE(" Fires Remaining", new Vector2(700, 75), new Vector2(1), Color.White, XNTextAlignment.Centered);
             remainingText = new XNTextE("", new Vector2(450, 75), new Vector2(2), Color.Orange, XNTextAlignment.Centered);
-            getText = new XNTextE("Get the ability!", new Vector2(640, 75), new Vector2(1.5f), Color.White, XNTextAlignment.Centered);
+            getText = new XNTextE("Get the ability!", new Vector2(GlobalVariables.ScreenCentre.X, 75), new Vector2(1.5f), Color.White, XNTextAlignment.Centered);
 
             countdownSound = content.Load<SoundEffect>("Sounds/countdown");
             extinguishSound = content.Load<SoundEffect>("Sounds/fire");
@@ -135,11 +135,11 @@ namespace Dungeon
 
                     tiles[x, y].Initialise(grid[x, y] == 1 ? tileTexture : wallTexture);
                     tiles[x, y].Scale = new Vector2(tileSize / tiles[x, y].Width);
-                    tiles[x, y].Position = new Vector2(640 + (x - 4) * tileSize, 400 + (y - 2) * tileSize);
+                    tiles[x, y].Position = new Vector2(GlobalVariables.ScreenCentre.X + (x - 4) * tileSize, 400 + (y - 2) * tileSize);
                 }
             }
 
-            camera.Position = new Vector2(640, 360);
+            camera.Position = GlobalVariables.ScreenCentre;
 
             player.Initialise(new Point(4, 2));
 
@@ -359,10 +359,10 @@ namespace Dungeon
         {
             player.HandleInput(input);
 
-            PlayerIndex pi;
-            if (input.IsNewButtonPress(Buttons.Start, Player.PlayerOne.PlayerIndex, out pi))
+            PlayerIndex playerIndex;
+            if (input.IsNewButtonPress(Buttons.Start, Player.PlayerOne.PlayerIndex, out playerIndex))
             {
-                ScreenManager.AddScreen(new PauseMenuScreen(), pi);
+                ScreenManager.AddScreen(new PauseMenuScreen(), playerIndex);
             }
         }
 
@@ -388,11 +388,11 @@ namespace Dungeon
                     null, camera.GetTransformation(ScreenManager.GraphicsDevice));
             }
 
-            for (int y = 0; y < 9; y++)
+            for (int x = 0; x < 9; x++)
             {
-                for (int x = 0; x < 5; x++)
+                for (int y = 0; y < 5; y++)
                 {
-                    tiles[y, x].Draw(batch);
+                    tiles[x, y].Draw(batch);
                 }
             }
 
@@ -763,10 +763,10 @@ namespace Dungeon
                 particles.Update(elapsed);
             }
 
-            public void Extinguish(bool player)
+            public void Extinguish(bool byPlayer)
             {
                 Active = false;
-                if (player)
+                if (byPlayer)
                 {
                     particles.Add(Position, Color.Yellow, Color.Red, 0, MathHelper.TwoPi, 1, 2);
                     return;

@@ -41,7 +41,7 @@ namespace Dungeon
 
         public override void Draw(GameTime gameTime)
         {
-            ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 50));
+            ScreenManager.FadeBackBufferToBlack(MathHelper.Min(TransitionAlpha, 50));
 
             var batch = ScreenManager.SpriteBatch;
 
