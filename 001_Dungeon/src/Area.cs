@@ -536,7 +536,7 @@ namespace Dungeon
                 if (mayhemEnvironment == AreaEnvironment.Infested)
                     mayhemEnvironment = AreaEnvironment.Dungeon;
                 else
-                    mayhemEnvironment = (AreaEnvironment)(mayhemEnvironment + 1);
+                    mayhemEnvironment = mayhemEnvironment + 1;
             }
             else
             {
@@ -1304,8 +1304,7 @@ namespace Dungeon
                         HasChest = true;
                         break;
                     case AreaType.TrapdoorRoom:
-                        Section s0 = (Sections[0] == EntranceSection) ? Sections[1] : Sections[0];
-                        TrapDoor.Initialise(s0);
+                        TrapDoor.Initialise((Sections[0] == EntranceSection) ? Sections[1] : Sections[0]);
                         break;
                     case AreaType.Boss:
                         switch (Environment)
@@ -1361,8 +1360,8 @@ namespace Dungeon
                             liveChampionsTemp.Clear();
                             liveChampionsTemp.AddRange(liveChampions);
                             
-                            int num = XNMath.Random.Next(3) + 1; // 1 .. 3
-                            for (int i = 0; i < num; i++)
+                            int championCount = XNMath.Random.Next(3) + 1; // 1 .. 3
+                            for (int i = 0; i < championCount; i++)
                             {
                                 if (liveChampionsTemp.Count > 0)
                                 {
@@ -1417,14 +1416,14 @@ namespace Dungeon
                                     }
                                     break;
                                 case ExitCriteria.Switches:
-                                    int num = 0;
+                                    int switchKind = 0;
                                     if ((Environment == AreaEnvironment.Dungeon) || (Environment == AreaEnvironment.Chambers) || (Environment == AreaEnvironment.Underground))
-                                        num = 0;
+                                        switchKind = 0;
                                     else if (Environment == AreaEnvironment.Temple)
-                                        num = 1;
+                                        switchKind = 1;
                                     else
-                                        num = XNMath.Random.Next(2);
-                                    if (num == 0)
+                                        switchKind = XNMath.Random.Next(2);
+                                    if (switchKind == 0)
                                     {
                                         int n = XNMath.Random.Next(2) + 1; // 1 or 2
                                         if (freeSections.Count > 0)
@@ -1471,8 +1470,8 @@ namespace Dungeon
                                                     break;
                                                 int index = XNMath.Random.Next(freeWalls.Count);
                                                 Wall w = walls[freeWalls[index]];
-                                                Light torch = Lights.Get().Item;
-                                                torch.InitialiseSwitch(w.Position - XNMath.DirectionFromAngle(w.Rotation) * 40,
+                                                Light lightSwitch = Lights.Get().Item;
+                                                lightSwitch.InitialiseSwitch(w.Position - XNMath.DirectionFromAngle(w.Rotation) * 40,
                                                     w.Rotation, this, w.Section);
                                                 freeWalls.RemoveAt(index);
                                             }
@@ -1540,8 +1539,8 @@ namespace Dungeon
                                 liveChampionsTemp.Clear();
                                 liveChampionsTemp.AddRange(liveChampions);
 
-                                int num = XNMath.Random.Next(3) + 1; // 1 .. 3
-                                for (int i = 0; i < num; i++)
+                                int championCount = XNMath.Random.Next(3) + 1; // 1 .. 3
+                                for (int i = 0; i < championCount; i++)
                                 {
                                     if (liveChampionsTemp.Count > 0)
                                     {
@@ -1669,7 +1668,7 @@ namespace Dungeon
                                 break;
                         }
                         goldKeyCount++;
-                        nextGoldKeyArea = (int)(5 * goldKeyCount) + XNMath.Random.Next(1, 5);
+                        nextGoldKeyArea = 5 * goldKeyCount + XNMath.Random.Next(1, 5);
                     }
                 }
 
@@ -1679,8 +1678,8 @@ namespace Dungeon
 
                 if (exitCriteria == ExitCriteria.Key)
                 {
-                    int num = (XNMath.Random.Next(4) == 1) ? 1 : 0;
-                    switch (num)
+                    int keyHolder = (XNMath.Random.Next(4) == 1) ? 1 : 0;
+                    switch (keyHolder)
                     {
                         case 0:
                             problem = true;
@@ -2530,8 +2529,8 @@ namespace Dungeon
             {
                 if (Imp2s.AvailableCount > 0)
                 {
-                    Imp2 enemy2 = Imp2s.Get().Item;
-                    enemy2.Initialise(this, imp2sSection);
+                    Imp2 imp = Imp2s.Get().Item;
+                    imp.Initialise(this, imp2sSection);
                 }
                 else
                 {
@@ -2753,9 +2752,9 @@ namespace Dungeon
 
         private bool AddContainers(Container.ContainerType type, int amount, Section section)
         {
-            Container.ContainerType t = type;
-            bool addEarly = false;
-            int points = mayhem ? 6 : 9;
+            Container.ContainerType containerType = type;
+            bool explosiveAdded = false;
+            int energy = mayhem ? 6 : 9;
 
             sectionOffsets.Clear();
             if (type == Container.ContainerType.Wood)
@@ -2789,7 +2788,7 @@ namespace Dungeon
                     {
                         if (explosiveContainerCount == 0)
                         {
-                            t = Container.ContainerType.Explosive;
+                            containerType = Container.ContainerType.Explosive;
                             explosiveContainerCount++;
                         }
                     }
@@ -2797,18 +2796,18 @@ namespace Dungeon
                     {
                         if (explosiveContainerCount < 3)
                         {
-                            t = Container.ContainerType.Explosive;
+                            containerType = Container.ContainerType.Explosive;
                             explosiveContainerCount++;
                         }
                     }
                 }
                 Container container = Containers.Get().Item;
-                container.Initialise(t, points, this, section, new Vector2(0f));
-                if ((t != Container.ContainerType.Explosive) && (!mayhem) && (XNMath.Random.Next(5) == 1))
+                container.Initialise(containerType, energy, this, section, new Vector2(0f));
+                if ((containerType != Container.ContainerType.Explosive) && (!mayhem) && (XNMath.Random.Next(5) == 1))
                 {
                     container.SetDamageStage(XNMath.Random.Next(3));
                 }
-                if ((XNMath.Random.Next(20) == 1) && (!mayhem) && (t != Container.ContainerType.Explosive))
+                if ((XNMath.Random.Next(20) == 1) && (!mayhem) && (containerType != Container.ContainerType.Explosive))
                     container.GivePickup(PickupType.Heart);
                 return true;
             }
@@ -2822,31 +2821,31 @@ namespace Dungeon
                         {
                             if (explosiveContainerCount == 0)
                             {
-                                t = Container.ContainerType.Explosive;
+                                containerType = Container.ContainerType.Explosive;
                                 explosiveContainerCount++;
                             }
                         }
                         else if ((Environment == AreaEnvironment.Temple) || (Environment == AreaEnvironment.Infested))
                         {
-                            if ((explosiveContainerCount < 3) && (!addEarly))
+                            if ((explosiveContainerCount < 3) && (!explosiveAdded))
                             {
-                                t = Container.ContainerType.Explosive;
+                                containerType = Container.ContainerType.Explosive;
                                 explosiveContainerCount++;
-                                addEarly = true;
+                                explosiveAdded = true;
                             }
                         }
                     }
                     int offsetIndex = XNMath.Random.Next(sectionOffsets.Count);
                     Container container = Containers.Get().Item;
-                    container.Initialise(t, points, this, section, sectionOffsets[offsetIndex]);
+                    container.Initialise(containerType, energy, this, section, sectionOffsets[offsetIndex]);
                     sectionOffsets.RemoveAt(offsetIndex);
-                    if ((t != Container.ContainerType.Explosive) && (!mayhem) && (XNMath.Random.Next(5) == 1))
+                    if ((containerType != Container.ContainerType.Explosive) && (!mayhem) && (XNMath.Random.Next(5) == 1))
                     {
                         container.SetDamageStage(XNMath.Random.Next(3));
                     }
-                    if ((XNMath.Random.Next(20) == 1) && (!mayhem) && (t != Container.ContainerType.Explosive))
+                    if ((XNMath.Random.Next(20) == 1) && (!mayhem) && (containerType != Container.ContainerType.Explosive))
                         container.GivePickup(PickupType.Heart);
-                    t = type;
+                    containerType = type;
                 }
                 return true;
             }
@@ -3028,9 +3027,9 @@ namespace Dungeon
             // Wall impacts
             foreach (var node in wallImpacts.ActiveNodes)
             {
-                XNAnimatedSprite i = node.Item;
-                i.Draw(elapsed, batch);
-                if (i.AnimationController.IsFinished)
+                XNAnimatedSprite impact = node.Item;
+                impact.Draw(elapsed, batch);
+                if (impact.AnimationController.IsFinished)
                     wallImpacts.FlagForReturn(node);
             }
             wallImpacts.ReturnAllFlagged();

@@ -538,8 +538,7 @@ namespace Dungeon
                 {
                     if (XNMath.Random.Next(4) == 1)
                     {
-                        int num = XNMath.Random.Next(5, 21);
-                        Treasure.Add(TreasureItem.ItemRarity.Any, num, Position, minAngle, maxAngle, area, Section);
+                        Treasure.Add(TreasureItem.ItemRarity.Any, XNMath.Random.Next(5, 21), Position, minAngle, maxAngle, area, Section);
                     }
                     else if (XNMath.Random.Next(10) == 1)
                     {

@@ -26,7 +26,7 @@ namespace Dungeon
         public override void Initialise()
         {
             camera = new XNCamera2D();
-            camera.Position = new Vector2(GlobalVariables.ScreenCentre.X, GlobalVariables.ScreenCentre.Y);
+            camera.Position = GlobalVariables.ScreenCentre;
             camera.Zoom = 1.5f;
 
             XNMusic.Instance.Play("ending");
@@ -36,12 +36,12 @@ namespace Dungeon
 
         public override void LoadContent()
         {
-            ContentManager Content = ScreenManager.Game.Content;
+            ContentManager content = ScreenManager.Game.Content;
 
-            background = Content.Load<Texture2D>("Menu/endbg");
+            background = content.Load<Texture2D>("Menu/endbg");
             sky = new XNScrollingLayer(ScreenManager.GraphicsDevice.Viewport);
-            sky.AddSprite(new XNSprite(Content.Load<Texture2D>("Menu/endsky")), false, false);
-            sky.AddSprite(new XNSprite(Content.Load<Texture2D>("Menu/endsky")), false, false);
+            sky.AddSprite(new XNSprite(content.Load<Texture2D>("Menu/endsky")), false, false);
+            sky.AddSprite(new XNSprite(content.Load<Texture2D>("Menu/endsky")), false, false);
             sky.Initialise(XNScrollingLayer.ScrollDirection.Right, true);
 
             base.LoadContent();

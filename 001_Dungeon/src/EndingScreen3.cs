@@ -38,7 +38,7 @@ namespace Dungeon
         public override void Initialise()
         {
             camera = new XNCamera2D();
-            camera.Position = new Vector2(640, 360);
+            camera.Position = GlobalVariables.ScreenCentre;
             camera.Zoom = 1.5f;
 
             XNMusic.Instance.Play("ending");
@@ -116,7 +116,7 @@ namespace Dungeon
             batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, camera.GetTransformation(ScreenManager.GraphicsDevice));
 
             sky.Draw(batch);
-            batch.Draw(background, new Rectangle(0, 0, 1280, 720), Color.White);
+            batch.Draw(background, new Rectangle(0, 0, GlobalVariables.ScreenWidth, GlobalVariables.ScreenHeight), Color.White);
 
             batch.End();
 

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 namespace Dungeon
 {
     /// <summary>
-    /// FLOORSWITCH: a switch on the floor, active while the player stands on it
+    /// A switch on the floor, active while the player stands on it
     /// </summary>
     public class FloorSwitch : XNSprite
     {

@@ -42,7 +42,7 @@ namespace Dungeon
                 area.Move(ref Section, ref position, ref direction, velocity);
                 Rotation += velocity * 0.1f;
                 Position = position;
-                velocity -= 0.01f * (float)elapsed.Milliseconds;
+                velocity -= 0.01f * elapsed.Milliseconds;
 
                 if (velocity <= 0)
                 {

@@ -150,10 +150,10 @@ namespace Dungeon
 
         public void Hit(Vector2 direction)
         {
-            float offset = XNMath.AngleFromDirection(-direction);
+            float angle = XNMath.AngleFromDirection(-direction);
 
-            float angle = offset - 1f;
-            float angle2 = offset + 1f;
+            float minAngle = angle - 1f;
+            float maxAngle = angle + 1f;
 
             foreach (PickupType type in pickupItems)
             {
@@ -186,18 +186,18 @@ namespace Dungeon
             {
                 if (IsBlue)
                 {
-                    this.particles.Add(this.Position, Color.White, Color.LightBlue, angle, angle2);
+                    this.particles.Add(this.Position, Color.White, Color.LightBlue, minAngle, maxAngle);
 
                     XNSound.Play(smashSound, 1f, 0f, this.Position, area.Camera.Position);
                     this.Destroyed = true;
                 }
                 else
                 {
-                    offset = XNMath.AngleFromDirection(direction);
-                    angle = offset - 2f;
-                    angle2 = offset + 2f;
+                    angle = XNMath.AngleFromDirection(direction);
+                    minAngle = angle - 2f;
+                    maxAngle = angle + 2f;
                     Fires.Add(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), this.Position,
-                        angle, angle2, 2f, 20f, area, Section);
+                        minAngle, maxAngle, 2f, 20f, area, Section);
 
                     XNSound.Play(smashSound, 1f, 0f, this.Position, area.Camera.Position);
                     this.Destroyed = true;

@@ -19,8 +19,8 @@ namespace Dungeon
         GraphicsDeviceManager graphics;
         XNScreenManager screenManager;
 
-        int BackBufferWidth = 1280;
-        int BackBufferHeight = 720;
+        int BackBufferWidth = GlobalVariables.ScreenWidth;
+        int BackBufferHeight = GlobalVariables.ScreenHeight;
 
         int TargetFrameRate = 60;
 
@@ -94,14 +94,14 @@ namespace Dungeon
             XNSound.AddInstance("slothhit", Content.Load<SoundEffect>("Enemies/Sounds/slothhit"), 5);
             XNSound.AddInstance("toadstool", Content.Load<SoundEffect>("Enemies/Sounds/toadstool"), 5);
             XNSound.AddInstance("zombie2hit", Content.Load<SoundEffect>("Enemies/Sounds/zombie2hit"), 5);
-            SoundEffect[] zombie2groans = new SoundEffect[3];
+            SoundEffect[] zombie2sounds = new SoundEffect[3];
             for (int i = 0; i < 3; i++)
-                zombie2groans[i] = Content.Load<SoundEffect>("Enemies/Sounds/zombie2groan" + i.ToString());
-            XNSound.AddInstance("zombie2groan", zombie2groans, 5);
-            zombie2groans = new SoundEffect[2];
+                zombie2sounds[i] = Content.Load<SoundEffect>("Enemies/Sounds/zombie2groan" + i.ToString());
+            XNSound.AddInstance("zombie2groan", zombie2sounds, 5);
+            zombie2sounds = new SoundEffect[2];
             for (int i = 0; i < 2; i++)
-                zombie2groans[i] = Content.Load<SoundEffect>("Enemies/Sounds/zombie2attack" + i.ToString());
-            XNSound.AddInstance("zombie2attack", zombie2groans, 5);
+                zombie2sounds[i] = Content.Load<SoundEffect>("Enemies/Sounds/zombie2attack" + i.ToString());
+            XNSound.AddInstance("zombie2attack", zombie2sounds, 5);
         }
 
         protected override void Update(GameTime gameTime)

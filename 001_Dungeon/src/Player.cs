@@ -217,7 +217,7 @@ namespace Dungeon
     SoundEffect keySound;
     SoundEffect goldKeySound;
     SoundEffect voodooSound;
-    SoundEffectInstance coinSoundI;
+    SoundEffectInstance coinSoundInstance;
     SoundEffectInstance lowlifeSoundInstance;
     SoundEffectInstance footstepsSoundInstance;
     SoundEffectInstance footstepsWaterSoundInstance;
@@ -1279,7 +1279,7 @@ namespace Dungeon
           keySound.Play();
           break;
         case PickupType.GoldKey:
-          GoldKeys = (int)MathHelper.Min(GoldKeys + 1, 10);
+          GoldKeys = MathHelper.Min(GoldKeys + 1, 10);
           if (GoldKeys == 1)
           {
             GameplayScreen.Instance.ShowFirstGoldKeyAcquiredScreen();
@@ -1295,7 +1295,7 @@ namespace Dungeon
           if (Lives > 20)
           {
             Lives = 20;
-            Vector2 position = Section.Position + new Vector2(XNMath.Random.Next(-(int)Section.Width / 2, (int)Section.Width / 2), XNMath.Random.Next(-(int)Section.Width / 2, (int)Section.Width / 2));
+            Vector2 position = Section.Position + new Vector2(XNMath.Random.Next(-Section.Width / 2, Section.Width / 2), XNMath.Random.Next(-Section.Width / 2, Section.Width / 2));
             area.AddFlash(position, new Vector2(1), Color.White);
             Treasure.Add(TreasureItem.ItemRarity.Rare, 1, position, 0, MathHelper.TwoPi, area, Section);
             CollectSurplus(0);
@@ -1468,7 +1468,7 @@ namespace Dungeon
         {
           if (damage)
           {
-            area.MayhemLevel = (int)MathHelper.Max(area.MayhemLevel - 1, 0);
+            area.MayhemLevel = MathHelper.Max(area.MayhemLevel - 1, 0);
             survivalTime = TimeSpan.Zero;
           }
         }

@@ -26,21 +26,21 @@ namespace Dungeon
         {
             for (int i = 0; i < 4; i++)
             {
-                String bleh = i.ToString();
-                AddAnimation(SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/chestside" + bleh), new Vector2(25, 35), "f", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/chestfront" + bleh), new Vector2(30, 30), "r", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/chestside" + bleh), new Vector2(25, 35), "b", 0.05f, XNAnimationFrameDirection.RIGHT, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/chestfront" + bleh), new Vector2(30, 30), "l", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+                String level = i.ToString();
+                AddAnimation(SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/chestside" + level), new Vector2(25, 35), "f", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/chestfront" + level), new Vector2(30, 30), "r", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/chestside" + level), new Vector2(25, 35), "b", 0.05f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/chestfront" + level), new Vector2(30, 30), "l", 0.05f, XNAnimationFrameDirection.RIGHT, true));
                 GetAnimation(SpriteView.Right, i).SpriteEffect = SpriteEffects.FlipHorizontally;
             }
 
             for (int i = 0; i < 4; i++)
             {
-                String bleh = i.ToString();
-                AddAnimation(SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/chestsidespikes" + bleh), new Vector2(43, 44), "f", 0.125f, XNAnimationFrameDirection.RIGHT, true));
-                AddAnimation(SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/chestfrontspikes" + bleh), new Vector2(46, 40), "r", 0.125f, XNAnimationFrameDirection.RIGHT, true));
-                AddAnimation(SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/chestsidespikes" + bleh), new Vector2(43, 44), "b", 0.125f, XNAnimationFrameDirection.RIGHT, true));
-                AddAnimation(SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/chestfrontspikes" + bleh), new Vector2(46, 40), "l", 0.125f, XNAnimationFrameDirection.RIGHT, true));
+                String level = i.ToString();
+                AddAnimation(SpriteView.Front, new XNAnimation(content.Load<Texture2D>("Player/chestsidespikes" + level), new Vector2(43, 44), "f", 0.125f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Left, new XNAnimation(content.Load<Texture2D>("Player/chestfrontspikes" + level), new Vector2(46, 40), "r", 0.125f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Back, new XNAnimation(content.Load<Texture2D>("Player/chestsidespikes" + level), new Vector2(43, 44), "b", 0.125f, XNAnimationFrameDirection.RIGHT, true));
+                AddAnimation(SpriteView.Right, new XNAnimation(content.Load<Texture2D>("Player/chestfrontspikes" + level), new Vector2(46, 40), "l", 0.125f, XNAnimationFrameDirection.RIGHT, true));
                 GetAnimation(SpriteView.Right, i + 4).SpriteEffect = SpriteEffects.FlipHorizontally;
             }
 

@@ -99,7 +99,7 @@ namespace Dungeon
       Chest.Score += value;
       if (rarity == TreasureItem.ItemRarity.Normal)
       {
-        coinSoundI = XNSound.PlayIfFinished(coinSoundI, "coin", 0.5f, 0.0f, Chest.Position, area.Camera.Position);
+        coinSoundInstance = XNSound.PlayIfFinished(coinSoundInstance, "coin", 0.5f, 0.0f, Chest.Position, area.Camera.Position);
       }
       else
       {
@@ -378,7 +378,7 @@ namespace Dungeon
           survivalTime += elapsed;
           if (survivalTime.TotalSeconds >= 20.0)
           {
-            area.MayhemLevel = (int)MathHelper.Min(area.MayhemLevel + 1, 9);
+            area.MayhemLevel = MathHelper.Min(area.MayhemLevel + 1, 9);
             survivalTime = TimeSpan.Zero;
           }
         }

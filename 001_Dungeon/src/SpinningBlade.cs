@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 namespace Dungeon
 {
     /// <summary>
-    /// SPINNINGBLADE
+    /// A spinning blade that wanders about, hurting the player, enemies and containers it touches
     /// </summary>
     public class SpinningBlade : XNSprite
     {
@@ -29,10 +29,10 @@ namespace Dungeon
         public SpinningBlade() : base ()
         {
             trailParticles = new ParticleBladeTrail(particleTexture, 50);
-            trailParticles.SortLevel = (int)3 + 1;
+            trailParticles.SortLevel = 3 + 1;
             impactParticles = new ParticleBlood(impactTexture, 50);
-            impactParticles.SortLevel = (int)3 - 1;
-            SortLevel = (int)3;
+            impactParticles.SortLevel = 3 - 1;
+            SortLevel = 3;
         }
 
         /// <summary>
@@ -140,20 +140,20 @@ namespace Dungeon
             hit = true;
             hitTime = TimeSpan.Zero;
 
-            float angle, angle2;
+            float minAngle, maxAngle;
 
             if (direction != Vector2.Zero)
             {
                 var directionAngle = XNMath.AngleFromDirection(-direction);
-                angle = directionAngle - (float)Math.PI / 6;
-                angle2 = directionAngle + (float)Math.PI / 6;
+                minAngle = directionAngle - (float)Math.PI / 6;
+                maxAngle = directionAngle + (float)Math.PI / 6;
             }
             else
             {
-                angle = 0f;
-                angle2 = MathHelper.TwoPi;
+                minAngle = 0f;
+                maxAngle = MathHelper.TwoPi;
             }
-            impactParticles.Add(Position, Color.White, Color.White, angle, angle2);
+            impactParticles.Add(Position, Color.White, Color.White, minAngle, maxAngle);
             hitSoundI = XNSound.PlayIfFinished(hitSoundI, "swordclash", 1f, 0f, Position, area.Camera.Position);
         }
 

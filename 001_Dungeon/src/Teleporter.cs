@@ -27,7 +27,7 @@ namespace Dungeon
         #endregion
 
 
-        #region Constructor ………………………………………………………………………………………………………………………………………………………
+        #region Constructor
 
         public Teleporter()
         {
@@ -70,7 +70,7 @@ namespace Dungeon
         #endregion
         
 
-        #region Update and Draw …………………………………………………………………………………………………………………………………………………………
+        #region Update and Draw
         
         public void Update(TimeSpan elapsed)
         {

@@ -100,11 +100,11 @@ namespace Dungeon
 		{
 			foreach (XNPool<Projectile>.Node node in Projectiles.ActiveNodes)
 			{
-				Projectile checkAgainst = node.Item;
-				checkAgainst.Update(elapsed);
+				Projectile projectile = node.Item;
+				projectile.Update(elapsed);
 
 				// Clear finished projectiles
-				if (checkAgainst.State == Projectile.ProjectileState.Finished)
+				if (projectile.State == Projectile.ProjectileState.Finished)
 					Projectiles.FlagForReturn(node);
 			}
 

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 namespace Dungeon
 {
     /// <summary>
-    /// WALLSPIKES
+    /// Spikes in a wall that thrust in and out while the player stands on their hidden floor switch
     /// </summary>
     public class WallSpikes : XNAnimatedSprite
     {
@@ -18,14 +18,14 @@ namespace Dungeon
         private static Texture2D switchActiveTexture;
         private Area area;
         public Section Section;
-        private bool spikes;
+        private bool spikesOut;
         private FloorSwitch floorSwitch;
         private static SoundEffect sound;
 
         public WallSpikes() : base()
         {
             AddAnimation(new XNAnimation());
-            SortLevel = (int)3;
+            SortLevel = 3;
             floorSwitch = new FloorSwitch();
         }
 
@@ -45,7 +45,7 @@ namespace Dungeon
             Animations[(int)SpikeState.In].Initialise(inTexture, new Vector2(158, 202), "in", 0.1f,
                 XNAnimationFrameDirection.RIGHT, false);
             SetAnimation((int)SpikeState.In);
-            spikes = false;
+            spikesOut = false;
             Position = section.Position + XNMath.DirectionFromAngle(rotation) * 20f;
             Rotation = rotation;
 
@@ -64,7 +64,7 @@ namespace Dungeon
                 if (lastActive)
                 {
                     AnimationController.SetAnimation(Animations[(int)SpikeState.In], true);
-                    spikes = false;
+                    spikesOut = false;
                 }
 
                 return;
@@ -72,16 +72,16 @@ namespace Dungeon
 
             if (floorSwitch.Active && AnimationController.IsFinished)
             {
-                if (spikes)
+                if (spikesOut)
                 {
                     SetAnimation((int)SpikeState.In);
-                    spikes = false;
+                    spikesOut = false;
                     XNSound.Play(sound, 1f, -1f, Position, area.Camera.Position);
                 }
                 else
                 {
                     SetAnimation((int)SpikeState.Out);
-                    spikes = true;
+                    spikesOut = true;
                     XNSound.Play(sound, 1f, 0f, Position, area.Camera.Position);
                 }
             }
