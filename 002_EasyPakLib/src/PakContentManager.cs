@@ -78,12 +78,12 @@ namespace EasyPak
 
                 string[] pieces = s.Split('\\');
                 //Path
-                string fileString = "";
+                string entryDirectory = "";
                 for (int x = 0; x < pieces.Length - 1; x++)
                 {
-                    fileString += pieces[x] + "/";
+                    entryDirectory += pieces[x] + "/";
                 }
-                if (fileString == directory.ToLower())
+                if (entryDirectory == directory.ToLower())
                 {
                     rv.Add(s);
                 }

@@ -156,7 +156,7 @@ namespace EasyPak
 
             int ptr = 0;
             // size of this pak entry
-            pe._size = (int)(hdrBytes[ptr++] + hdrBytes[ptr++] * 0x0100 + hdrBytes[ptr++] * 0x010000 + hdrBytes[ptr++] * 0x01000000);
+            pe._size = hdrBytes[ptr++] + hdrBytes[ptr++] * 0x0100 + hdrBytes[ptr++] * 0x010000 + hdrBytes[ptr++] * 0x01000000;
             // filename length
             short fnameLength = (short)(hdrBytes[ptr++] + hdrBytes[ptr++] * 0x0100);
 
@@ -182,8 +182,7 @@ namespace EasyPak
                 name[i] = (char)buf[i];
             }
 
-            string s = new string(name, 0, i);
-            return s;
+            return new string(name, 0, i);
         }
 
         internal void Write(Stream s)
@@ -191,8 +190,8 @@ namespace EasyPak
             byte[] buffer = new byte[4096];
             int bytesRead;
 
-            using Stream tmp = File.Open( _sourceFile ?? _FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite );
-            _size = tmp.Length;
+            using Stream source = File.Open( _sourceFile ?? _FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite );
+            _size = source.Length;
 
             WriteHeader(s, buffer);
 
@@ -203,7 +202,7 @@ namespace EasyPak
             }
 
             // Write the data
-            while ((bytesRead = tmp.Read(buffer, 0, buffer.Length)) != 0)
+            while ((bytesRead = source.Read(buffer, 0, buffer.Length)) != 0)
             {
                 if (_debug)
                 {
@@ -225,7 +224,7 @@ namespace EasyPak
                 s.Write(buffer, 0, bytesRead);
             }
 
-            tmp.Close();
+            source.Close();
         }
 
     }
