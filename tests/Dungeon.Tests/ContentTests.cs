@@ -89,7 +89,7 @@ namespace Dungeon.Tests
             // The game's managers: Game.Content over the pak, and a plain ContentManager over Content for the songs
             PakContentManager content = new PakContentManager(game.Services, "Content/content.pak");
             ContentManager music = new ContentManager(game.Services, "Content");
-            string manifest = Path.Combine(AppContext.BaseDirectory, "../../../../../001_Dungeon/Content/assets.txt");
+            string manifest = Path.Combine(AppContext.BaseDirectory, "../../../../../Dungeon/Content/assets.txt");
             int packed = 0;
             foreach (string[] asset in File.ReadAllLines(manifest).Where(l => !l.StartsWith("#")).Select(l => l.Split(' ')))
             {
